@@ -1,0 +1,8 @@
+namespace Commands.UI
+{
+  enum SidePanelType
+  {
+    Online,
+    Installed
+  }
+}
