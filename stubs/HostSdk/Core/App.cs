@@ -22,7 +22,7 @@ namespace Rhino
     public static Version Version => new Version(8, 0, 0, 0);
     public static Guid CurrentRhinoId => new Guid("A5E5C0A1-0000-4000-8000-000000000008");
     public static int ExeServiceRelease => 0;
-    public static bool InCommand() => HostSdk.StandInHost.CommandDepth > 0;
+    public static int InCommand => HostSdk.StandInHost.CommandDepth;
     public static event EventHandler Idle;
     public static event EventHandler Closing;
     public static event EventHandler AppSettingsChanged;

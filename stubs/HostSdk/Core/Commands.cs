@@ -13,7 +13,7 @@ namespace Rhino.Commands
   public enum RunMode { Interactive = 0, Scripted = 1 }
 
   [Flags]
-  public enum Style { None = 0, Hidden = 1, ScriptRunner = 2, Transparent = 4, DoNotRepeat = 8, NotUndoable = 16 }
+  public enum Style { None = 0, Hidden = 1, ScriptRunner = 2, Transparent = 4, DoNotRepeat = 8, NotUndoable = 16, DoNotLoadScriptRunnerPanelOnLoad = 32 }
 
   [AttributeUsage(AttributeTargets.Class)]
   public class CommandStyleAttribute : Attribute
@@ -51,33 +51,40 @@ namespace Rhino.Commands
     {
       LastCommandId = Id;
       BeginCommand?.Invoke(this, new CommandEventArgs(this, Result.Nothing));
-      var rc = RunCommand(doc, mode);
+      var rc = AfterRunCommand(doc, RunCommand(doc, mode));
       EndCommand?.Invoke(this, new CommandEventArgs(this, rc));
       return rc;
     }
+    internal virtual Result AfterRunCommand(RhinoDoc doc, Result rc) => rc;
     public static string LookupCommandName(Guid commandId, bool englishName) => HostSdk.StandInHost.Commands.FirstOrDefault(c => c.Id == commandId)?.EnglishName;
     public static bool IsCommand(string name) => HostSdk.StandInHost.Find(name) != null;
     public static Command[] GetCommandStack() => Array.Empty<Command>();
   }
 
-  /// <summary>A command that selects the objects its filter accepts.</summary>
+  /// <summary>A command that selects the objects its filters accept, after its RunCommand succeeds.</summary>
   public abstract partial class SelCommand : Command
   {
+    public bool TestLights { get; set; }
+    public bool TestGrips { get; set; }
     protected abstract bool SelFilter(RhinoObject rhObj);
     protected virtual bool SelSubObjectFilter(RhinoObject rhObj, List<ComponentIndex> indicesToSelect) => false;
-    protected override Result RunCommand(RhinoDoc doc, RunMode mode)
+    protected override Result RunCommand(RhinoDoc doc, RunMode mode) => Result.Success;
+    internal override Result AfterRunCommand(RhinoDoc doc, Result rc)
     {
+      if (rc != Result.Success) return rc;
       var count = 0;
       foreach (var obj in doc.Objects.ToList())
       {
-        if (!obj.IsSelectable() || !SelFilter(obj))
+        if (!obj.IsSelectable() || obj.IsSelected(false) > 0 || (obj.ObjectType == ObjectType.Light && !TestLights))
+          continue;
+        if (!SelFilter(obj) && !SelSubObjectFilter(obj, new List<ComponentIndex>()))
           continue;
         obj.Select(true);
         count++;
       }
       RhinoApp.WriteLine(count == 0 ? "No objects added to selection." : count == 1 ? "1 object added to selection." : $"{count} objects added to selection.");
       doc.Views.Redraw();
-      return Result.Success;
+      return rc;
     }
   }
 }
