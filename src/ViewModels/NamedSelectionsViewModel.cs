@@ -1271,7 +1271,7 @@ namespace Commands.ViewModels
       ro.Attributes.UserData.Add(user_data);
     }
 
-    public void CreateNamedSectionButtonClick(string selectionName, Rhino.Commands.RunMode mode, bool replaceExisting, Eto.Forms.Control parent)
+    public void CreateNamedSectionButtonClick(string selectionName, Rhino.Commands.RunMode mode, bool replaceExisting, Eto.Forms.Control parent = null)
     {
       // Use the doc being watched
       var doc = Rhino.RhinoDoc.FromRuntimeSerialNumber(DocumentRuntimeSerial);
