@@ -5,6 +5,7 @@ using System.Text;
 using System.IO;
 using Rhino;
 using Rhino.Commands;
+using Command = Rhino.Commands.Command;
 using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.PlugIns;

@@ -8,6 +8,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Rhino;
 using Rhino.Commands;
+using Command = Rhino.Commands.Command;
 using Rhino.Runtime;
 using Rhino.UI;
 
@@ -139,7 +140,7 @@ namespace Commands.Commands
       Dictionary<string, object> jsonobj = new Dictionary<string, object>
       {
         { "plugins", missingPlugins },
-        { "userId", Analytics.UserId }
+        { "userId", Rhino.Runtime.Analytics.UserId }
       };
 
       var json = JsonConvert.SerializeObject(jsonobj);

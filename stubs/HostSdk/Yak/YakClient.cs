@@ -1,7 +1,7 @@
 // Stand-in for the package client and the package server used by the host application's SDK.
 // It works on local folders only and never goes to the network. A repository is a folder with
 // one sub-folder per package name, one sub-folder per version, each version folder holding a
-// manifest.json (name, version, authors, description, url, keywords, icon_url, distributions)
+// manifest.json (name, version, authors, description, url, keywords, icon_url, guid, distributions)
 // and the package's files. Installing copies a version folder to PackageFolder/<name>/<version>/,
 // writes its manifest.json there and records the installed version in PackageFolder/<name>/manifest.txt.
 using System;
@@ -253,7 +253,8 @@ namespace Yak
     public YakClient(params IPackageRepository[] repositories)
     {
       var local = (repositories ?? new IPackageRepository[0]).OfType<LocalRepository>().ToArray();
-      _repositories = local.Length > 0 ? local : new[] { new LocalRepository(null) };
+      // No repository given: the package manager's sources, as the host's client uses them.
+      _repositories = local.Length > 0 ? local : Rhino.ApplicationSettings.PackageManagerSettings.Sources.Split(';').Select(s => new LocalRepository(s)).ToArray();
       PackageFolder = DefaultPackageFolder();
       Package = new PackageClient(this);
       Version = new VersionClient(this);
@@ -310,6 +311,14 @@ namespace Yak
       }).ToArray();
     }
 
+    /// <summary>Marks a package uninstalled: its manifest.txt goes, its files stay until the next clean-up.</summary>
+    public void Uninstall(string name)
+    {
+      var manifest = Path.Combine(PackageFolder, name, "manifest.txt");
+      if (!File.Exists(manifest)) throw new ApiException(404, $"Package '{name}' is not installed");
+      File.Delete(manifest);
+    }
+
     public void Remove(string name)
     {
       var dir = Path.Combine(PackageFolder, name);
@@ -334,6 +343,7 @@ namespace Yak
     }
 
     static bool Matches(Version v, string query) => string.IsNullOrWhiteSpace(query)
+      || query.StartsWith("guid:", StringComparison.OrdinalIgnoreCase) && Guid.TryParse(query.Substring(5), out var id) && Guid.TryParse((string)v.Manifest["guid"], out var g) && g == id
       || v.PackageName.IndexOf(query.Trim(), StringComparison.OrdinalIgnoreCase) >= 0
       || v.Keywords.Any(k => k != null && k.IndexOf(query.Trim(), StringComparison.OrdinalIgnoreCase) >= 0);
 
