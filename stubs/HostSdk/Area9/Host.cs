@@ -14,9 +14,9 @@ public static partial class UnsafeNativeMethods
   {
     foreach (var p in MigrationPlugIns)
     {
-      Rhino.Runtime.InteropWrappers.SimpleArrayGuid.From(ids)?.Items.Add(p.Item1);
-      Rhino.Runtime.InteropWrappers.ClassArrayString.From(names)?.Items.Add(p.Item2);
-      Rhino.Runtime.InteropWrappers.ClassArrayString.From(paths)?.Items.Add(p.Item3);
+      Rhino.Runtime.InteropWrappers.SimpleArrayGuid.FromPointer(ids)?.Append(p.Item1);
+      Rhino.Runtime.InteropWrappers.ClassArrayString.FromPointer(names)?.Items.Add(p.Item2);
+      Rhino.Runtime.InteropWrappers.ClassArrayString.FromPointer(paths)?.Items.Add(p.Item3);
     }
     return MigrationPlugIns.Count;
   }
@@ -41,28 +41,18 @@ namespace Rhino
 
 namespace Rhino.Runtime.InteropWrappers
 {
-  /// <summary>An array that native code fills through a pointer: the pointer is a handle to it.</summary>
-  public abstract partial class HandleArray<T> : IDisposable
+  /// <summary>An array of strings that native code fills through a pointer: the pointer is a handle to it.</summary>
+  public partial class ClassArrayString : IDisposable
   {
     GCHandle m_handle;
-    internal readonly List<T> Items = new List<T>();
-    protected HandleArray() { m_handle = GCHandle.Alloc(this); }
+    internal readonly List<string> Items = new List<string>();
+    public ClassArrayString() { m_handle = GCHandle.Alloc(this); }
+    public int Count => Items.Count;
+    public string[] ToArray() => Items.ToArray();
     public IntPtr NonConstPointer() => GCHandle.ToIntPtr(m_handle);
     public IntPtr ConstPointer() => NonConstPointer();
-    public int Count => Items.Count;
-    public T[] ToArray() => Items.ToArray();
-    internal static TArray From<TArray>(IntPtr pointer) where TArray : class => pointer == IntPtr.Zero ? null : GCHandle.FromIntPtr(pointer).Target as TArray;
+    internal static ClassArrayString FromPointer(IntPtr ptr) => ptr == IntPtr.Zero ? null : GCHandle.FromIntPtr(ptr).Target as ClassArrayString;
     public void Dispose() { if (m_handle.IsAllocated) m_handle.Free(); }
-  }
-
-  public partial class SimpleArrayGuid : HandleArray<Guid>
-  {
-    internal static SimpleArrayGuid From(IntPtr pointer) => From<SimpleArrayGuid>(pointer);
-  }
-
-  public partial class ClassArrayString : HandleArray<string>
-  {
-    internal static ClassArrayString From(IntPtr pointer) => From<ClassArrayString>(pointer);
   }
 }
 

@@ -1,13 +1,11 @@
 // Stand-in for the host application's SDK: package manager settings, notifications, plug-in
-// information and loading, usage statistics, view models. Nothing goes to the network.
+// information and loading, usage statistics . Nothing goes to the network.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Rhino.PlugIns;
 
 namespace Rhino.ApplicationSettings
@@ -176,19 +174,5 @@ namespace Rhino.UI
   public static partial class LocalizeStringExtensions
   {
     public static string Localize(this string english) => english;
-  }
-
-  /// <summary>Base of the view models: raises PropertyChanged for SetProperty and RaisePropertyChanged.</summary>
-  public partial class ViewModel : INotifyPropertyChanged
-  {
-    public event PropertyChangedEventHandler PropertyChanged;
-    protected void RaisePropertyChanged([CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-    protected bool SetProperty<T>(T value, ref T field, [CallerMemberName] string propertyName = null)
-    {
-      if (EqualityComparer<T>.Default.Equals(field, value)) return false;
-      field = value;
-      RaisePropertyChanged(propertyName);
-      return true;
-    }
   }
 }

@@ -270,7 +270,7 @@ namespace HostSdk
         var id = new Guid(r.ReadBytes(16));
         var bytes = r.ReadBytes(r.ReadInt32());
         var plugin = Rhino.PlugIns.PlugIn.Find(id);
-        if (plugin == null) continue;
+        if (plugin == null) { Rhino.PlugIns.PlugIn.RaiseUnknownUserData(doc, id); continue; }
         using var ms = new MemoryStream(bytes);
         plugin.CallReadDocument(doc, new BinaryArchiveReader(ms), new FileReadOptions { RhinoDoc = doc });
       }
