@@ -384,7 +384,7 @@ namespace Commands.Commands.Layouts
       if (e.Buttons == MouseButtons.Alternate)
       {
         var cell = m_grid.GetCellAt(e.Location);
-        if (cell.Type == GridCellType.Item)
+        if (cell.Type == GridCellType.Data)
         {
           if (cell.Item is Layout layout)
           {

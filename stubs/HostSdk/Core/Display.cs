@@ -76,7 +76,8 @@ namespace Rhino.Display
     public RhinoViewport MainViewport { get; }
     public virtual RhinoViewport ActiveViewport => MainViewport;
     public Guid ActiveViewportID => ActiveViewport.Id;
-    public uint RuntimeSerialNumber => (uint)GetHashCode();
+    static uint g_next_serial = 1;
+    public uint RuntimeSerialNumber { get; } = g_next_serial++;
     public Size Size => MainViewport.Size;
     public Size ClientRectangle => MainViewport.Size;
     public bool Maximized { get; set; }
@@ -90,8 +91,12 @@ namespace Rhino.Display
   /// <summary>A page (layout) view; its viewport is the page's own.</summary>
   public partial class RhinoPageView : RhinoView
   {
-    internal RhinoPageView(RhinoDoc doc, string name) : base(doc, name, true) { PageName = name; }
-    public string PageName { get; set; }
+    string m_page_name;
+    internal RhinoPageView(RhinoDoc doc, string name) : base(doc, name, true) { m_page_name = name; }
+    /// <summary>Renaming a page raises the view Rename event.</summary>
+    public string PageName { get => m_page_name; set { if (m_page_name == value) return; m_page_name = value; RaiseRename(this); } }
+    /// <summary>The page's place among the document's pages; setting it moves the page there.</summary>
+    public int PageNumber { get => Array.IndexOf(Document.Views.GetPageViews(), this); set => Document.Views.MovePage(this, value); }
     public double PageWidth { get; set; }
     public double PageHeight { get; set; }
   }
@@ -269,7 +274,7 @@ namespace Rhino.DocObjects.Tables
     }
     public RhinoDoc Document => m_doc;
     public bool RedrawEnabled { get; set; } = true;
-    public RhinoView ActiveView { get => m_active; set { if (value != null) m_active = value; } }
+    public RhinoView ActiveView { get => m_active; set { if (value != null && value != m_active) { m_active = value; RhinoView.RaiseSetActive(value); } } }
     public int RedrawCount { get; private set; }
     /// <summary>Calls each enabled display conduit once, for the active view.</summary>
     public void Redraw()
@@ -289,9 +294,25 @@ namespace Rhino.DocObjects.Tables
     {
       var page = new RhinoPageView(m_doc, string.IsNullOrEmpty(title) ? $"Page {GetPageViews().Length + 1}" : title) { PageWidth = pageWidth, PageHeight = pageHeight };
       m_views.Add(page);
+      RhinoView.RaiseCreate(page);
       return page;
     }
-    internal bool Remove(RhinoView view) => m_views.Remove(view);
+    internal bool Remove(RhinoView view)
+    {
+      if (!m_views.Remove(view)) return false;
+      if (m_active == view) m_active = m_views.FirstOrDefault(v => !(v is RhinoPageView)) ?? m_views.FirstOrDefault();
+      RhinoView.RaiseDestroy(view);
+      return true;
+    }
+    internal void MovePage(RhinoPageView page, int number)
+    {
+      var pages = GetPageViews().ToList();
+      if (!pages.Remove(page)) return;
+      pages.Insert(Math.Max(0, Math.Min(number, pages.Count)), page);
+      m_views.RemoveAll(v => v is RhinoPageView);
+      m_views.AddRange(pages);
+      RhinoPageView.RaisePropertiesChange(page);
+    }
     public IEnumerator<RhinoView> GetEnumerator() => m_views.ToList().GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
   }

@@ -64,6 +64,7 @@ namespace HostSdk
       StandInHost.AddHostCommand("Open", mode => Open());
       StandInHost.AddHostCommand("Callback", mode => Callback());
       StandInHost.AddHostCommand("TextField", mode => TextField());
+      Area6HostCommands.Register();
     }
 
     static Result ShowPages(string dialog, Action<List<OptionsDialogPage>> fill)

@@ -240,6 +240,7 @@ namespace HostSdk
           w.Write(c.Value.Length);
           w.Write(c.Value);
         }
+        LayerStatesFile.Write(doc, w);
       }
       if (options.UpdateDocumentPath && !options.WriteSelectedObjectsOnly) { doc.Path = path; doc.Modified = false; }
       doc.RaiseEndSave(path, options.WriteSelectedObjectsOnly);
@@ -274,7 +275,20 @@ namespace HostSdk
         using var ms = new MemoryStream(bytes);
         plugin.CallReadDocument(doc, new BinaryArchiveReader(ms), new FileReadOptions { RhinoDoc = doc });
       }
+      if (stream.Position < stream.Length)
+        doc.NamedLayerStates.States.AddRange(LayerStatesFile.Read(r));
       return true;
+    }
+
+    /// <summary>Reads past the objects and plug-in data; true when the layer states follow.</summary>
+    internal static bool SkipToLayerStates(BinaryReader r)
+    {
+      if (r.ReadString() != Magic) return false;
+      var count = r.ReadInt32();
+      for (var i = 0; i < count; i++) { r.ReadBytes(16); r.ReadString(); r.ReadInt32(); }
+      var chunks = r.ReadInt32();
+      for (var i = 0; i < chunks; i++) { r.ReadBytes(16); r.ReadBytes(r.ReadInt32()); }
+      return r.BaseStream.Position < r.BaseStream.Length;
     }
   }
 }
