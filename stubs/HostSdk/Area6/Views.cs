@@ -132,6 +132,9 @@ namespace HostSdk
       StandInHost.AddHostCommand("Layouts", mode => OpenPanel("562BDA2A-184F-4B22-9607-79D992F28557", "Layouts"));
       StandInHost.AddHostCommand("LayerStateManager", mode => OpenPanel("6DF55E69-E102-4A72-B181-11664046C93F", "Layer States"));
       StandInHost.AddHostCommand("SelNone", mode => { RhinoDoc.ActiveDoc.Objects.UnselectAll(); return Result.Success; });
+      StandInHost.AddHostCommand("SelAll", mode => { foreach (var o in RhinoDoc.ActiveDoc.Objects) o.Select(true); return Result.Success; });
+      StandInHost.AddHostCommand("Point", mode => AddPoint());
+      StandInHost.AddHostCommand("SetUserText", mode => SetUserText());
       StandInHost.AddHostCommand("Undo", mode => RhinoDoc.ActiveDoc.UndoOrRedo(false) ? Result.Success : Result.Nothing);
       StandInHost.AddHostCommand("Redo", mode => RhinoDoc.ActiveDoc.UndoOrRedo(true) ? Result.Success : Result.Nothing);
     }
@@ -182,6 +185,37 @@ namespace HostSdk
       return Result.Success;
     }
 
+    static Result AddPoint()
+    {
+      var gp = new Input.Custom.GetPoint();
+      gp.SetCommandPrompt("Location of point object");
+      if (gp.Get() != Input.GetResult.Point) return Result.Cancel;
+      var id = RhinoDoc.ActiveDoc.Objects.AddPoint(gp.Point());
+      RhinoApp.WriteLine($"Added point {id}");
+      return Result.Success;
+    }
+
+    static Result SetUserText()
+    {
+      var go = new Input.Custom.GetObject();
+      go.SetCommandPrompt("Select objects to set user text on");
+      if (go.GetMultiple(1, 0) != Input.GetResult.Object) return Result.Cancel;
+      var gs = new Input.Custom.GetString();
+      gs.SetCommandPrompt("Key");
+      if (gs.Get() != Input.GetResult.String) return Result.Cancel;
+      var key = gs.StringResult();
+      gs.SetCommandPrompt("Value");
+      if (gs.Get() != Input.GetResult.String) return Result.Cancel;
+      foreach (var r in go.Objects())
+      {
+        var obj = r.Object();
+        var attributes = obj.Attributes.Duplicate();
+        attributes.SetUserString(key, gs.StringResult());
+        obj.Document.Objects.ModifyAttributes(obj, attributes, true);
+      }
+      return Result.Success;
+    }
+
     static Result CopyLayout()
     {
       var doc = RhinoDoc.ActiveDoc;
@@ -199,7 +233,7 @@ namespace HostSdk
       var gs = new Input.Custom.GetString();
       gs.SetCommandPrompt("Close the active view?");
       gs.SetDefaultString("Yes");
-      if (gs.Get() != Input.GetResult.String || !gs.StringResult().Equals("Yes", StringComparison.OrdinalIgnoreCase))
+      if (gs.Get() != Input.GetResult.String || !gs.StringResult().TrimStart('_').Equals("Yes", StringComparison.OrdinalIgnoreCase))
         return Result.Cancel;
       var view = doc.Views.ActiveView;
       return view != null && view.Close() ? Result.Success : Result.Failure;

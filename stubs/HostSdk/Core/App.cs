@@ -204,6 +204,9 @@ namespace HostSdk
     internal static bool RunScript(string script, bool echo)
     {
       var tokens = Rhino.Input.Custom.GetBaseClass.Tokenize(script);
+      // "!" (cancel what runs) and NoEcho lead a macro; they are no command.
+      while (tokens.Count > 0 && (tokens[0] == "!" || tokens[0].TrimStart('_', '-').Equals("NoEcho", StringComparison.OrdinalIgnoreCase)))
+        tokens.RemoveAt(0);
       if (tokens.Count == 0)
         return false;
       if (echo) RhinoApp.WriteLine(script);

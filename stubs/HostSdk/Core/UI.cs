@@ -46,7 +46,14 @@ namespace Rhino.UI
   /// <summary>Dockable panels: the registrations are kept and opening a panel creates its control.</summary>
   public static partial class Panels
   {
-    internal class Registration { public PlugIn PlugIn; public Type Type; public string Caption; public PanelType PanelType; public object Control; public bool Visible; }
+    internal class Registration
+    {
+      public PlugIn PlugIn; public Type Type; public string Caption; public PanelType PanelType; public bool Visible;
+      // A per-document panel has one control for each document: the active document's is current.
+      readonly Dictionary<uint, object> m_controls = new Dictionary<uint, object>();
+      uint Key => PanelType == PanelType.PerDoc ? RhinoDoc.ActiveDoc?.RuntimeSerialNumber ?? 0 : 0;
+      public object Control { get => m_controls.TryGetValue(Key, out var c) ? c : null; set => m_controls[Key] = value; }
+    }
     internal static readonly Dictionary<Guid, Registration> Registered = new Dictionary<Guid, Registration>();
     public static void RegisterPanel(PlugIn plugin, Type panelType, string caption, Icon icon) => RegisterPanel(plugin, panelType, caption, icon, PanelType.PerDoc);
     public static void RegisterPanel(PlugIn plugin, Type panelType, string caption, Icon icon, PanelType panelType2) => Registered[panelType.GUID] = new Registration { PlugIn = plugin, Type = panelType, Caption = caption, PanelType = panelType2 };

@@ -124,6 +124,8 @@ namespace Rhino.Runtime.Headless
           changed = SetValue(Key(prop, args, args.Length - 1), args[args.Length - 1]);
         if (changed && args.Length == 1)
           Raise("On" + prop + "Changed", EventArgs.Empty); // TextChanged, CheckedChanged, ... as a real control would
+        if (changed && (prop == "SelectedRows" || prop == "SelectedRow"))
+          Raise("OnSelectionChanged", EventArgs.Empty); // a grid whose selection is set tells its listeners
         return null;
       }
       if (name == "Close" && args.Length == 0 && owner == "Window")
