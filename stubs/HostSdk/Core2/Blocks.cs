@@ -190,18 +190,8 @@ namespace Rhino.Runtime
 
 namespace Rhino.Runtime.InteropWrappers
 {
-  /// <summary>A list of strings that native code fills through a pointer: the pointer is a handle to it.</summary>
-  public partial class ClassArrayString : IDisposable
+  public partial class ClassArrayString
   {
-    GCHandle m_handle;
-    readonly List<string> m_items = new List<string>();
-    public ClassArrayString() { m_handle = GCHandle.Alloc(this); }
-    public IntPtr NonConstPointer() => GCHandle.ToIntPtr(m_handle);
-    public IntPtr ConstPointer() => NonConstPointer();
-    public int Count => m_items.Count;
-    public void Add(string s) => m_items.Add(s);
-    public string[] ToArray() => m_items.ToArray();
-    public static ClassArrayString FromPointer(IntPtr pointer) => pointer == IntPtr.Zero ? null : GCHandle.FromIntPtr(pointer).Target as ClassArrayString;
-    public void Dispose() { if (m_handle.IsAllocated) m_handle.Free(); }
+    public void Add(string s) => Items.Add(s);
   }
 }

@@ -11,17 +11,8 @@ using Rhino.PlugIns;
 
 namespace Rhino.UI
 {
-  public abstract partial class ViewModel : INotifyPropertyChanged
+  public abstract partial class ViewModel
   {
-    public event PropertyChangedEventHandler PropertyChanged;
-    protected void RaisePropertyChanged([CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-    protected bool SetProperty<T>(T value, ref T field, [CallerMemberName] string propertyName = null)
-    {
-      if (EqualityComparer<T>.Default.Equals(field, value)) return false;
-      field = value;
-      RaisePropertyChanged(propertyName);
-      return true;
-    }
     /// <summary>The length units that unit-parsing controls bound to this view model use.</summary>
     public UnitSystem Units { get; set; } = UnitSystem.Millimeters;
     public void UnitsDistanceDisplayAndPrecisionFromDoc(RhinoDoc doc) { if (doc != null) Units = doc.ModelUnitSystem; }
@@ -34,30 +25,10 @@ namespace Rhino.UI
   }
 }
 
-namespace Rhino.UI.Forms
-{
-  /// <summary>A dialog with OK and Cancel under its content; headless, ShowModal returns Success.</summary>
-  public partial class CommandDialog : Dialog<Result>
-  {
-    readonly Panel m_content = new Panel();
-    public CommandDialog()
-    {
-      DefaultButton = new Button { Text = "OK" };
-      DefaultButton.Click += (s, e) => Close(Result.Success);
-      AbortButton = new Button { Text = "Cancel" };
-      AbortButton.Click += (s, e) => Close(Result.Cancel);
-      base.Content = new TableLayout { Rows = { new TableRow(new TableCell(m_content, true)) { ScaleHeight = true }, new TableRow(DefaultButton, AbortButton) } };
-    }
-    public new Control Content { get => m_content.Content; set => m_content.Content = value; }
-  }
-}
-
 namespace Rhino.UI.Controls
 {
   public partial class NumericUpDownWithUnitParsing : NumericStepper
   {
-    public NumericUpDownWithUnitParsing() { }
-    public NumericUpDownWithUnitParsing(bool isDistanceType) { }
     public ViewModel UnitsViewModel { get; private set; }
     public void UseViewModelUnits(ViewModel viewModel) => UnitsViewModel = viewModel;
   }
