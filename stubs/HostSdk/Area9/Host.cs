@@ -51,7 +51,7 @@ namespace Rhino.Runtime.InteropWrappers
     public string[] ToArray() => Items.ToArray();
     public IntPtr NonConstPointer() => GCHandle.ToIntPtr(m_handle);
     public IntPtr ConstPointer() => NonConstPointer();
-    internal static ClassArrayString FromPointer(IntPtr ptr) => ptr == IntPtr.Zero ? null : GCHandle.FromIntPtr(ptr).Target as ClassArrayString;
+    public static ClassArrayString FromPointer(IntPtr ptr) => ptr == IntPtr.Zero ? null : GCHandle.FromIntPtr(ptr).Target as ClassArrayString;
     public void Dispose() { if (m_handle.IsAllocated) m_handle.Free(); }
   }
 }
