@@ -1,0 +1,146 @@
+// Stand-in for the host application's SDK: view models, document-properties pages with Eto
+// panels, command dialogs, standard layout sizes, the unit-parsing numeric box and message boxes.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using Eto.Forms;
+using Rhino.Commands;
+
+namespace Rhino.UI
+{
+  public abstract partial class ViewModel : INotifyPropertyChanged
+  {
+    public event PropertyChangedEventHandler PropertyChanged;
+    protected void RaisePropertyChanged([CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+    protected bool SetProperty<T>(T value, ref T field, [CallerMemberName] string propertyName = null)
+    {
+      if (EqualityComparer<T>.Default.Equals(field, value)) return false;
+      field = value;
+      RaisePropertyChanged(propertyName);
+      return true;
+    }
+  }
+
+  public enum ShowMessageDefaultButton { Button1 = 0, Button2 = 0x100, Button3 = 0x200 }
+  [Flags] public enum ShowMessageOptions { None = 0, SetForeground = 0x10000, TopMost = 0x40000 }
+  public enum ShowMessageMode { ApplicationModal = 0, SystemModal = 0x1000, TaskModal = 0x2000 }
+
+  public static partial class Dialogs
+  {
+    /// <summary>Prints the message; the answer is the default button's.</summary>
+    public static ShowMessageResult ShowMessage(object parent, string message, string title, ShowMessageButton buttons, ShowMessageIcon icon, ShowMessageDefaultButton defaultButton, ShowMessageOptions options, ShowMessageMode mode)
+    {
+      var result = ShowMessage(message, title, buttons, icon);
+      if (defaultButton == ShowMessageDefaultButton.Button2)
+        result = buttons == ShowMessageButton.YesNo || buttons == ShowMessageButton.YesNoCancel ? ShowMessageResult.No : buttons == ShowMessageButton.OKCancel || buttons == ShowMessageButton.RetryCancel ? ShowMessageResult.Cancel : result;
+      return result;
+    }
+  }
+
+  public static partial class StandardLayout
+  {
+    public static Eto.Drawing.Size Spacing => new Eto.Drawing.Size(5, 5);
+    public static Eto.Drawing.Padding Padding => new Eto.Drawing.Padding(8);
+  }
+
+  public static partial class EtoExtensions
+  {
+    /// <summary>Makes the control in the host's theme (here, a plain one) and lets the caller set it up.</summary>
+    public static T CreateThemedControl<T>(this Control parent, Action<T> initialize) where T : new()
+    {
+      var control = new T();
+      initialize?.Invoke(control);
+      return control;
+    }
+  }
+
+  /// <summary>A document-properties or options page whose control is an Eto panel made on first use.</summary>
+  public abstract partial class BaseOptionsDialogPage : OptionsDialogPage
+  {
+    string m_title;
+    object m_data_context;
+    Panel m_panel;
+    protected BaseOptionsDialogPage(string englishPageTitle) : base(englishPageTitle) { m_title = englishPageTitle; }
+    public override string EnglishPageTitle => m_title;
+    public void SetEnglishPageTitle(string title) => m_title = title;
+    public object DataContext
+    {
+      get => m_data_context;
+      set { m_data_context = value; if (m_panel != null) m_panel.DataContext = value; }
+    }
+    protected abstract Panel NewEtoPanel();
+    public Panel EtoPanel => m_panel ??= CreatePanel();
+    Panel CreatePanel()
+    {
+      var panel = NewEtoPanel();
+      if (panel != null && m_data_context != null) panel.DataContext = m_data_context;
+      return panel;
+    }
+    public override object PageControl => EtoPanel;
+    public new bool NavigationTextIsBold { get; set; }
+    public StackedDialogPage ParentPage { get; private set; }
+    public void AddChildPage(BaseOptionsDialogPage page) { page.ParentPage = this; Children.Add(page); }
+    public void RemovePage() { (ParentPage as BaseOptionsDialogPage)?.Children.Remove(this); ParentPage = null; }
+    /// <summary>The scripted form of the page: its data context's own RunScript(RhinoDoc, RunMode), if it has one.</summary>
+    public override Result RunScript(RhinoDoc doc, RunMode mode)
+    {
+      var run = m_data_context?.GetType().GetMethod("RunScript", new[] { typeof(RhinoDoc), typeof(RunMode) });
+      return run == null ? Result.Nothing : (Result)run.Invoke(m_data_context, new object[] { doc, mode });
+    }
+  }
+
+  /// <summary>Pages handed to native code: the pointer is a handle to the page.</summary>
+  public static partial class RhinoPageInterop
+  {
+    public static IntPtr PointerFromPage(StackedDialogPage page) => GCHandle.ToIntPtr(GCHandle.Alloc(page));
+    public static StackedDialogPage StackedDialogPageFromUnmanagedPointer(IntPtr pointer) => pointer == IntPtr.Zero ? null : GCHandle.FromIntPtr(pointer).Target as StackedDialogPage;
+  }
+}
+
+namespace Rhino.UI.Runtime
+{
+  public partial class PlatformServiceProvider
+  {
+    public static PlatformServiceProvider Service { get; } = new PlatformServiceProvider();
+    /// <summary>Every native window handle here stands for the host's main window.</summary>
+    public Window GetEtoWindow(IntPtr windowHandle) => RhinoEtoApp.MainWindow;
+  }
+}
+
+namespace Rhino.UI.Forms
+{
+  /// <summary>A dialog with OK and Cancel buttons under its content; it starts as Cancel, as Escape would leave it.</summary>
+  public partial class CommandDialog : Dialog<Result>
+  {
+    readonly Panel m_content = new Panel();
+    public CommandDialog()
+    {
+      Result = Result.Cancel;
+      DefaultButton = new Button { Text = "OK" };
+      DefaultButton.Click += (s, e) => { Result = Result.Success; Close(Result.Success); };
+      AbortButton = new Button { Text = "Cancel" };
+      AbortButton.Click += (s, e) => { Result = Result.Cancel; Close(Result.Cancel); };
+      base.Content = new TableLayout { Rows = { new TableRow(new TableCell(m_content, true)) { ScaleHeight = true }, new TableRow(DefaultButton, AbortButton) } };
+    }
+    public new Control Content { get => m_content.Content; set => m_content.Content = value; }
+    public bool ShowHelpButton { get; set; } = true;
+    public event EventHandler HelpButtonClick;
+  }
+}
+
+namespace Rhino.UI.Controls
+{
+  /// <summary>A numeric stepper that would parse typed units; here it keeps its value.</summary>
+  public partial class NumericUpDownWithUnitParsing : NumericStepper
+  {
+    public NumericUpDownWithUnitParsing() { }
+    public NumericUpDownWithUnitParsing(bool isDistanceType) { }
+  }
+
+  public partial class PanelWithBorder : Panel
+  {
+    public int BorderThickness { get; set; }
+  }
+}
