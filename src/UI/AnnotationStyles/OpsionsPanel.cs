@@ -122,7 +122,7 @@ namespace Commands.UI.AnnotationStyles
 
 
   [CommandStyle(Style.Hidden)]
-  public class TestAddDimStyle : Command
+  public class TestAddDimStyle : Rhino.Commands.Command
   {
     public override string EnglishName => "TestAddDimStyle";
     protected override Result RunCommand(RhinoDoc doc, RunMode mode)

@@ -10,19 +10,6 @@ using Rhino.Commands;
 
 namespace Rhino.UI
 {
-  public abstract partial class ViewModel : INotifyPropertyChanged
-  {
-    public event PropertyChangedEventHandler PropertyChanged;
-    protected void RaisePropertyChanged([CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-    protected bool SetProperty<T>(T value, ref T field, [CallerMemberName] string propertyName = null)
-    {
-      if (EqualityComparer<T>.Default.Equals(field, value)) return false;
-      field = value;
-      RaisePropertyChanged(propertyName);
-      return true;
-    }
-  }
-
   public enum ShowMessageDefaultButton { Button1 = 0, Button2 = 0x100, Button3 = 0x200 }
   [Flags] public enum ShowMessageOptions { None = 0, SetForeground = 0x10000, TopMost = 0x40000 }
   public enum ShowMessageMode { ApplicationModal = 0, SystemModal = 0x1000, TaskModal = 0x2000 }
@@ -111,34 +98,14 @@ namespace Rhino.UI.Runtime
 
 namespace Rhino.UI.Forms
 {
-  /// <summary>A dialog with OK and Cancel buttons under its content; it starts as Cancel, as Escape would leave it.</summary>
-  public partial class CommandDialog : Dialog<Result>
+  public partial class CommandDialog
   {
-    readonly Panel m_content = new Panel();
-    public CommandDialog()
-    {
-      Result = Result.Cancel;
-      DefaultButton = new Button { Text = "OK" };
-      DefaultButton.Click += (s, e) => { Result = Result.Success; Close(Result.Success); };
-      AbortButton = new Button { Text = "Cancel" };
-      AbortButton.Click += (s, e) => { Result = Result.Cancel; Close(Result.Cancel); };
-      base.Content = new TableLayout { Rows = { new TableRow(new TableCell(m_content, true)) { ScaleHeight = true }, new TableRow(DefaultButton, AbortButton) } };
-    }
-    public new Control Content { get => m_content.Content; set => m_content.Content = value; }
-    public bool ShowHelpButton { get; set; } = true;
     public event EventHandler HelpButtonClick;
   }
 }
 
 namespace Rhino.UI.Controls
 {
-  /// <summary>A numeric stepper that would parse typed units; here it keeps its value.</summary>
-  public partial class NumericUpDownWithUnitParsing : NumericStepper
-  {
-    public NumericUpDownWithUnitParsing() { }
-    public NumericUpDownWithUnitParsing(bool isDistanceType) { }
-  }
-
   public partial class PanelWithBorder : Panel
   {
     public int BorderThickness { get; set; }
