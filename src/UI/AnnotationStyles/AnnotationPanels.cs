@@ -5,6 +5,7 @@ using Eto.Drawing;
 using Eto.Forms;
 using Rhino;
 using Rhino.DocObjects;
+using Font = Rhino.DocObjects.Font;
 using Rhino.UI;
 using Rhino.UI.Controls;
 

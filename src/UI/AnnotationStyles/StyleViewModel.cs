@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using Eto.Drawing;
 using Eto.Forms;
 using Rhino.DocObjects;
+using Font = Rhino.DocObjects.Font;
 using Rhino.UI;
 using Rhino.UI.Forms;
 

@@ -57,8 +57,8 @@ namespace HostSdk
   {
     internal static void Register()
     {
-      StandInHost.AddHostCommand("Options", mode => ShowPages("Options", p => StandInHost.PlugIn.CallOptionsDialogPages(p)));
-      StandInHost.AddHostCommand("DocumentProperties", mode => ShowPages("Document Properties", p => StandInHost.PlugIn.CallDocumentPropertiesDialogPages(RhinoDoc.ActiveDoc, p)));
+      StandInHost.AddHostCommand("Options", mode => ShowPages("Options", mode, p => StandInHost.PlugIn.CallOptionsDialogPages(p)));
+      StandInHost.AddHostCommand("DocumentProperties", mode => ShowPages("Document Properties", mode, p => StandInHost.PlugIn.CallDocumentPropertiesDialogPages(RhinoDoc.ActiveDoc, p)));
       StandInHost.AddHostCommand("Properties", mode => Properties());
       StandInHost.AddHostCommand("Save", mode => Save());
       StandInHost.AddHostCommand("Open", mode => Open());
@@ -67,14 +67,28 @@ namespace HostSdk
       Area6HostCommands.Register();
     }
 
-    static Result ShowPages(string dialog, Action<List<OptionsDialogPage>> fill)
+    static Result ShowPages(string dialog, RunMode mode, Action<List<OptionsDialogPage>> fill)
     {
       var pages = new List<OptionsDialogPage>();
       fill(pages);
+      if (mode == RunMode.Scripted)
+        return RunPageScript(pages);
       RhinoApp.WriteLine($"{dialog}: {pages.Count} page(s) from the plug-in");
       foreach (var page in pages)
         ShowPage(page, 1);
       return Result.Success;
+    }
+
+    /// <summary>The scripted form (-Options, -DocumentProperties): pick a page by title, then its RunScript asks the rest.</summary>
+    static Result RunPageScript(List<OptionsDialogPage> pages)
+    {
+      var gs = new GetString();
+      gs.SetCommandPrompt("Page ( " + string.Join(" ", pages.Select(p => p.EnglishPageTitle.Replace(" ", ""))) + " )");
+      if (gs.Get() != Rhino.Input.GetResult.String) return Result.Cancel;
+      var name = gs.StringResult().Replace(" ", "");
+      var page = pages.FirstOrDefault(p => string.Equals(p.EnglishPageTitle.Replace(" ", ""), name, StringComparison.OrdinalIgnoreCase));
+      if (page == null) { RhinoApp.WriteLine($"No page named {gs.StringResult()}"); return Result.Failure; }
+      return page.RunScript(RhinoDoc.ActiveDoc, RunMode.Scripted);
     }
 
     static void ShowPage(StackedDialogPage page, int depth)
