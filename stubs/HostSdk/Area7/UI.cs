@@ -26,12 +26,6 @@ namespace Rhino.UI
     }
   }
 
-  public static partial class Localization
-  {
-    /// <summary>The context is an object or assembly of the caller; the stand-in runs in English.</summary>
-    public static string LocalizeString(string english, object assemblyOrObject, int contextId) => english;
-  }
-
   public static partial class StandardLayout
   {
     public static Eto.Drawing.Size Spacing => new Eto.Drawing.Size(5, 5);
