@@ -5,7 +5,6 @@ using Eto.Drawing;
 using Rhino;
 using Rhino.PlugIns;
 using Rhino.Resources;
-using Rhino.Resources.Assets;
 using Rhino.UI;
 
 namespace Commands.UI

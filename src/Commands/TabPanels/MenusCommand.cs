@@ -1,4 +1,3 @@
-using Commands.Commands.Utilities;
 using Rhino;
 using Rhino.Commands;
 using Rhino.Geometry;

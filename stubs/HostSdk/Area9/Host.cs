@@ -23,6 +23,9 @@ public static partial class UnsafeNativeMethods
 
   /// <summary>The stand-in host has no render window, so there is none to close.</summary>
   public static bool RHC_CloseRenderWindow() => false;
+
+  /// <summary>Tells the host that a toolbar took the focus during a pick: nothing to do here.</summary>
+  public static void RHC_RhSetToolbarHasFocusInGet() { }
 }
 
 namespace Rhino
@@ -58,6 +61,11 @@ namespace Rhino.Runtime.InteropWrappers
 
 namespace Rhino.UI
 {
+  public static partial class Localization
+  {
+    public static string LocalizeString(string english, object assemblyOrObject, int contextId) => english;
+  }
+
   public static partial class Dialogs
   {
     /// <summary>Prints the items; the dialog closes at once with every check as it was given.</summary>

@@ -8,6 +8,15 @@ using System.Linq;
 using System.Reflection;
 using Rhino.PlugIns;
 
+namespace Rhino
+{
+  public partial class PersistentSettings
+  {
+    /// <summary>The host's own settings have the options of its package manager.</summary>
+    static PersistentSettings() => RhinoAppSettings.AddChild("Options").AddChild("PackageManager");
+  }
+}
+
 namespace Rhino.ApplicationSettings
 {
   public static partial class PackageManagerSettings

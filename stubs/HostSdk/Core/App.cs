@@ -51,8 +51,9 @@ namespace Rhino
 
 namespace Rhino.Runtime
 {
-  public class NamedParametersEventArgs : EventArgs
+  public class NamedParametersEventArgs : EventArgs, IDisposable
   {
+    public void Dispose() { }
     readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
     public void Set(string name, object value) => m_values[name] = value;
     public void Set(string name, bool value) => m_values[name] = value;
@@ -204,6 +205,12 @@ namespace HostSdk
     internal static bool RunScript(string script, bool echo)
     {
       var tokens = Rhino.Input.Custom.GetBaseClass.Tokenize(script);
+      // "!" (cancel what runs) and _NoEcho lead a macro; nothing else runs here and echo is asked apart.
+      while (tokens.Count > 0 && (tokens[0] == "!" || tokens[0].TrimStart('_').Equals("NoEcho", StringComparison.OrdinalIgnoreCase)))
+      {
+        if (tokens[0] != "!") echo = false;
+        tokens.RemoveAt(0);
+      }
       if (tokens.Count == 0)
         return false;
       if (echo) RhinoApp.WriteLine(script);

@@ -64,6 +64,7 @@ namespace HostSdk
       StandInHost.AddHostCommand("Open", mode => Open());
       StandInHost.AddHostCommand("Callback", mode => Callback());
       StandInHost.AddHostCommand("TextField", mode => TextField());
+      Rhino.UI.Internal.TabPanels.ToolBarFileController.RegisterHostParts();
     }
 
     static Result ShowPages(string dialog, Action<List<OptionsDialogPage>> fill)
