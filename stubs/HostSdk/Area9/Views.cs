@@ -1,5 +1,5 @@
 // Stand-in for the host application's SDK: a view control that holds its own viewport, and the
-// host's layout helpers for dialogs, display modes, windows kept per document, placeholder icons.
+// host's layout helpers for dialogs, display modes, windows kept per document, image ids.
 // Nothing is drawn.
 using System;
 using System.Collections.Generic;
@@ -68,20 +68,6 @@ namespace Rhino.Resources
     public const string PluginUtilityPng = "PluginUtility.png";
   }
 
-  public static partial class Assets
-  {
-    public static partial class Rhino
-    {
-      public static partial class Eto
-      {
-        /// <summary>The host's icons are not here: a blank placeholder of the asked size.</summary>
-        public static partial class Icons
-        {
-          public static global::Eto.Drawing.Icon TryGet(string resourceId, global::Eto.Drawing.Size size) => new global::Eto.Drawing.Icon(1f, new global::Eto.Drawing.Bitmap(size, global::Eto.Drawing.PixelFormat.Format32bppRgba));
-        }
-      }
-    }
-  }
 }
 
 namespace Rhino.UI.Controls

@@ -64,6 +64,7 @@ namespace HostSdk
       StandInHost.AddHostCommand("Open", mode => Open());
       StandInHost.AddHostCommand("Callback", mode => Callback());
       StandInHost.AddHostCommand("TextField", mode => TextField());
+      Area6HostCommands.Register();
       Rhino.UI.Internal.TabPanels.ToolBarFileController.RegisterHostParts();
     }
 
