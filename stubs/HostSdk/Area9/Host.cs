@@ -61,11 +61,6 @@ namespace Rhino.Runtime.InteropWrappers
 
 namespace Rhino.UI
 {
-  public static partial class Localization
-  {
-    public static string LocalizeString(string english, object assemblyOrObject, int contextId) => english;
-  }
-
   public static partial class Dialogs
   {
     /// <summary>Prints the items; the dialog closes at once with every check as it was given.</summary>

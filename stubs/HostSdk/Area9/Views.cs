@@ -99,13 +99,6 @@ namespace Rhino.UI.Controls
       Spacing = new Eto.Drawing.Size(RhinoLayout.Pixels(spacing), RhinoLayout.Pixels(spacing));
     }
   }
-
-  /// <summary>The table layout of a dialog's content, with dialog padding and spacing.</summary>
-  public partial class RhinoDialogTableLayout : TableLayout
-  {
-    public RhinoDialogTableLayout() : this(false) { }
-    public RhinoDialogTableLayout(bool hasButtons) { Padding = 8; Spacing = new Eto.Drawing.Size(6, 6); }
-  }
 }
 
 namespace Rhino.UI.Gumball
