@@ -198,7 +198,7 @@ namespace Rhino.UI.Internal.TabPanels
     /// <summary>The host's own callbacks and commands for toolbars, added when the host starts.</summary>
     internal static void RegisterHostParts()
     {
-      Runtime.HostUtils.RegisterNamedCallback("Rhino.UI.Internal.NamedCallbacks.PopUpToolBar", (s, e) =>
+      Rhino.Runtime.HostUtils.RegisterNamedCallback("Rhino.UI.Internal.NamedCallbacks.PopUpToolBar", (s, e) =>
       {
         e.TryGetString("toolBarName", out var name);
         var tb = FindToolBar(name ?? "");
