@@ -26,10 +26,8 @@ namespace Rhino.UI.Controls
 
   public static partial class RhinoLayout
   {
-    public enum PaddingType { None, Standard, Dialog, Edges, Form, Large, Panel, Table }
-    public enum SpacingType { None, Standard, Compact, Form, Tight }
-    public static Eto.Drawing.Padding Padding(PaddingType p) => p == PaddingType.None ? 0 : p == PaddingType.Large ? 16 : 8;
-    public static Eto.Drawing.Size Spacing(SpacingType s) { var n = s == SpacingType.None ? 0 : s == SpacingType.Tight ? 2 : 6; return new Eto.Drawing.Size(n, n); }
+    public static Eto.Drawing.Padding Padding(PaddingType p) => Pixels(p);
+    public static Eto.Drawing.Size Spacing(SpacingType s) => new Eto.Drawing.Size(Pixels(s), Pixels(s));
   }
 
   public partial class RhinoPropertiesPageTableLayout : TableLayout { }
@@ -45,17 +43,15 @@ namespace Rhino.UI.Controls
 
 namespace Rhino.DocObjects
 {
-  public partial class InstanceDefinition { }
-
-  public partial class InstanceObject : RhinoObject
+  public partial class InstanceObject
   {
-    public InstanceDefinition InstanceDefinition { get; internal set; }
-    /// <summary>The block's parts in model space: here the object's own geometry, untransformed.</summary>
+    /// <summary>The definition's objects, each with the transform that places it in model space.</summary>
     public void Explode(bool explodeNestedInstances, out RhinoObject[] pieces, out ObjectAttributes[] pieceAttributes, out Transform[] pieceTransforms)
     {
-      pieces = new RhinoObject[] { this };
-      pieceAttributes = new[] { Attributes };
-      pieceTransforms = new[] { Transform.Identity };
+      pieces = InstanceDefinition?.GetObjects() ?? new RhinoObject[0];
+      pieceAttributes = pieces.Select(p => p.Attributes).ToArray();
+      var xform = InstanceXform;
+      pieceTransforms = pieces.Select(p => xform).ToArray();
     }
   }
 
