@@ -622,7 +622,7 @@ internal class FilletEdgePreviewConduit : DisplayConduit
 
     var edgeSelectionPen = new DisplayPen();
     // An alpha of 64 draws the selection highlight translucent over the preview.
-    edgeSelectionPen.Color = Color.FromArgb(64, ApplicationSettings.AppearanceSettings.SelectedObjectColor);
+    edgeSelectionPen.Color = Color.FromArgb(64, Rhino.ApplicationSettings.AppearanceSettings.SelectedObjectColor);
     edgeSelectionPen.Thickness = 3;
     foreach (var tether in m_command.Tethers)
     {

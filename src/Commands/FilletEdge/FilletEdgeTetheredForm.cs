@@ -36,9 +36,9 @@ namespace Commands.Commands.FilletEdge
 
       var panelBorder = new PanelWithBorder
       {
-        BorderColor = ApplicationSettings.AppearanceSettings.TrackingColor.ToEto(),
+        BorderColor = Rhino.ApplicationSettings.AppearanceSettings.TrackingColor.ToEto(),
         BorderThickness = 1,
-        BackgroundColor = ApplicationSettings.AppearanceSettings.ViewportBackgroundColor.ToEto()
+        BackgroundColor = Rhino.ApplicationSettings.AppearanceSettings.ViewportBackgroundColor.ToEto()
       };
 
 

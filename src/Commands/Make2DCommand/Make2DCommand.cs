@@ -13,7 +13,6 @@ using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.Runtime;
 using Rhino.UI;
-using Rhino.UI.Dialogs;
 using Rhino.UI.Forms;
 using Commands.Commands.Make2DCommand;
 

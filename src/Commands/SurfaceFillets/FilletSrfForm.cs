@@ -257,7 +257,7 @@ namespace Commands.Commands.SurfaceFillets
       _sldRadius.Value1 = ViewModel.Radius;
 
       // insert the layout into the main layout
-      _stackLayout.AddRange(new[]
+      _stackLayout.AddRange(new StackLayoutItem[]
       {
         controls_rows,
         new LabelSeparator()

@@ -10,6 +10,7 @@ using Rhino.UI;
 using Rhino.Display;
 using Rhino.Input.Custom;
 using Rhino.Input;
+using Command = Rhino.Commands.Command;
 
 namespace Commands.Commands.SurfaceFillets
 {
@@ -680,7 +681,7 @@ namespace Commands.Commands.SurfaceFillets
           }
 
           // Record history
-          if (ApplicationSettings.HistorySettings.RecordingEnabled && !TrimOn)
+          if (Rhino.ApplicationSettings.HistorySettings.RecordingEnabled && !TrimOn)
           {
             var history = new HistoryRecord(this, HistoryVersion);
             SetHistoryInfo(history, creation_order_ids);

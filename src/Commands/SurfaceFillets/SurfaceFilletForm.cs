@@ -7,7 +7,6 @@ using Eto.Forms;
 using Eto.Drawing;
 using Rhino.UI;
 using Rhino.DocObjects;
-using Eto.Serialization.Xaml;
 using Rhino.UI.Controls;
 using Slider = Rhino.UI.Controls.Slider;
 

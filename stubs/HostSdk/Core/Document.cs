@@ -272,7 +272,7 @@ namespace Rhino.DocObjects
     public int Select(bool on, bool syncHighlight, bool persistentSelect, bool ignoreGripsState, bool ignoreLayerLocking, bool ignoreLayerVisibility) => Select(on, syncHighlight);
     public bool IsValid => m_geometry?.IsValid ?? true;
     public BoundingBox GetBoundingBox() => m_geometry?.GetBoundingBox(true) ?? BoundingBox.Empty;
-    public Layer ObjectLayer => m_doc?.Layers.FindIndex(Attributes.LayerIndex);
+    public Layer ObjectLayer(RhinoDoc doc) => (doc ?? m_doc)?.Layers.FindIndex(Attributes.LayerIndex);
     /// <summary>Attribute changes made through Attributes take effect here.</summary>
     public bool CommitChanges()
     {
@@ -334,16 +334,19 @@ namespace Rhino.DocObjects
   {
     readonly RhinoObject m_object;
     readonly Guid m_id;
+    internal ComponentIndex m_ci = ComponentIndex.Unset;
+    internal Point3d m_pick = Point3d.Unset;
+    bool IsEdge => m_ci.ComponentIndexType == ComponentIndexType.BrepEdge;
     public ObjRef(RhinoObject rhinoObject) { m_object = rhinoObject; m_id = rhinoObject?.Id ?? Guid.Empty; }
     public ObjRef(Guid id) : this(RhinoDoc.ActiveDoc?.Objects.FindId(id)) { m_id = id; }
     public ObjRef(RhinoDoc doc, Guid id) : this(doc?.Objects.FindId(id)) { m_id = id; }
     public Guid ObjectId => m_id;
     public RhinoObject Object() => m_object?.Document?.Objects.FindId(m_id) ?? m_object;
     public GeometryBase Geometry() => Object()?.Geometry;
-    public Curve Curve() => Geometry() as Curve;
+    public Curve Curve() => IsEdge ? (Geometry() as Brep)?.Edges[m_ci.Index] : Geometry() as Curve;
     public Brep Brep() => Geometry() switch { Brep b => b, Extrusion e => e.ToBrep(), Surface s => s.ToBrep(), _ => null };
-    public Surface Surface() => Geometry() as Surface ?? (Geometry() as Brep)?.Faces.FirstOrDefault();
-    public BrepFace Face() => (Geometry() as Brep)?.Faces.FirstOrDefault();
+    public Surface Surface() => IsEdge ? null : Geometry() as Surface ?? Face();
+    public BrepFace Face() => IsEdge ? null : m_ci.ComponentIndexType == ComponentIndexType.BrepFace ? (Geometry() as Brep)?.Faces[m_ci.Index] : (Geometry() as Brep)?.Faces.FirstOrDefault();
     public Mesh Mesh() => Geometry() as Mesh;
     public SubD SubD() => Geometry() as SubD;
     public Rhino.Geometry.Point Point() => Geometry() as Rhino.Geometry.Point;
@@ -546,36 +549,6 @@ namespace Rhino.DocObjects.Tables
     public BoundingBox BoundingBoxVisible => BoundingBox;
   }
 
-  /// <summary>Which objects an object list or filter takes.</summary>
-  public partial class ObjectEnumeratorSettings
-  {
-    public ObjectType ObjectTypeFilter { get; set; } = ObjectType.AnyObject;
-    public bool NormalObjects { get; set; } = true;
-    public bool LockedObjects { get; set; } = true;
-    public bool HiddenObjects { get; set; }
-    public bool DeletedObjects { get; set; }
-    public bool SelectedObjectsFilter { get; set; }
-    public bool IncludeLights { get; set; }
-    public bool IncludeGrips { get; set; }
-    public bool IncludePhantoms { get; set; }
-    public bool ReferenceObjects { get; set; } = true;
-    public bool ActiveObjects { get; set; } = true;
-    public bool VisibleFilter { get; set; }
-    public int LayerIndexFilter { get; set; } = -1;
-    public string NameFilter { get; set; }
-    internal bool Accepts(RhinoObject o)
-    {
-      if ((o.ObjectType & ObjectTypeFilter) == 0) return false;
-      if (o.IsHidden && !HiddenObjects) return false;
-      if (o.IsLocked && !LockedObjects) return false;
-      if (o.IsNormal && !NormalObjects) return false;
-      if (SelectedObjectsFilter && o.m_selected == false) return false;
-      if (LayerIndexFilter >= 0 && o.Attributes.LayerIndex != LayerIndexFilter) return false;
-      if (NameFilter != null && !string.Equals(NameFilter, o.Attributes.Name, StringComparison.OrdinalIgnoreCase)) return false;
-      return true;
-    }
-  }
-
   public partial class StringTable
   {
     readonly RhinoDoc m_doc;
@@ -629,6 +602,36 @@ namespace Rhino.DocObjects.Tables
 
 namespace Rhino.DocObjects
 {
+  /// <summary>Which objects an object list or filter takes.</summary>
+  public partial class ObjectEnumeratorSettings
+  {
+    public ObjectType ObjectTypeFilter { get; set; } = ObjectType.AnyObject;
+    public bool NormalObjects { get; set; } = true;
+    public bool LockedObjects { get; set; } = true;
+    public bool HiddenObjects { get; set; }
+    public bool DeletedObjects { get; set; }
+    public bool SelectedObjectsFilter { get; set; }
+    public bool IncludeLights { get; set; }
+    public bool IncludeGrips { get; set; }
+    public bool IncludePhantoms { get; set; }
+    public bool ReferenceObjects { get; set; } = true;
+    public bool ActiveObjects { get; set; } = true;
+    public bool VisibleFilter { get; set; }
+    public int LayerIndexFilter { get; set; } = -1;
+    public string NameFilter { get; set; }
+    internal bool Accepts(RhinoObject o)
+    {
+      if ((o.ObjectType & ObjectTypeFilter) == 0) return false;
+      if (o.IsHidden && !HiddenObjects) return false;
+      if (o.IsLocked && !LockedObjects) return false;
+      if (o.IsNormal && !NormalObjects) return false;
+      if (SelectedObjectsFilter && o.m_selected == false) return false;
+      if (LayerIndexFilter >= 0 && o.Attributes.LayerIndex != LayerIndexFilter) return false;
+      if (NameFilter != null && !string.Equals(NameFilter, o.Attributes.Name, StringComparison.OrdinalIgnoreCase)) return false;
+      return true;
+    }
+  }
+
   /// <summary>What a command records so that its result can be replayed when its input changes.</summary>
   public partial class HistoryRecord : IDisposable
   {

@@ -137,22 +137,38 @@ namespace Rhino.Input.Custom
       return rc;
     }
 
-    bool Accepts(RhinoObject o) => o.IsSelectable() && (o.ObjectType & GeometryFilter) != 0 && CustomGeometryFilter(o, o.Geometry, ComponentIndex.Unset);
-
-    bool Take(IEnumerable<RhinoObject> objects)
+    // A brep edge (typed id:eN) is a curve, a brep face (id:fN) or a one-face brep a surface.
+    bool Accepts(ObjRef r)
     {
-      var list = objects.Where(Accepts).ToList();
+      var o = r.Object();
+      if (o == null || !o.IsSelectable()) return false;
+      var type = r.m_ci.ComponentIndexType switch
+      {
+        ComponentIndexType.BrepEdge => ObjectType.Curve | ObjectType.EdgeFilter,
+        ComponentIndexType.BrepFace => ObjectType.Surface,
+        _ => o.ObjectType | (o.Geometry is Brep b ? (b.Faces.Count == 1 ? ObjectType.Surface : ObjectType.PolysrfFilter) : 0)
+      };
+      if ((type & GeometryFilter) == 0) return false;
+      if (GeometryAttributeFilter.HasFlag(GeometryAttributeFilter.EdgeCurve) && o.Geometry is Curve) return false;
+      var geometry = r.m_ci.ComponentIndexType == ComponentIndexType.BrepEdge ? r.Curve() : r.m_ci.ComponentIndexType == ComponentIndexType.BrepFace ? r.Face() : o.Geometry;
+      return geometry != null && CustomGeometryFilter(o, geometry, r.m_ci);
+    }
+
+    bool Take(IEnumerable<RhinoObject> objects) => Take(objects.Select(o => new ObjRef(o)));
+    bool Take(IEnumerable<ObjRef> refs)
+    {
+      var list = refs.Where(Accepts).ToList();
       if (m_max > 0 && list.Count > m_max) list = list.Take(m_max).ToList();
       if (list.Count == 0 || list.Count < Math.Max(m_min, 1)) return false;
-      m_objects.AddRange(list.Select(o => new ObjRef(o)));
-      foreach (var o in list) o.Select(true);
+      m_objects.AddRange(list);
+      foreach (var r in list) r.Object().Select(true);
       return true;
     }
 
     protected override GetResult OnEnter()
     {
       var doc = RhinoDoc.ActiveDoc;
-      if (doc == null) return GetResult.NoResult;
+      if (doc == null || !m_preselect) return GetResult.NoResult;
       if (Take(doc.Objects.GetSelectedObjects(false, false)))
       {
         ObjectsWerePreselected = true;
@@ -167,12 +183,21 @@ namespace Rhino.Input.Custom
       if (doc == null) return GetResult.NoResult;
       if (token.Equals("All", StringComparison.OrdinalIgnoreCase))
         return Take(doc.Objects) ? GetResult.Object : NoneFound();
-      var found = new List<RhinoObject>();
+      var found = new List<ObjRef>();
       foreach (var part in token.Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
       {
-        if (!Guid.TryParse(part, out var id)) return GetResult.NoResult;
+        var colon = part.IndexOf(':');
+        if (!Guid.TryParse(colon < 0 ? part : part.Substring(0, colon), out var id)) return GetResult.NoResult;
         var obj = doc.Objects.FindId(id);
-        if (obj != null) found.Add(obj);
+        if (obj == null) continue;
+        var ci = ComponentIndex.Unset;
+        if (colon >= 0)
+        {
+          var sub = part.Substring(colon + 1);
+          if (sub.Length < 2 || !int.TryParse(sub.Substring(1), out var index) || (char.ToLowerInvariant(sub[0]) != 'e' && char.ToLowerInvariant(sub[0]) != 'f')) return GetResult.NoResult;
+          ci = new ComponentIndex(char.ToLowerInvariant(sub[0]) == 'e' ? ComponentIndexType.BrepEdge : ComponentIndexType.BrepFace, index);
+        }
+        found.Add(new ObjRef(obj, ci));
       }
       return Take(found) ? GetResult.Object : NoneFound();
     }

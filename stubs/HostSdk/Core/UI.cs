@@ -51,7 +51,6 @@ namespace Rhino.UI
     public static void RegisterPanel(PlugIn plugin, Type panelType, string caption, Icon icon) => RegisterPanel(plugin, panelType, caption, icon, PanelType.PerDoc);
     public static void RegisterPanel(PlugIn plugin, Type panelType, string caption, Icon icon, PanelType panelType2) => Registered[panelType.GUID] = new Registration { PlugIn = plugin, Type = panelType, Caption = caption, PanelType = panelType2 };
     public static void RegisterPanel(PlugIn plugin, Type panelType, string caption, System.Reflection.Assembly iconAssembly, string iconResourceId, PanelType panelType2) => RegisterPanel(plugin, panelType, caption, (Icon)null, panelType2);
-    public static void RegisterPanel(PlugIn plugin, Type panelType, string caption, Icon icon, string iconResourceId, PanelType panelType2) => RegisterPanel(plugin, panelType, caption, icon, panelType2);
     public static event EventHandler<ShowPanelEventArgs> Show;
     public static event EventHandler<ShowPanelEventArgs> Closed;
     public static Guid OpenPanel(Guid panelId) => OpenPanel(panelId, true);
