@@ -22,7 +22,7 @@ namespace Rhino
     public static Version Version => new Version(8, 0, 0, 0);
     public static Guid CurrentRhinoId => new Guid("A5E5C0A1-0000-4000-8000-000000000008");
     public static int ExeServiceRelease => 0;
-    public static bool InCommand() => HostSdk.StandInHost.CommandDepth > 0;
+    public static int InCommand => HostSdk.StandInHost.CommandDepth;
     public static event EventHandler Idle;
     public static event EventHandler Closing;
     public static event EventHandler AppSettingsChanged;
@@ -51,8 +51,9 @@ namespace Rhino
 
 namespace Rhino.Runtime
 {
-  public class NamedParametersEventArgs : EventArgs
+  public class NamedParametersEventArgs : EventArgs, IDisposable
   {
+    public void Dispose() { }
     readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
     public void Set(string name, object value) => m_values[name] = value;
     public void Set(string name, bool value) => m_values[name] = value;
@@ -204,6 +205,12 @@ namespace HostSdk
     internal static bool RunScript(string script, bool echo)
     {
       var tokens = Rhino.Input.Custom.GetBaseClass.Tokenize(script);
+      // "!" (cancel what runs) and _NoEcho lead a macro; nothing else runs here and echo is asked apart.
+      while (tokens.Count > 0 && (tokens[0] == "!" || tokens[0].TrimStart('_').Equals("NoEcho", StringComparison.OrdinalIgnoreCase)))
+      {
+        if (tokens[0] != "!") echo = false;
+        tokens.RemoveAt(0);
+      }
       if (tokens.Count == 0)
         return false;
       if (echo) RhinoApp.WriteLine(script);
