@@ -19,14 +19,8 @@ namespace Rhino.Display
     public bool ShowClipIntersectionSurfaces { get; set; }
   }
 
-  public partial class DisplayModeDescription
-  {
-    public string EnglishName { get; set; } = "Shaded";
-  }
-
   public partial class RhinoViewport
   {
-    public DisplayModeDescription DisplayMode { get; set; } = new DisplayModeDescription();
     public DefinedViewportProjection ViewportType => IsParallelProjection ? DefinedViewportProjection.Top : DefinedViewportProjection.Perspective;
   }
 
@@ -75,7 +69,6 @@ namespace Rhino.DocObjects
   public partial class RhinoObject
   {
     readonly List<VisualAnalysisMode> m_analysis_modes = new List<VisualAnalysisMode>();
-    public bool GripsOn { get; set; }
     public VisualAnalysisMode[] GetActiveVisualAnalysisModes() => m_analysis_modes.ToArray();
     public bool InVisualAnalysisMode(VisualAnalysisMode mode) => mode != null && m_analysis_modes.Contains(mode);
     public bool EnableVisualAnalysisMode(VisualAnalysisMode mode, bool enable)

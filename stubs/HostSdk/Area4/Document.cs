@@ -146,33 +146,11 @@ namespace Rhino.DocObjects
     public ClippingPlaneSurface ClippingPlaneGeometry => Geometry as ClippingPlaneSurface;
   }
 
-  public abstract partial class ModelComponent
-  {
-    /// <summary>A name is valid when it is not empty, has no leading or trailing space and no control characters.</summary>
-    public static bool IsValidComponentName(string name) => !string.IsNullOrEmpty(name) && name.Trim() == name && !name.Any(char.IsControl) && !name.Contains("::");
-  }
-
   public partial class ViewInfo
   {
     public ViewInfo(Rhino.Display.RhinoViewport viewport) { Name = viewport.Name; Viewport = new ViewportInfo(viewport); }
     public string Name { get; set; }
     public ViewportInfo Viewport { get; }
-  }
-}
-
-namespace Rhino.DocObjects.Custom
-{
-  /// <summary>Data a plug-in attaches to an object or its attributes; copies go with the object.</summary>
-  public abstract partial class UserData
-  {
-    public virtual string Description => GetType().Name;
-    protected virtual void OnDuplicate(UserData source) { }
-    internal UserData Duplicate()
-    {
-      var copy = (UserData)Activator.CreateInstance(GetType());
-      copy.OnDuplicate(this);
-      return copy;
-    }
   }
 }
 
@@ -254,36 +232,3 @@ namespace HostSdk
   }
 }
 
-namespace Rhino.DocObjects.Custom
-{
-  public partial class UserDataList : IEnumerable<UserData>
-  {
-    readonly List<UserData> m_items = new List<UserData>();
-    public int Count => m_items.Count;
-    public bool Add(UserData userdata) { if (userdata == null || m_items.Contains(userdata)) return false; m_items.Add(userdata); return true; }
-    public bool Remove(UserData userdata) => m_items.Remove(userdata);
-    public UserData Find(Type userdataType) => m_items.FirstOrDefault(userdataType.IsInstanceOfType);
-    internal UserDataList Copy() { var c = new UserDataList(); c.m_items.AddRange(m_items.Select(u => u.Duplicate())); return c; }
-    public IEnumerator<UserData> GetEnumerator() => m_items.GetEnumerator();
-    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
-  }
-}
-
-namespace Rhino.DocObjects
-{
-  public partial class ObjectAttributes
-  {
-    Custom.UserDataList m_user_data;
-    object m_user_data_owner;
-    /// <summary>The data plug-ins attached; a duplicate of the attributes gets copies of it.</summary>
-    public Custom.UserDataList UserData
-    {
-      get
-      {
-        if (m_user_data != null && !ReferenceEquals(m_user_data_owner, this)) m_user_data = m_user_data.Copy();
-        m_user_data_owner = this;
-        return m_user_data ??= new Custom.UserDataList();
-      }
-    }
-  }
-}

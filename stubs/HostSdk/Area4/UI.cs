@@ -10,48 +10,25 @@ using Rhino.Commands;
 namespace Rhino.UI
 {
   /// <summary>Base of the host's view models: raises PropertyChanged when a value changes.</summary>
-  public partial class ViewModel : INotifyPropertyChanged
+  public abstract partial class ViewModel
   {
-    public event PropertyChangedEventHandler PropertyChanged;
-    protected void RaisePropertyChanged([CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     protected void RaisePropertyChanged<T>(Expression<Func<T>> property) => RaisePropertyChanged((property.Body as MemberExpression)?.Member.Name);
-    protected bool SetProperty<T>(T value, ref T field, [CallerMemberName] string propertyName = null)
-    {
-      if (Equals(field, value)) return false;
-      field = value;
-      RaisePropertyChanged(propertyName);
-      return true;
-    }
   }
 
   public static partial class EtoExtensions
   {
     public static Eto.Drawing.Color ToEto(this System.Drawing.Color color) => Eto.Drawing.Color.FromArgb(color.R, color.G, color.B, color.A);
     public static System.Drawing.Color ToSystemDrawing(this Eto.Drawing.Color color) => System.Drawing.Color.FromArgb(color.Ab, color.Rb, color.Gb, color.Bb);
-    public static void UseRhinoStyle(this Window window) { }
     public static void LocalizeAndRestore(this Window window, Type type) { }
-    /// <summary>Shows a modeless form owned by the document's main window.</summary>
-    public static void Show(this Form form, RhinoDoc doc) { form.Owner = RhinoEtoApp.MainWindowForDocument(doc); form.Show(); }
-  }
-}
-
-namespace Rhino.UI.Forms
-{
-  /// <summary>A modal dialog that returns a command result; it starts as Cancel, as Escape would leave it.</summary>
-  public partial class CommandDialog : Dialog<Result>
-  {
-    public CommandDialog() { Result = Result.Cancel; }
-    public bool ShowHelpButton { get; set; }
-    public event EventHandler HelpButtonClick;
   }
 }
 
 namespace Rhino.UI.Controls
 {
-  /// <summary>A numeric box that reads typed values with units; here a plain numeric stepper.</summary>
-  public partial class NumericUpDownWithUnitParsing : NumericStepper
+  public partial class NumericUpDownWithUnitParsing
   {
-    public NumericUpDownWithUnitParsing(bool isDistanceType = false, bool parseUnitName = false, bool allowDecimals = true, bool snapToCursor = false) { }
+    // The files also name the flags parseUnitName and snapToCursor.
+    public NumericUpDownWithUnitParsing(bool parseUnitName = false, bool snapToCursor = false, bool isDistanceType = false) { }
   }
 }
 
@@ -101,7 +78,6 @@ namespace Rhino.UI.Controls
   public partial class PanelWithBorder : Panel
   {
     public Eto.Drawing.Color BorderColor { get; set; }
-    public int BorderThickness { get; set; } = 1;
   }
 
   /// <summary>A labelled horizontal separator line.</summary>

@@ -602,36 +602,6 @@ namespace Rhino.DocObjects.Tables
 
 namespace Rhino.DocObjects
 {
-  /// <summary>Which objects an object list or filter takes.</summary>
-  public partial class ObjectEnumeratorSettings
-  {
-    public ObjectType ObjectTypeFilter { get; set; } = ObjectType.AnyObject;
-    public bool NormalObjects { get; set; } = true;
-    public bool LockedObjects { get; set; } = true;
-    public bool HiddenObjects { get; set; }
-    public bool DeletedObjects { get; set; }
-    public bool SelectedObjectsFilter { get; set; }
-    public bool IncludeLights { get; set; }
-    public bool IncludeGrips { get; set; }
-    public bool IncludePhantoms { get; set; }
-    public bool ReferenceObjects { get; set; } = true;
-    public bool ActiveObjects { get; set; } = true;
-    public bool VisibleFilter { get; set; }
-    public int LayerIndexFilter { get; set; } = -1;
-    public string NameFilter { get; set; }
-    internal bool Accepts(RhinoObject o)
-    {
-      if ((o.ObjectType & ObjectTypeFilter) == 0) return false;
-      if (o.IsHidden && !HiddenObjects) return false;
-      if (o.IsLocked && !LockedObjects) return false;
-      if (o.IsNormal && !NormalObjects) return false;
-      if (SelectedObjectsFilter && o.m_selected == false) return false;
-      if (LayerIndexFilter >= 0 && o.Attributes.LayerIndex != LayerIndexFilter) return false;
-      if (NameFilter != null && !string.Equals(NameFilter, o.Attributes.Name, StringComparison.OrdinalIgnoreCase)) return false;
-      return true;
-    }
-  }
-
   /// <summary>What a command records so that its result can be replayed when its input changes.</summary>
   public partial class HistoryRecord : IDisposable
   {
