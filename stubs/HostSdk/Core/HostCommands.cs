@@ -65,6 +65,7 @@ namespace HostSdk
       StandInHost.AddHostCommand("Callback", mode => Callback());
       StandInHost.AddHostCommand("TextField", mode => TextField());
       Area6HostCommands.Register();
+      Core2HostCommands.Register();
     }
 
     static Result ShowPages(string dialog, Action<List<OptionsDialogPage>> fill)
