@@ -55,7 +55,7 @@ namespace Rhino.Display
     public Guid Id { get; private set; }
     public static VisualAnalysisMode Find(Guid id)
     {
-      if (!g_modes.TryGetValue(id, out var mode) && id == RhinoZebraStripeAnalysisModeId)
+      if (!g_modes.TryGetValue(id, out var mode) && Array.IndexOf(g_builtin, id) >= 0)
         g_modes[id] = mode = new VisualAnalysisMode { Id = id };
       return mode;
     }
@@ -75,7 +75,7 @@ namespace Rhino.DocObjects
     {
       if (mode == null) return false;
       m_analysis_modes.Remove(mode);
-      if (enable) m_analysis_modes.Add(mode);
+      if (enable) { m_analysis_modes.Add(mode); mode.EnableUserInterface(true); }
       return true;
     }
   }

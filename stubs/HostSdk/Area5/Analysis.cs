@@ -16,20 +16,11 @@ namespace Rhino.Display
   public partial class VisualAnalysisMode
   {
     public enum EdgeContinuityMode { Distance = 0, Tangency = 1, Curvature = 2 }
-    static readonly Dictionary<Guid, VisualAnalysisMode> g_modes = new Dictionary<Guid, VisualAnalysisMode>();
     public static Guid RhinoDraftAngleAnalysisModeId { get; } = new Guid("F08463F4-22E2-4cf1-B810-F01925446D71");
     public static Guid RhinoEdgeAnalysisModeId { get; } = new Guid("197B765D-CDB1-4E29-B0A9-B5D8E91B6E6C");
     public static Guid RhinoEdgeContinuityAlalysisModeId { get; } = new Guid("B7AB6F21-D3B7-4E14-A3DA-37A9E72E9C4F");
-    public static Guid RhinoZebraStripeAnalysisModeId { get; } = new Guid("0CBE39B6-E2E7-4D15-9A30-62B7A87E4D5A");
-    static readonly Guid[] g_builtin = { RhinoDraftAngleAnalysisModeId, RhinoEdgeAnalysisModeId, RhinoEdgeContinuityAlalysisModeId, RhinoZebraStripeAnalysisModeId };
-    public Guid Id { get; private set; }
+    static Guid[] g_builtin => new[] { RhinoDraftAngleAnalysisModeId, RhinoEdgeAnalysisModeId, RhinoEdgeContinuityAlalysisModeId, RhinoZebraStripeAnalysisModeId };
     public bool UserInterfaceEnabled { get; private set; }
-    public static VisualAnalysisMode Find(Guid id)
-    {
-      if (!g_modes.TryGetValue(id, out var mode) && g_builtin.Contains(id))
-        g_modes[id] = mode = new VisualAnalysisMode { Id = id };
-      return mode;
-    }
     public bool ObjectSupportsAnalysisMode(RhinoObject obj)
     {
       var supported = ObjectType.Surface | ObjectType.Brep | ObjectType.Extrusion | ObjectType.Mesh | ObjectType.SubD;
@@ -56,21 +47,7 @@ namespace Rhino.DocObjects
 {
   public partial class RhinoObject
   {
-    readonly List<VisualAnalysisMode> m_analysis_modes = new List<VisualAnalysisMode>();
-    public VisualAnalysisMode[] GetActiveVisualAnalysisModes() => m_analysis_modes.ToArray();
-    public bool InVisualAnalysisMode(VisualAnalysisMode mode) => mode != null && m_analysis_modes.Contains(mode);
     public bool InVisualAnalysisMode() => m_analysis_modes.Count > 0;
-    public bool EnableVisualAnalysisMode(VisualAnalysisMode mode, bool enable)
-    {
-      if (mode == null) return false;
-      m_analysis_modes.Remove(mode);
-      if (enable)
-      {
-        m_analysis_modes.Add(mode);
-        mode.EnableUserInterface(true);
-      }
-      return true;
-    }
   }
 }
 

@@ -13,7 +13,6 @@ namespace Rhino.UI
 {
   public static partial class Localization
   {
-    public static string LocalizeString(string english, System.Reflection.Assembly assembly, int contextId) => english;
   }
 }
 
@@ -57,8 +56,6 @@ namespace Rhino.DocObjects
 
   public partial class ObjRef
   {
-    public ComponentIndex GeometryComponentIndex => ComponentIndex.Unset;
-    public BrepEdge Edge() => null;
   }
 }
 
@@ -86,7 +83,6 @@ namespace Rhino
 
   public static partial class RhinoMath
   {
-    public static double ToRadians(double degrees) => degrees * Math.PI / 180.0;
   }
 }
 
