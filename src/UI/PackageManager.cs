@@ -80,8 +80,9 @@ namespace Commands.UI
     {
       m_online = new OnlinePackagesViewModel();
       m_installed = new InstalledPackagesViewModel();
-      foreach (var p in m_online.Packages.Concat(m_installed.Packages).Where(p => !ShowPreReleases))
-        HidePreReleases(p);
+      if (!ShowPreReleases)
+        foreach (var p in m_online.Packages.Concat(m_installed.Packages))
+          HidePreReleases(p);
       m_online_grid.DataStore = m_online.Packages;
       m_installed_grid.DataContext = m_installed;
       if (UpdateMode)
