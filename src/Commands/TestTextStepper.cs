@@ -11,7 +11,7 @@ namespace Commands.Commands
 {
   [System.Runtime.InteropServices.Guid("D7BA9843-0EA0-42BA-B1E4-613E04883BD4")]
   [CommandStyle(Style.Hidden)]
-  public class TestTextStepper : Command
+  public class TestTextStepper : Rhino.Commands.Command
   {
     public override string EnglishName => nameof(TestTextStepper);
 

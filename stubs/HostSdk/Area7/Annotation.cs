@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Rhino.DocObjects;
 using Rhino.DocObjects.Tables;
+using Rhino.Geometry;
 
 namespace Rhino
 {
@@ -99,6 +100,12 @@ namespace Rhino.DocObjects
 
 namespace Rhino.DocObjects.Tables
 {
+  public partial class ObjectTable
+  {
+    public Guid AddText(TextEntity text) => Add(text?.Duplicate(), null);
+    public Guid AddText(TextEntity text, ObjectAttributes attributes) => Add(text?.Duplicate(), attributes);
+  }
+
   public partial class DimStyleTable : IEnumerable<DimensionStyle>
   {
     readonly RhinoDoc m_doc;
@@ -190,8 +197,11 @@ namespace Rhino.DocObjects.Tables
 namespace Rhino.Geometry
 {
   /// <summary>Text, dimensions and leaders: a plane, a text and the style that formats them.</summary>
+  public enum AnnotationType { Unset = 0, Aligned = 1, Angular = 2, Diameter = 3, Radius = 4, Rotated = 5, Ordinate = 6, ArcLen = 7, CenterMark = 8, Text = 9, Leader = 10, Angular3pt = 11 }
+
   public abstract partial class AnnotationBase : GeometryBase
   {
+    public virtual AnnotationType AnnotationType => AnnotationType.Unset;
     public Guid DimensionStyleId { get; set; }
     public Plane Plane { get; set; } = Plane.WorldXY;
     public string PlainText { get; set; } = "";
@@ -211,6 +221,26 @@ namespace Rhino.Geometry
   public partial class TextEntity : AnnotationBase
   {
     public TextEntity() { }
+    public override AnnotationType AnnotationType => AnnotationType.Text;
+
+    /// <summary>The outlines of the glyphs are not computed here: one closed rectangle per
+    /// visible character, in the text's plane, as a plain result built from the text.</summary>
+    public Curve[] CreateCurves(DimensionStyle dimstyle, bool allowOpenCurves, double smallCapsScale = 1.0, double spacing = 0.0)
+    {
+      var curves = new List<Curve>();
+      var h = TextHeight;
+      var x = 0.0;
+      foreach (var c in PlainText ?? "")
+      {
+        if (!char.IsWhiteSpace(c))
+        {
+          var pts = new[] { new Point2d(x, 0), new Point2d(x + 0.6 * h, 0), new Point2d(x + 0.6 * h, h), new Point2d(x, h), new Point2d(x, 0) };
+          curves.Add(new PolylineCurve(pts.Select(p => Plane.PointAt(p.X, p.Y))));
+        }
+        x += 0.6 * h + 0.1 * h + spacing;
+      }
+      return curves.ToArray();
+    }
     public static TextEntity Create(string text, Plane plane, DimensionStyle style, bool wrapped, double rectWidth, double rotationRadians)
     {
       if (string.IsNullOrEmpty(text) || style == null) return null;

@@ -111,3 +111,76 @@ namespace Rhino.UI.Controls
     public int BorderThickness { get; set; }
   }
 }
+
+namespace Rhino.UI.Forms
+{
+  /// <summary>A dialog with OK and Cancel buttons under its content; nothing waits for a user here,
+  /// so when shown it is closed at once through its default button.</summary>
+  public partial class BaseDialog : Dialog<bool>
+  {
+    readonly Panel m_content = new Panel();
+    public BaseDialog()
+    {
+      DefaultButton = new Button { Text = "OK" };
+      DefaultButton.Click += (s, e) => Close(true);
+      AbortButton = new Button { Text = "Cancel" };
+      AbortButton.Click += (s, e) => Close(false);
+      base.Content = new TableLayout { Rows = { new TableRow(new TableCell(m_content, true)) { ScaleHeight = true }, new TableRow(null, DefaultButton, AbortButton) } };
+    }
+    public new Control Content { get => m_content.Content; set => m_content.Content = value; }
+    protected override void OnShown(EventArgs e)
+    {
+      base.OnShown(e);
+      DefaultButton?.PerformClick();
+    }
+  }
+}
+
+namespace Rhino.UI.Controls
+{
+  public enum NumericUpDownWithUnitParsingUpdateMode { OnLostFocusOrEnter = 0, Immediate = 1 }
+  public class NumericUpDownWithUnitParsingEventArgs : EventArgs { }
+
+  public partial class NumericUpDownWithUnitParsing
+  {
+    public NumericUpDownWithUnitParsingUpdateMode ValueUpdateMode { get; set; }
+    public string AlternateText { get; set; }
+    public string Prefix { get; set; }
+    public bool IsAlternateTextVisible { get; set; }
+    public bool HideAlternateTextWhenValueChanges { get; set; }
+    public bool WantReturn { get; set; }
+    public event EventHandler<NumericUpDownWithUnitParsingEventArgs> SteppingStarted;
+    public event EventHandler<NumericUpDownWithUnitParsingEventArgs> SteppingDone;
+    public event EventHandler<NumericUpDownWithUnitParsingEventArgs> TextChangingStarted;
+    public event EventHandler<NumericUpDownWithUnitParsingEventArgs> TextChangingDone;
+  }
+}
+
+namespace Rhino.UI
+{
+  /// <summary>The host's file dialogs are prompts here: the typed line is the file name.</summary>
+  public partial class SaveFileDialog
+  {
+    public string Title { get; set; }
+    public string Filter { get; set; }
+    public string DefaultExt { get; set; }
+    public string FileName { get; set; }
+    public bool ShowSaveDialog()
+    {
+      FileName = Rhino.Input.RhinoGet.GetFileName(Rhino.Input.GetFileNameMode.Save, FileName, Title ?? "File name to save", null);
+      return !string.IsNullOrEmpty(FileName);
+    }
+  }
+
+  public partial class OpenFileDialog
+  {
+    public string Title { get; set; }
+    public string Filter { get; set; }
+    public string FileName { get; set; }
+    public bool ShowOpenDialog()
+    {
+      FileName = Rhino.Input.RhinoGet.GetFileName(Rhino.Input.GetFileNameMode.Open, FileName, Title ?? "File name to open", null);
+      return !string.IsNullOrEmpty(FileName);
+    }
+  }
+}
