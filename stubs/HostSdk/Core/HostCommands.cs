@@ -65,6 +65,8 @@ namespace HostSdk
       StandInHost.AddHostCommand("Callback", mode => Callback());
       StandInHost.AddHostCommand("TextField", mode => TextField());
       Area6HostCommands.Register();
+      Core2HostCommands.Register();
+      Rhino.UI.Internal.TabPanels.ToolBarFileController.RegisterHostParts();
     }
 
     static Result ShowPages(string dialog, RunMode mode, Action<List<OptionsDialogPage>> fill)
