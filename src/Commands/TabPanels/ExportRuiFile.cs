@@ -28,7 +28,7 @@ namespace Commands.Commands.TabPanels
       if (file == null)
         return Result.Failure;
 
-      var writeFileDlg = new SaveFileDialog
+      var writeFileDlg = new Eto.Forms.SaveFileDialog
       {
         Title = Rhino.UI.Localization.LocalizeString("File to Write", 2340),
         Filters = { new FileFilter(Localization.LocalizeString("RUI file", this, 2341), "*.rui") }
