@@ -7,7 +7,7 @@ using Rhino.Commands;
 namespace Commands.Commands.Developer
 {
   [CommandStyle(Style.ScriptRunner)]
-  public class FindReplaceTestAcCommand : Command
+  public class FindReplaceTestAcCommand : Rhino.Commands.Command
   {
     string text, selection;
     int position;

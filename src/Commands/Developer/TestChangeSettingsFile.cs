@@ -7,7 +7,7 @@ using Rhino.UI;
 namespace Commands.Commands.Developer
 {
   [CommandStyle(Style.Hidden)]
-  public class TestChangeSettingsFile : Command
+  public class TestChangeSettingsFile : Rhino.Commands.Command
   {
     public TestChangeSettingsFile()
     {

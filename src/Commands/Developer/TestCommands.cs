@@ -4,7 +4,7 @@ using System.Linq;
 using Rhino.Commands;
 using Rhino.Geometry;
 using Rhino.Input.Custom;
-using Rhino.PersistentSettings;
+using static Rhino.PersistentSettings;
 using Rhino.Runtime;
 using Rhino.UI;
 using Rhino.UI.DialogPanels;

@@ -5,7 +5,7 @@ using Rhino.Commands;
 namespace Commands.Commands.Developer
 {
   [CommandStyle(Style.ScriptRunner)]
-  public class TestFontDialogCommand : Command
+  public class TestFontDialogCommand : Rhino.Commands.Command
   {
     static FontDialog fd;
     public override string EnglishName => "TestFontDialogAc";

@@ -12,7 +12,7 @@ using Eto.Drawing;
 namespace Commands.Commands.Developer
 {
   [CommandStyle(Style.Hidden)]
-  public class TestFontPicker : Command
+  public class TestFontPicker : Rhino.Commands.Command
   {
     public override string EnglishName { get { return "TestFontPicker"; } }
 
