@@ -3,8 +3,6 @@ using Rhino.Commands;
 using Rhino.UI;
 using Rhino.UI.Internal.TabPanels;
 using Rhino.UI.Internal.TabPanels.Controls;
-using Rhino.UI.Panels;
-using Rhino.UI.Panels.TabPanelFolders;
 
 namespace Commands.Commands.Developer
 {

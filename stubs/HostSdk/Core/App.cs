@@ -51,7 +51,7 @@ namespace Rhino
 
 namespace Rhino.Runtime
 {
-  public class NamedParametersEventArgs : EventArgs
+  public partial class NamedParametersEventArgs : EventArgs, IDisposable
   {
     readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
     public void Set(string name, object value) => m_values[name] = value;
@@ -77,6 +77,13 @@ namespace Rhino.Runtime
     public bool TryGetPointer(string name, out IntPtr value) => TryGet(name, out value);
     public bool TryGetWindowHandle(string name, out IntPtr value) => TryGet(name, out value);
     public IEnumerable<string> Names => m_values.Keys;
+    public void Set(string name, string[] value) => m_values[name] = value;
+    public void Set(string name, System.Drawing.Color value) => m_values[name] = value;
+    public void Set(string name, Rhino.Geometry.Point3d value) => m_values[name] = value;
+    public bool TryGetStrings(string name, out string[] value) => TryGet(name, out value);
+    public bool TryGetColor(string name, out System.Drawing.Color value) => TryGet(name, out value);
+    public bool TryGetPoint(string name, out Rhino.Geometry.Point3d value) => TryGet(name, out value);
+    public void Dispose() { }
   }
 
   public static partial class HostUtils
@@ -196,6 +203,7 @@ namespace HostSdk
         CommandDepth--;
         Rhino.Input.Custom.GetBaseClass.PendingTokens.Clear();
       }
+      PlugIn?.RaiseSettingsSaved();
       RhinoApp.RaiseIdle();
       return rc;
     }

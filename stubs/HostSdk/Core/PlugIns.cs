@@ -92,6 +92,9 @@ namespace Rhino.PlugIns
     public string Name => Assembly.GetName().Name;
     public string Version => Assembly.GetName().Version?.ToString();
     public virtual PlugInLoadTime LoadTime => PlugInLoadTime.WhenNeeded;
+    /// <summary>Raised when the host writes the settings, at the end of each command.</summary>
+    public event EventHandler<PersistentSettingsSavedEventArgs> SettingsSaved;
+    internal void RaiseSettingsSaved() => SettingsSaved?.Invoke(this, new PersistentSettingsSavedEventArgs(true));
     public static PlugIn Find(Guid plugInId) => g_plugins.FirstOrDefault(p => p.Id == plugInId);
     public static PlugIn Find(Assembly pluginAssembly) => g_plugins.FirstOrDefault(p => p.Assembly == pluginAssembly);
     public static PersistentSettings GetPluginSettings(Guid plugInId, bool load) => Find(plugInId)?.Settings ?? PersistentSettings.Root.AddChild(plugInId.ToString());

@@ -857,7 +857,7 @@ namespace Rhino.Geometry
   /// <summary>A finite line segment from From to To; parameter 0 is From and 1 is To.</summary>
   public partial struct Line : IEquatable<Line>
   {
-    internal Point3d m_from, m_to;
+    public Point3d m_from, m_to;
 
     public Line(Point3d from, Point3d to) { m_from = from; m_to = to; }
     public Line(Point3d start, Vector3d span) { m_from = start; m_to = start + span; }
