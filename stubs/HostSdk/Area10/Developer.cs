@@ -176,3 +176,84 @@ namespace Rhino.UI.Internal.TabPanels
     }
   }
 }
+
+namespace Rhino.DocObjects
+{
+  public enum LineCapStyle { None = 0, Flat = 1, Square = 2, Round = 3 }
+  public enum LineJoinStyle { None = 0, Round = 1, Miter = 2, Bevel = 3 }
+}
+
+namespace Rhino.Display
+{
+  /// <summary>How a line is drawn: colour, width, pattern, caps and joins.</summary>
+  public partial class DisplayPen
+  {
+    public Color Color { get; set; } = Color.Black;
+    public float Thickness { get; set; } = 1;
+    public Rhino.DocObjects.LineCapStyle CapStyle { get; set; } = Rhino.DocObjects.LineCapStyle.Round;
+    public Rhino.DocObjects.LineJoinStyle JoinStyle { get; set; } = Rhino.DocObjects.LineJoinStyle.Round;
+    public float[] Pattern { get; private set; }
+    public void SetPattern(IEnumerable<float> dashesAndGaps) => Pattern = dashesAndGaps?.ToArray();
+  }
+
+  public partial class DisplayPipeline
+  {
+    public void DrawLine(Line line, DisplayPen pen) { }
+    public void DrawCurve(Curve curve, DisplayPen pen) { }
+    public void ClearFrameBuffer(Color color) { }
+  }
+}
+
+namespace Rhino.Runtime
+{
+  public static partial class Interop
+  {
+    /// <summary>The host's native object behind a managed one: here a handle to the managed object.</summary>
+    public static IntPtr NativeNonConstPointer(object obj) => obj == null ? IntPtr.Zero : System.Runtime.InteropServices.GCHandle.ToIntPtr(System.Runtime.InteropServices.GCHandle.Alloc(obj));
+  }
+}
+
+namespace Rhino.Runtime.InteropWrappers
+{
+  public partial class SimpleArrayGuid
+  {
+    public Guid this[int index] => m_items[index];
+  }
+
+  /// <summary>A string that the native core fills: the pointer is a handle to it.</summary>
+  public partial class StringHolder : IDisposable
+  {
+    System.Runtime.InteropServices.GCHandle m_handle;
+    public StringHolder() { m_handle = System.Runtime.InteropServices.GCHandle.Alloc(this); }
+    internal string Text;
+    public IntPtr NonConstPointer() => System.Runtime.InteropServices.GCHandle.ToIntPtr(m_handle);
+    public IntPtr ConstPointer() => NonConstPointer();
+    internal static StringHolder FromPointer(IntPtr ptr) => ptr == IntPtr.Zero ? null : System.Runtime.InteropServices.GCHandle.FromIntPtr(ptr).Target as StringHolder;
+    public override string ToString() => Text ?? string.Empty;
+    public void Dispose() { if (m_handle.IsAllocated) m_handle.Free(); }
+  }
+
+  /// <summary>An array of pointers that the native core fills: the pointer is a handle to it.</summary>
+  public partial class SimpleArrayIntPtr : IDisposable
+  {
+    readonly List<IntPtr> m_items = new List<IntPtr>();
+    System.Runtime.InteropServices.GCHandle m_handle;
+    public SimpleArrayIntPtr() { m_handle = System.Runtime.InteropServices.GCHandle.Alloc(this); }
+    public IntPtr NonConstPointer() => System.Runtime.InteropServices.GCHandle.ToIntPtr(m_handle);
+    public IntPtr[] ToArray() => m_items.ToArray();
+    public void Dispose() { if (m_handle.IsAllocated) m_handle.Free(); }
+  }
+}
+
+public static partial class UnsafeNativeMethods
+{
+  // The render window's side pane for a test back end: the stand-in has no native panes, so the
+  // back end has no tabs and no extra panes.
+  public static Guid RdkRenderWindowSidePaneUI_CreateTestRenderingBackEnd(uint docSerial, Guid id) => id;
+  public static void RdkRenderWindowSidePaneUI_GetMainSidePaneTabIds(Guid key, IntPtr parent, IntPtr ids) { }
+  public static void RdkRenderWindowSidePaneUI_GetMainSidePaneTabCaption(Guid key, Guid id, IntPtr caption) { }
+  public static IntPtr RdkRenderWindowSidePaneUI_GetMainSidePanePageHandle(Guid key, Guid id, IntPtr parent) => IntPtr.Zero;
+  public static void RdkRenderWindowSidePaneUI_GetExtraSidePaneHandles(Guid key, IntPtr handles) { }
+  public static int RdkRenderWindowSidePaneUI_GetExtraSidePanePosition(Guid key, IntPtr handle) => 0;
+  public static void CRhinoDisplayPipeline_Flush(IntPtr pipeline) { }
+}

@@ -1,0 +1,82 @@
+// Stand-in for the host application's SDK: dialog, panel and control classes that the developer
+// test commands use. Plain Eto controls that keep their values; nothing is drawn.
+using System;
+using System.Drawing;
+using System.Linq;
+using Eto.Forms;
+using Rhino.Commands;
+using Rhino.DocObjects;
+
+namespace Rhino.UI
+{
+  public abstract partial class ViewModel
+  {
+    /// <summary>Asked before a dialog over this view model closes with OK.</summary>
+    public virtual bool OkToClose(object parent) => true;
+    protected void RaisePropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> property) => RaisePropertyChanged(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
+  }
+
+  /// <summary>The host's dialog base.</summary>
+  public partial class Dialog : Eto.Forms.Dialog { }
+}
+
+namespace Rhino.UI.Forms
+{
+  public partial class CommandDialog
+  {
+    [Flags]
+    public enum ShowButtons { None = 0, OK = 1, Cancel = 2, OKCancel = 3, Help = 4, OKCancelHelp = 7 }
+    public static ShowButtons DefaultShowButtons => ShowButtons.OKCancelHelp;
+    public ShowButtons Buttons { get; set; } = DefaultShowButtons;
+  }
+}
+
+namespace Rhino.UI.Controls
+{
+  /// <summary>A named colour, as the host's colour lists hold them.</summary>
+  public partial class NamedColor
+  {
+    public NamedColor(string name, Color color) { Name = name; Color = color; }
+    public string Name { get; }
+    public Color Color { get; }
+  }
+
+  /// <summary>The host's dialog body panel.</summary>
+  public partial class RhinoDialogPanel : Panel { }
+
+  /// <summary>A label whose text stays aligned with the controls beside it.</summary>
+  public partial class StaticAlignedLabel : Label { }
+
+  /// <summary>A panel drawn with a border.</summary>
+  public partial class PanelWithBorder : Panel { }
+}
+
+namespace Rhino.UI.ObjectProperties
+{
+  /// <summary>The host's object properties panel for a set of objects: lists them.</summary>
+  public partial class ObjectPropertiesPanel : Panel
+  {
+    readonly ListBox m_list = new ListBox();
+    public ObjectPropertiesPanel(uint documentSerialNumber, RhinoObject[] selectedObjects)
+    {
+      Content = m_list;
+      UpdateSelectedObjects(documentSerialNumber, selectedObjects);
+    }
+    public void UpdateSelectedObjects(uint documentSerialNumber, RhinoObject[] selectedObjects)
+    {
+      m_list.Items.Clear();
+      foreach (var o in selectedObjects ?? new RhinoObject[0])
+        m_list.Items.Add($"{o.ShortDescription(false)} {o.Id}");
+    }
+  }
+}
+
+namespace Rhino.UI.Runtime
+{
+  /// <summary>Turns the host's native window handles into Eto controls: here an empty panel.</summary>
+  public partial class PlatformServiceProvider
+  {
+    public static PlatformServiceProvider Service { get; } = new PlatformServiceProvider();
+    public Control ToEtoControl(IntPtr nativeControl) => new Panel();
+  }
+}
