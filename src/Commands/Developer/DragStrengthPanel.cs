@@ -14,7 +14,7 @@ namespace Rhino.Ui.Internal.DockBars
 
     public DragStrengthPanel()
     {
-      var settings = Commands.Commands.Developer.TestDragStrength.Instance.Settings;
+      var settings = global::Commands.Commands.Developer.TestDragStrength.Instance.Settings;
       var slider = new Slider { MinValue = 1, MaxValue = 100, Value = settings.GetInteger("DragStrength", 100) };
       var label = new Label { Text = $"{slider.Value}%" };
       slider.ValueChanged += (s, e) =>

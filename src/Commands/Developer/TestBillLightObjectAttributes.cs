@@ -24,9 +24,7 @@ namespace Commands.Commands.Developer
       if (doc.Lights.Count > 0)
       {
         RhinoApp.WriteLine("Barebones test sets layer of the first light object in the table to layer 0");
-        // This takes the last light in the table, while intBefore reads the first one, so both
-        // only refer to the same light when there is exactly one.
-        RhinoObject source = doc.Lights[doc.Lights.Count - 1];
+        RhinoObject source = doc.Lights[0];
         ObjectAttributes attrs = source.Attributes.Duplicate();
 
         // Attributes are edited on a duplicate and then assigned back, and the change only reaches

@@ -76,7 +76,30 @@ namespace Rhino.UI.Runtime
   /// <summary>Turns the host's native window handles into Eto controls: here an empty panel.</summary>
   public partial class PlatformServiceProvider
   {
-    public static PlatformServiceProvider Service { get; } = new PlatformServiceProvider();
     public Control ToEtoControl(IntPtr nativeControl) => new Panel();
+  }
+}
+
+namespace Rhino.UI
+{
+  public abstract partial class StackedDialogPage
+  {
+    /// <summary>Makes another page of the dialog the active one; the stand-in's dialog only says which.</summary>
+    public bool SetActivePageTo(string pageName, bool documentPropertiesPage)
+    {
+      RhinoApp.WriteLine($"Active page: {pageName}");
+      return true;
+    }
+  }
+
+  /// <summary>The host's images: every id stands for a blank placeholder.</summary>
+  public static partial class ImageResources
+  {
+    public static System.Collections.Generic.Dictionary<Guid, Tuple<string, string>> ImageIdMap { get; } = new System.Collections.Generic.Dictionary<Guid, Tuple<string, string>>
+    {
+      { new Guid("0A7E5C43-81B2-4D5F-9E60-3C1B2A4D5E6F"), Tuple.Create("placeholder.svg", "Placeholder") },
+    };
+    public static string SvgFromResourceId(Guid id, bool darkMode) => "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"16\" height=\"16\"/>";
+    public static Bitmap CreateBitmap(Guid id, int width, int height, bool darkMode) => new Bitmap(width, height);
   }
 }
