@@ -188,8 +188,6 @@ namespace Rhino.Display
   /// <summary>How a line is drawn: colour, width, pattern, caps and joins.</summary>
   public partial class DisplayPen
   {
-    public Color Color { get; set; } = Color.Black;
-    public float Thickness { get; set; } = 1;
     public Rhino.DocObjects.LineCapStyle CapStyle { get; set; } = Rhino.DocObjects.LineCapStyle.Round;
     public Rhino.DocObjects.LineJoinStyle JoinStyle { get; set; } = Rhino.DocObjects.LineJoinStyle.Round;
     public float[] Pattern { get; private set; }
@@ -199,7 +197,6 @@ namespace Rhino.Display
   public partial class DisplayPipeline
   {
     public void DrawLine(Line line, DisplayPen pen) { }
-    public void DrawCurve(Curve curve, DisplayPen pen) { }
     public void ClearFrameBuffer(Color color) { }
   }
 }

@@ -114,12 +114,6 @@ namespace Rhino.DocObjects
     public bool IsReference { get; internal set; }
   }
 
-  public partial class ObjRef
-  {
-    public ComponentIndex GeometryComponentIndex { get; internal set; } = ComponentIndex.Unset;
-    public uint RuntimeSerialNumber => Object()?.RuntimeSerialNumber ?? 0;
-  }
-
   public partial class ObjectAttributes
   {
     public Color HatchBackgroundFillColor { get; set; } = Color.Empty;
@@ -172,7 +166,6 @@ namespace Rhino.DocObjects.Tables
 
   public partial class ObjectTable
   {
-    public T[] GetObjectsByType<T>(ObjectEnumeratorSettings settings) where T : RhinoObject => m_objects.Where(settings.Accepts).OfType<T>().ToArray();
     public bool Delete(RhinoObject obj) => Delete(obj, true);
     public Guid AddLinearDimension(LinearDimension dimension) => Add(dimension?.Duplicate(), null);
     public Guid AddLeader(Leader leader) => Add(leader?.Duplicate(), null);
@@ -250,15 +243,6 @@ namespace Rhino.Geometry
   public partial class Leader : AnnotationBase
   {
     public Point2d[] Points2D { get; set; } = new Point2d[0];
-  }
-}
-
-namespace Rhino.UI
-{
-  public static partial class EtoExtensions
-  {
-    public static Eto.Drawing.Color ToEto(this Color color) => Eto.Drawing.Color.FromArgb(color.R, color.G, color.B, color.A);
-    public static Color ToSystemDrawing(this Eto.Drawing.Color color) => Color.FromArgb(color.Ab, color.Rb, color.Gb, color.Bb);
   }
 }
 

@@ -13,7 +13,6 @@ namespace Rhino.UI
   {
     /// <summary>Asked before a dialog over this view model closes with OK.</summary>
     public virtual bool OkToClose(object parent) => true;
-    protected void RaisePropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> property) => RaisePropertyChanged(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
   }
 
   /// <summary>The host's dialog base.</summary>
