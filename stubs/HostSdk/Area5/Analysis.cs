@@ -148,8 +148,6 @@ namespace Rhino.Input.Custom
   /// <summary>Waits for tasks while Escape could cancel them; here nothing is pressed while waiting.</summary>
   public partial class GetCancel : GetBaseClass
   {
-    readonly CancellationTokenSource m_source = new CancellationTokenSource();
-    public CancellationToken Token => m_source.Token;
     public event EventHandler<TaskCompleteEventArgs> TaskCompleted;
     public Commands.Result WaitAll(IEnumerable<Task> tasks, RhinoDoc doc)
     {
