@@ -11,6 +11,7 @@ using System.Runtime.InteropServices;
 using Rhino.DocObjects;
 using Rhino.Runtime;
 using Rhino.Display;
+using ApplicationSettings = Rhino.ApplicationSettings;
 
 namespace Commands.Commands
 {

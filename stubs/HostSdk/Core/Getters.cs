@@ -137,7 +137,7 @@ namespace Rhino.Input.Custom
       return rc;
     }
 
-    bool Accepts(RhinoObject o) => o.IsSelectable() && (o.ObjectType & GeometryFilter) != 0 && CustomGeometryFilter(o, o.Geometry, ComponentIndex.Unset);
+    bool Accepts(RhinoObject o) => o.IsSelectable() && ((o.ObjectType & GeometryFilter) != 0 || SubObjectMatch(o, GeometryFilter)) && CustomGeometryFilter(o, o.Geometry, ComponentIndex.Unset);
 
     bool Take(IEnumerable<RhinoObject> objects)
     {

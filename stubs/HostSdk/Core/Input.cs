@@ -150,7 +150,7 @@ namespace Rhino.Input.Custom
 
   public enum CommandLineOptionType { Simple, Toggle, Double, Integer, List, Value }
 
-  public class CommandLineOption
+  public partial class CommandLineOption
   {
     internal OptionToggle Toggle;
     internal OptionDouble Double;
