@@ -23,6 +23,9 @@ public static partial class UnsafeNativeMethods
 
   /// <summary>The stand-in host has no render window, so there is none to close.</summary>
   public static bool RHC_CloseRenderWindow() => false;
+
+  /// <summary>Tells the host that a toolbar took the focus during a pick: nothing to do here.</summary>
+  public static void RHC_RhSetToolbarHasFocusInGet() { }
 }
 
 namespace Rhino
@@ -51,7 +54,7 @@ namespace Rhino.Runtime.InteropWrappers
     public string[] ToArray() => Items.ToArray();
     public IntPtr NonConstPointer() => GCHandle.ToIntPtr(m_handle);
     public IntPtr ConstPointer() => NonConstPointer();
-    internal static ClassArrayString FromPointer(IntPtr ptr) => ptr == IntPtr.Zero ? null : GCHandle.FromIntPtr(ptr).Target as ClassArrayString;
+    public static ClassArrayString FromPointer(IntPtr ptr) => ptr == IntPtr.Zero ? null : GCHandle.FromIntPtr(ptr).Target as ClassArrayString;
     public void Dispose() { if (m_handle.IsAllocated) m_handle.Free(); }
   }
 }
