@@ -195,6 +195,12 @@ namespace Rhino.Input.Custom
       return m_surface_constraint != null && m_surface_constraint.ClosestPoint(m_point, out u, out v) ? m_surface_constraint : null;
     }
     Surface m_surface_constraint;
+    /// <summary>The plane the point is kept on: the constraint plane, or the viewport's construction plane.</summary>
+    public bool GetPlanarConstraint(ref RhinoViewport vp, out Plane plane)
+    {
+      plane = m_plane_constraint ?? vp?.ConstructionPlane() ?? Plane.Unset;
+      return plane.IsValid;
+    }
     public bool ConstrainToTargetPlane() => Constrain(RhinoDoc.ActiveDoc?.Views.ActiveView?.ActiveViewport.ConstructionPlane() ?? Plane.WorldXY, false);
     /// <summary>The curve the point is constrained to, with the point's parameter on it.</summary>
     public Curve PointOnCurve(out double t)
@@ -203,5 +209,39 @@ namespace Rhino.Input.Custom
       return m_curve_constraint != null && m_point.IsValid && m_curve_constraint.ClosestPoint(m_point, out t) ? m_curve_constraint : null;
     }
     public bool Constrain(Surface surface, bool allowPickingPointOffObject) { m_surface_constraint = surface; return true; }
+  }
+}
+
+namespace Rhino.DocObjects
+{
+  public partial class Arrowhead
+  {
+    public Arrowhead(DimensionStyle.ArrowType arrowType, Guid blockId) { ArrowType = arrowType; BlockId = blockId; }
+    public DimensionStyle.ArrowType ArrowType { get; }
+    public Guid BlockId { get; }
+  }
+
+  public partial class DimensionStyle
+  {
+    public enum LeaderCurveStyle { None = 0, Polyline = 1, Spline = 2 }
+    public LeaderCurveStyle LeaderCurveType { get; set; } = LeaderCurveStyle.Polyline;
+    public Guid LeaderArrowBlockId { get; set; }
+  }
+}
+
+namespace Rhino.Geometry
+{
+  public abstract partial class AnnotationBase
+  {
+    /// <summary>Model space uses the style's scale; other viewports draw at scale 1.</summary>
+    public static double GetDimensionScale(RhinoDoc doc, DimensionStyle dimstyle, RhinoViewport vport) => dimstyle?.DimensionScale ?? 1.0;
+  }
+}
+
+namespace Rhino.Display
+{
+  public partial class DisplayPipeline
+  {
+    public void DrawAnnotationArrowhead(Arrowhead arrowhead, Transform xform, Color color) { }
   }
 }

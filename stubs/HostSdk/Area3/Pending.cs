@@ -1,5 +1,5 @@
 // Stand-in for the host application's SDK: types that other areas also write (display
-// attributes, visual analysis modes, annotations, block instances). The same members as theirs;
+// attributes, visual analysis modes). The same members as theirs;
 // drop each one here when theirs is on main.
 using System.Collections.Generic;
 using Rhino.Display;
@@ -37,17 +37,15 @@ namespace Rhino.DocObjects
       return true;
     }
   }
-
-  public partial class InstanceObject : RhinoObject
-  {
-    public Point3d InsertionPoint => Geometry?.GetBoundingBox(true).Min ?? Point3d.Origin;
-  }
 }
 
-namespace Rhino.Geometry
+
+namespace Rhino.Display
 {
-  public abstract partial class AnnotationBase : GeometryBase
+  public enum ViewportType { StandardModelingViewport = 0, DetailViewport = 1, PageViewMainViewport = 2, UVEditorViewport = 3, BlockEditorViewport = 4 }
+
+  public partial class RhinoViewport
   {
-    public Plane Plane { get; set; } = Plane.WorldXY;
+    public ViewportType ViewportType => ParentView is RhinoPageView ? ViewportType.PageViewMainViewport : ViewportType.StandardModelingViewport;
   }
 }

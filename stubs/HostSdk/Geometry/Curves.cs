@@ -207,14 +207,12 @@ namespace Rhino.Geometry
     /// of the curve.</summary>
     public Curve Extend(CurveEnd side, double length, CurveExtensionStyle style) => DuplicateCurve();
 
-    /// <summary>Kernel operation (ribbon offset): not computed by the stand-in; the offset is a
-    /// copy of the curve, with no cross sections or surfaces.</summary>
+    /// <summary>Kernel operation (ribbon offset) computed plainly: see PlainRibbonOffset.</summary>
     public Curve RibbonOffset(RibbonOffsetParameters parameters, out Curve[] railCurves, out Curve[] crossSections, out Brep[] ruledSurfaces)
     {
-      railCurves = new Curve[0];
-      crossSections = new Curve[0];
-      ruledSurfaces = new Brep[0];
-      return DuplicateCurve();
+      var offset = PlainRibbonOffset(parameters, out crossSections, out ruledSurfaces);
+      railCurves = offset == null ? new Curve[0] : new[] { DuplicateCurve(), offset.DuplicateCurve() };
+      return offset;
     }
   }
 
