@@ -1,4 +1,4 @@
-// Stand-in for the host application's SDK: math helpers, point lists, intersections, texture
+// Stand-in for the host application's SDK: math helpers, intersections, texture
 // mappings, gumball frames and the application settings used by the modelling commands.
 using System;
 using System.Collections.Generic;
@@ -9,9 +9,7 @@ namespace Rhino
 {
   public static partial class RhinoMath
   {
-    public const double ZeroTolerance = 2.3283064365386962890625e-10;
     public const double SqrtEpsilon = 1.490116119385e-8;
-    public static double ToRadians(double degrees) => degrees * Math.PI / 180.0;
     public static bool IsValidDouble(double x) => x != GeometryMath.Unset && !double.IsInfinity(x) && !double.IsNaN(x);
     public static uint CRC32(uint currentRemainder, int value) => CRC32(currentRemainder, BitConverter.GetBytes(value));
     public static uint CRC32(uint currentRemainder, byte[] buffer)
@@ -29,15 +27,6 @@ namespace Rhino
   public static partial class RhinoApp
   {
     internal static void RaiseAppSettingsChanged() => AppSettingsChanged?.Invoke(null, EventArgs.Empty);
-  }
-}
-
-namespace Rhino.Collections
-{
-  public partial class Point3dList : List<Point3d>
-  {
-    public Point3dList() { }
-    public Point3dList(IEnumerable<Point3d> collection) : base(collection) { }
   }
 }
 
@@ -105,13 +94,6 @@ namespace Rhino.ApplicationSettings
       field = value;
       RhinoApp.RaiseAppSettingsChanged();
     }
-  }
-
-  public static partial class AppearanceSettings
-  {
-    public static Color FeedbackColor { get; set; } = Color.Black;
-    public static Color SelectedObjectColor { get; set; } = Color.Yellow;
-    public static Color TrackingColor { get; set; } = Color.White;
   }
 
   public static partial class ModelAidSettings

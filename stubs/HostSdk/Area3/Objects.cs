@@ -24,19 +24,9 @@ namespace Rhino.DocObjects
 {
   public partial class ObjRef
   {
-    ComponentIndex m_component = ComponentIndex.Unset;
-    public ComponentIndex GeometryComponentIndex => m_component;
-    public void SetSelectionComponent(ComponentIndex componentIndex) => m_component = componentIndex;
-    public uint RuntimeSerialNumber => Object()?.RuntimeSerialNumber ?? 0;
+    public void SetSelectionComponent(ComponentIndex componentIndex) => m_ci = componentIndex;
     public RhinoView SelectionView() => Object()?.Document?.Views.ActiveView;
     public ClippingPlaneSurface ClippingPlaneSurface() => Geometry() as ClippingPlaneSurface;
-    /// <summary>The referenced edge; a brep picked whole stands for its first edge.</summary>
-    public BrepEdge Edge()
-    {
-      var brep = Brep();
-      if (brep == null || brep.Edges.Count == 0) return null;
-      return m_component.ComponentIndexType == ComponentIndexType.BrepEdge ? brep.Edges[m_component.Index] : brep.Edges[0];
-    }
   }
 
   public partial class RhinoObject
@@ -157,20 +147,6 @@ namespace Rhino.Input.Custom
   public partial class CommandLineOption
   {
     public bool? CurrentToggleValue => Toggle?.CurrentValue;
-  }
-
-  public partial class GetObject
-  {
-    public void ClearObjects() => m_objects.Clear();
-    /// <summary>Sub-object filters take the objects that have such parts: edges and faces of
-    /// breps and extrusions, single-face breps as surfaces, faces of meshes.</summary>
-    static bool SubObjectMatch(RhinoObject o, ObjectType filter)
-    {
-      var g = o.Geometry;
-      if ((filter & (ObjectType.EdgeFilter | ObjectType.Surface)) != 0 && (g is Brep || g is Extrusion))
-        return (filter & ObjectType.EdgeFilter) != 0 || (g as Brep)?.Faces.Count == 1 || g is Extrusion;
-      return (filter & ObjectType.MeshFace) != 0 && g is Mesh;
-    }
   }
 
   public partial class GetPoint
