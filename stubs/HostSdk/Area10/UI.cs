@@ -102,3 +102,62 @@ namespace Rhino.UI
     public static Bitmap CreateBitmap(Guid id, int width, int height, bool darkMode) => new Bitmap(width, height);
   }
 }
+
+namespace Rhino.Display
+{
+  public partial class DisplayPipelineAttributes
+  {
+    public enum BackfaceStyle { UseFrontFaceSettings = 0, Cull = 1, UseObjectColor = 2, UseCustomColor = 3, UseObjectBackFaceColor = 4 }
+    public BackfaceStyle BackfaceDisplayStyle { get; set; }
+  }
+
+  public partial class DisplayModeDescription
+  {
+    DisplayPipelineAttributes m_attributes;
+    /// <summary>A copy of the mode's attributes; UpdateDisplayMode stores a changed copy back.</summary>
+    public DisplayPipelineAttributes DisplayAttributes
+    {
+      get { m_attributes ??= new DisplayPipelineAttributes { EnglishName = EnglishName }; return (DisplayPipelineAttributes)m_attributes.MemberwiseCopy(); }
+      internal set => m_attributes = value;
+    }
+    public static bool UpdateDisplayMode(DisplayModeDescription displayMode) => displayMode != null;
+  }
+
+  public partial class DisplayPipelineAttributes
+  {
+    internal object MemberwiseCopy() => MemberwiseClone();
+  }
+}
+
+namespace Rhino.UI.DialogPanels
+{
+  /// <summary>The host's display properties panel.</summary>
+  public partial class DisplayPropertiesPanel
+  {
+    public static Guid PanelId => new Guid("B68E9E9F-C79C-473C-A4D0-9E6D8D0F2A11");
+  }
+
+  /// <summary>The host's mesh properties dialog: counts of the document's meshes.</summary>
+  public partial class DetailedMeshPropertiesDialog : Eto.Forms.Dialog
+  {
+    public DetailedMeshPropertiesDialog(RhinoDoc doc)
+    {
+      Title = "Mesh properties";
+      var meshes = doc.Objects.Select(o => o.Geometry).OfType<Rhino.Geometry.Mesh>().ToList();
+      Content = new Label { Text = $"{meshes.Count} meshes, {meshes.Sum(m => m.Vertices.Count)} vertices, {meshes.Sum(m => m.Faces.Count)} faces" };
+    }
+    public void ShowSemiModal(RhinoDoc doc, Window owner)
+    {
+      RhinoApp.WriteLine(((Label)Content).Text);
+      ShowModal(owner);
+    }
+  }
+}
+
+namespace Rhino.Geometry
+{
+  public partial class NurbsSurface
+  {
+    public int CVCount(int direction) => direction == 0 ? Points.CountU : Points.CountV;
+  }
+}
