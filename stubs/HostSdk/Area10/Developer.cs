@@ -177,12 +177,6 @@ namespace Rhino.UI.Internal.TabPanels
   }
 }
 
-namespace Rhino.DocObjects
-{
-  public enum LineCapStyle { None = 0, Flat = 1, Square = 2, Round = 3 }
-  public enum LineJoinStyle { None = 0, Round = 1, Miter = 2, Bevel = 3 }
-}
-
 namespace Rhino.Display
 {
   /// <summary>How a line is drawn: colour, width, pattern, caps and joins.</summary>
