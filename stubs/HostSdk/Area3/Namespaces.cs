@@ -9,7 +9,6 @@ namespace Rhino
 {
   public static partial class RhinoMath
   {
-    public const double SqrtEpsilon = 1.490116119385e-8;
     public static bool IsValidDouble(double x) => x != GeometryMath.Unset && !double.IsInfinity(x) && !double.IsNaN(x);
     public static uint CRC32(uint currentRemainder, int value) => CRC32(currentRemainder, BitConverter.GetBytes(value));
     public static uint CRC32(uint currentRemainder, byte[] buffer)

@@ -40,14 +40,6 @@ namespace Rhino.DocObjects
   }
 }
 
-namespace Rhino.DocObjects.Tables
-{
-  public partial class ObjectTable
-  {
-    public bool Delete(RhinoObject obj) => Delete(obj, true);
-  }
-}
-
 namespace Rhino.Geometry
 {
   /// <summary>Area properties. Kernel operation computed plainly: the centroid is the centre of
