@@ -9,7 +9,7 @@ namespace Commands.UI.MeshRepair
 {
   class MeshRepairPanel0 : MeshRepairWizardPanel
   {
-    public MeshRepairPanel0(Commands.ViewModels.MeshRepairWizardViewModel dataContext) : base(dataContext)
+    public MeshRepairPanel0(ViewModels.MeshRepairWizardViewModel dataContext) : base(dataContext)
     {
       InitializeComponent();
     }
@@ -20,27 +20,27 @@ namespace Commands.UI.MeshRepair
       {
         ReadOnly = true
       };
-      label.TextBinding.BindDataContext((Commands.ViewModels.MeshRepairWizardViewModel m) => m.TextAreaText, DualBindingMode.OneWay);
+      label.TextBinding.BindDataContext((ViewModels.MeshRepairWizardViewModel m) => m.TextAreaText, DualBindingMode.OneWay);
 
       var checkMeshBtn = new Button
       {
         Text = Localization.LocalizeString("Check Mesh", 1216)
       };
-      checkMeshBtn.BindDataContext(c => c.Enabled, (Commands.ViewModels.MeshRepairWizardViewModel m) => m.CheckButtonEnabled, DualBindingMode.OneWay);
+      checkMeshBtn.BindDataContext(c => c.Enabled, (ViewModels.MeshRepairWizardViewModel m) => m.CheckButtonEnabled, DualBindingMode.OneWay);
       checkMeshBtn.Command = ViewModel.CheckMeshCommand;
 
       var repairMesh = new Button
       {
         Text = Localization.LocalizeString("Repair Mesh", 1217)
       };
-      repairMesh.BindDataContext(c => c.Enabled, (Commands.ViewModels.MeshRepairWizardViewModel m) => m.RepairMeshBtnEnabled, DualBindingMode.OneWay);
+      repairMesh.BindDataContext(c => c.Enabled, (ViewModels.MeshRepairWizardViewModel m) => m.RepairMeshBtnEnabled, DualBindingMode.OneWay);
       repairMesh.Command = ViewModel.RepairMeshCommand;
 
       var nextBtn = new Button
       {
         Text = Localization.LocalizeString("Next", 1218)
       };
-      nextBtn.BindDataContext(c => c.Enabled, (Commands.ViewModels.MeshRepairWizardViewModel m) => m.NextButtonEnabled, DualBindingMode.OneWay);
+      nextBtn.BindDataContext(c => c.Enabled, (ViewModels.MeshRepairWizardViewModel m) => m.NextButtonEnabled, DualBindingMode.OneWay);
       nextBtn.Command = ViewModel.NextCommand;
 
       var layout = new StackLayout
