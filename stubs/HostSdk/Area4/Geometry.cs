@@ -70,7 +70,7 @@ namespace Rhino.Geometry
 {
   public partial class ClippingPlaneSurface
   {
-    readonly List<Guid> m_viewport_ids = new List<Guid>();
+    List<Guid> m_viewport_ids = new List<Guid>();
     public Guid[] ViewportIds() => m_viewport_ids.ToArray();
     public bool AddClipViewportId(Guid viewportId) { if (m_viewport_ids.Contains(viewportId)) return false; m_viewport_ids.Add(viewportId); return true; }
   }

@@ -83,7 +83,8 @@ namespace Rhino.UI.Internal.TabPanels
     static readonly Dictionary<Guid, Func<RhinoDoc, object>> g_factories = new Dictionary<Guid, Func<RhinoDoc, object>>();
     static readonly Dictionary<Guid, object> g_panels = new Dictionary<Guid, object>();
     public static void Register(Guid panelId, Func<RhinoDoc, object> newPanel) => g_factories[panelId] = newPanel;
-    public static IEnumerable<Guid> RegisteredPanelIds => g_factories.Keys;
+    static readonly HashSet<object> g_shown = new HashSet<object>();
+    internal static IEnumerable<object> ShownPanels => g_shown.ToList();
     /// <summary>The panel of the type, made on first use for the active document.</summary>
     public static object GetPanel(Guid panelId)
     {
@@ -99,8 +100,8 @@ namespace Rhino.UI.Internal.TabPanels
         var panel = GetPanel(id);
         if (ModeOf(panel) != modeId) continue;
         var serial = RhinoDoc.ActiveDoc?.RuntimeSerialNumber ?? 0;
-        if (show) (panel as IPanel)?.PanelShown(serial, ShowPanelReason.Show);
-        else (panel as IPanel)?.PanelHidden(serial, ShowPanelReason.Hide);
+        if (show) { g_shown.Add(panel); (panel as IPanel)?.PanelShown(serial, ShowPanelReason.Show); }
+        else { g_shown.Remove(panel); (panel as IPanel)?.PanelHidden(serial, ShowPanelReason.Hide); }
         RhinoApp.WriteLine($"{panel.GetType().Name} {(show ? "shown" : "hidden")}.");
       }
     }

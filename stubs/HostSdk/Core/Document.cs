@@ -162,7 +162,7 @@ namespace Rhino.DocObjects
   [Flags]
   public enum ObjectType : uint
   {
-    None = 0, Point = 1, PointSet = 2, Curve = 4, Surface = 8, Brep = 0x10, Mesh = 0x20, Light = 0x100, Annotation = 0x200, AnnotationText = Annotation, InstanceDefinition = 0x800, InstanceReference = 0x1000, TextDot = 0x2000, Grip = 0x4000, Detail = 0x8000, DetailView = Detail, Hatch = 0x10000, MorphControl = 0x20000, SubD = 0x40000, BrepLoop = 0x80000, BrepVertex = 0x100000, PolysrfFilter = 0x200000, EdgeFilter = 0x400000, PolyedgeFilter = 0x800000, MeshVertex = 0x01000000, MeshEdge = 0x02000000, MeshFace = 0x04000000, Cage = 0x08000000, Phantom = 0x10000000, ClipPlane = 0x20000000, Extrusion = 0x40000000, AnyObject = 0xFFFFFFFF
+    None = 0, Point = 1, PointSet = 2, Curve = 4, Surface = 8, Brep = 0x10, Mesh = 0x20, Light = 0x100, Annotation = 0x200, AnnotationText = Annotation, InstanceDefinition = 0x800, InstanceReference = 0x1000, TextDot = 0x2000, Grip = 0x4000, Detail = 0x8000, DetailView = Detail, Hatch = 0x10000, MorphControl = 0x20000, SubD = 0x40000, BrepLoop = 0x80000, BrepVertex = 0x100000, PolysrfFilter = 0x200000, EdgeFilter = 0x400000, PolyedgeFilter = 0x800000, MeshVertex = 0x01000000, MeshEdge = 0x02000000, MeshFace = 0x04000000, Cage = 0x08000000, Phantom = 0x10000000, ClipPlane = 0x20000000, ClippingPlane = 0x20000000, Extrusion = 0x40000000, AnyObject = 0xFFFFFFFF
   }
 
   public enum ObjectMode { Normal = 0, Hidden = 1, Locked = 2, InstanceDefinitionObject = 3 }
@@ -225,6 +225,7 @@ namespace Rhino.DocObjects
         Curve _ => new CurveObject(),
         Brep _ => new BrepObject(),
         Extrusion _ => new ExtrusionObject(),
+        ClippingPlaneSurface _ => new ClippingPlaneObject(),
         Surface _ => new SurfaceObject(),
         Mesh _ => new MeshObject(),
         SubD _ => new SubDObject(),

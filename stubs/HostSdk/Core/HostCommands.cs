@@ -65,6 +65,7 @@ namespace HostSdk
       StandInHost.AddHostCommand("Callback", mode => Callback());
       StandInHost.AddHostCommand("TextField", mode => TextField());
       Area6HostCommands.Register();
+      Area5HostCommands.Register();
       Core2HostCommands.Register();
       Rhino.UI.Internal.TabPanels.ToolBarFileController.RegisterHostParts();
     }
