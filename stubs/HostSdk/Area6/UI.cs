@@ -34,7 +34,7 @@ namespace Rhino.UI.Forms
     {
       Result = Result.Cancel;
       DefaultButton = new Button { Text = "OK" };
-      DefaultButton.Click += (s, e) => { Result = Result.Success; Close(Result.Success); };
+      DefaultButton.Click += (s, e) => { if (DataContext is ViewModel vm && !vm.OkToClose(this)) return; Result = Result.Success; Close(Result.Success); };
       AbortButton = new Button { Text = "Cancel" };
       AbortButton.Click += (s, e) => { Result = Result.Cancel; Close(Result.Cancel); };
       base.Content = new TableLayout { Rows = { new TableRow(new TableCell(m_content, true)) { ScaleHeight = true }, new TableRow(DefaultButton, AbortButton) } };

@@ -70,7 +70,13 @@ namespace Rhino.Runtime
     }
     public bool TryGetBool(string name, out bool value) => TryGet(name, out value);
     public bool TryGetInt(string name, out int value) => TryGet(name, out value);
-    public bool TryGetUnsignedInt(string name, out uint value) => TryGet(name, out value);
+    // A number typed at the command line comes as an int.
+    public bool TryGetUnsignedInt(string name, out uint value)
+    {
+      if (TryGet(name, out int i) && i >= 0) { value = (uint)i; return true; }
+      return TryGet(name, out value);
+    }
+    internal object Get(string name) => m_values.TryGetValue(name, out var v) ? v : null;
     public bool TryGetDouble(string name, out double value) => TryGet(name, out value);
     public bool TryGetString(string name, out string value) => TryGet(name, out value);
     public bool TryGetGuid(string name, out Guid value) => TryGet(name, out value);

@@ -10,7 +10,7 @@ using Rhino.Geometry;
 namespace Rhino.Commands
 {
   public enum Result { Success = 0, Cancel = 1, Nothing = 2, Failure = 3, UnknownCommand = 4, CancelModelessDialog = 5, ExitRhino = 0x0fffffff }
-  public enum RunMode { Interactive = 0, Scripted = 1 }
+  public enum RunMode { Interactive = 0, Scripted = 1, Script = 1 }
 
   [Flags]
   public enum Style { None = 0, Hidden = 1, ScriptRunner = 2, Transparent = 4, DoNotRepeat = 8, NotUndoable = 16, DoNotLoadScriptRunnerPanelOnLoad = 32 }

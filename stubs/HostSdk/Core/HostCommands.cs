@@ -161,7 +161,7 @@ namespace HostSdk
         return Result.Failure;
       }
       foreach (var name in args.Names)
-        if (args.TryGetString(name, out var s)) RhinoApp.WriteLine($"{name}={s}");
+        RhinoApp.WriteLine($"{name}={args.Get(name)}");
       return Result.Success;
     }
 

@@ -30,13 +30,15 @@ namespace Rhino
 
     T Get<T>(string key, T defaultValue)
     {
-      if (m_values.TryGetValue(key, out var v) && v is T t) return t;
+      m_defaults[key] = defaultValue;
+      if (TryGet(key, out T t)) return t;
       if (!m_values.ContainsKey(key)) m_values[key] = defaultValue;
       return defaultValue;
     }
+    // Values are kept typed; text written by SetString is read back in the asked type.
     bool TryGet<T>(string key, out T value)
     {
-      if (m_values.TryGetValue(key, out var v) && v is T t) { value = t; return true; }
+      if (m_values.TryGetValue(key, out var v) && (v is T t || ConvertValue(v, out t))) { value = t; return true; }
       value = default;
       return false;
     }
@@ -94,7 +96,7 @@ namespace Rhino.PlugIns
     public virtual PlugInLoadTime LoadTime => PlugInLoadTime.WhenNeeded;
     public static PlugIn Find(Guid plugInId) => g_plugins.FirstOrDefault(p => p.Id == plugInId);
     public static PlugIn Find(Assembly pluginAssembly) => g_plugins.FirstOrDefault(p => p.Assembly == pluginAssembly);
-    public static PersistentSettings GetPluginSettings(Guid plugInId, bool load) => Find(plugInId)?.Settings ?? PersistentSettings.Root.AddChild(plugInId.ToString());
+    public static PersistentSettings GetPluginSettings(Guid plugInId, bool load) => plugInId == RhinoApp.CurrentRhinoId ? PersistentSettings.RhinoAppSettings : Find(plugInId)?.Settings ?? PersistentSettings.Root.AddChild(plugInId.ToString());
     public Command[] GetCommands() => HostSdk.StandInHost.Commands.Where(c => c.PlugIn == this).ToArray();
 
     protected virtual LoadReturnCode OnLoad(ref string errorMessage) => LoadReturnCode.Success;
