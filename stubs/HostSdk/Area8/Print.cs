@@ -311,7 +311,7 @@ namespace Rhino.UI.Forms.ViewModels
       var doc = RhinoDoc.FromRuntimeSerialNumber(documentSerialNumber);
       var pages = doc?.Views.GetPageViews() ?? new RhinoPageView[0];
       PageViewItems = pages.Select((p, i) => new PageViewItem { PageName = p.PageName, PageNumber = i + 1, View = p }).ToList();
-      Printers = new[] { "PDF", "Image" }.Concat(Runtime.HostUtils.GetPrinterNames()).Select(n => new PrinterItem { Name = n }).ToList();
+      Printers = new[] { "PDF", "Image" }.Concat(global::Rhino.Runtime.HostUtils.GetPrinterNames()).Select(n => new PrinterItem { Name = n }).ToList();
       PrinterSelectedIndex = settings?.GetInteger("PrinterSelectedIndex", 0) ?? 0;
       Copies = settings?.GetInteger("Copies", 1) ?? 1;
       Dpi = settings?.GetDouble("Dpi", 300) ?? 300;
@@ -403,9 +403,9 @@ namespace Rhino.UI.Forms
     /// <summary>Exports a PDF as the host's print command does: through the plug-in's print callback.</summary>
     public static void EtoExportPdf(uint documentSerialNumber, PersistentSettings settings)
     {
-      var args = new Runtime.NamedParametersEventArgs();
+      var args = new global::Rhino.Runtime.NamedParametersEventArgs();
       args.Set("doc", documentSerialNumber);
-      if (!Runtime.HostUtils.ExecuteNamedCallback("ShowPrintDialog", args))
+      if (!global::Rhino.Runtime.HostUtils.ExecuteNamedCallback("ShowPrintDialog", args))
         RhinoApp.WriteLine("No print dialog is registered.");
     }
 
@@ -413,10 +413,10 @@ namespace Rhino.UI.Forms
     public static Eto.Forms.DialogResult ShowSavePdfFileDialog(string defaultName, uint documentSerialNumber, out string filename)
     {
       filename = null;
-      var gs = new Input.Custom.GetString();
+      var gs = new global::Rhino.Input.Custom.GetString();
       gs.SetCommandPrompt($"PDF file name ( {defaultName}.pdf )");
       gs.AcceptNothing(true);
-      if (gs.Get() != Input.GetResult.String || string.IsNullOrWhiteSpace(gs.StringResult()))
+      if (gs.Get() != global::Rhino.Input.GetResult.String || string.IsNullOrWhiteSpace(gs.StringResult()))
         return Eto.Forms.DialogResult.Cancel;
       filename = gs.StringResult().Trim().Trim('"');
       return Eto.Forms.DialogResult.Ok;

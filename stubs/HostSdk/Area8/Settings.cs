@@ -13,7 +13,6 @@ namespace Rhino
   public partial class PersistentSettings
   {
     readonly Dictionary<string, object> m_defaults = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-    public bool HiddenFromUserInterface { get; set; }
     public bool ResettingDontWrite { get; set; }
     public bool GetSettingIsHiddenFromUserInterface(string key) => false;
     public bool GetSettingIsReadOnly(string key) => false;
