@@ -58,7 +58,6 @@ namespace Rhino.UI
   {
     public static Eto.Drawing.Color ToEto(this Color4f color) => new Eto.Drawing.Color(color.R, color.G, color.B, color.A);
     public static Color4f ToColor4f(this Eto.Drawing.Color color) => new Color4f(color.R, color.G, color.B, color.A);
-    public static Eto.Drawing.Bitmap ToEto(this System.Drawing.Bitmap bitmap) => bitmap.ToEto(Eto.Drawing.Colors.Transparent);
     /// <summary>An Eto bitmap of the same size; pixels without colour get the given one.</summary>
     public static Eto.Drawing.Bitmap ToEto(this System.Drawing.Bitmap bitmap, Eto.Drawing.Color emptyColor)
     {
