@@ -105,8 +105,8 @@ public static partial class UnsafeNativeMethods
 
   static void Fill(List<Tuple<RhinoPlotWidthType, double, string>> list, IntPtr types, IntPtr values, IntPtr texts)
   {
-    SimpleArrayInt.FromPointer(types)?.Items.AddRange(list.Select(w => (int)w.Item1));
-    SimpleArrayDouble.FromPointer(values)?.Items.AddRange(list.Select(w => w.Item2));
+    HandleList<int>.From(types)?.Items.AddRange(list.Select(w => (int)w.Item1));
+    HandleList<double>.From(values)?.Items.AddRange(list.Select(w => w.Item2));
     ClassArrayString.FromPointer(texts)?.Items.AddRange(list.Select(w => w.Item3));
   }
 
@@ -154,31 +154,7 @@ namespace Rhino.Runtime.InteropWrappers
     public void Dispose() { if (m_handle.IsAllocated) m_handle.Free(); }
   }
 
-  public partial class SimpleArrayInt : IDisposable
-  {
-    GCHandle m_handle;
-    internal readonly List<int> Items = new List<int>();
-    public SimpleArrayInt() { m_handle = GCHandle.Alloc(this); }
-    public int Count => Items.Count;
-    public int[] ToArray() => Items.ToArray();
-    public IntPtr NonConstPointer() => GCHandle.ToIntPtr(m_handle);
-    public IntPtr ConstPointer() => NonConstPointer();
-    internal static SimpleArrayInt FromPointer(IntPtr ptr) => ptr == IntPtr.Zero ? null : GCHandle.FromIntPtr(ptr).Target as SimpleArrayInt;
-    public void Dispose() { if (m_handle.IsAllocated) m_handle.Free(); }
-  }
-
-  public partial class SimpleArrayDouble : IDisposable
-  {
-    GCHandle m_handle;
-    internal readonly List<double> Items = new List<double>();
-    public SimpleArrayDouble() { m_handle = GCHandle.Alloc(this); }
-    public int Count => Items.Count;
-    public double[] ToArray() => Items.ToArray();
-    public IntPtr NonConstPointer() => GCHandle.ToIntPtr(m_handle);
-    public IntPtr ConstPointer() => NonConstPointer();
-    internal static SimpleArrayDouble FromPointer(IntPtr ptr) => ptr == IntPtr.Zero ? null : GCHandle.FromIntPtr(ptr).Target as SimpleArrayDouble;
-    public void Dispose() { if (m_handle.IsAllocated) m_handle.Free(); }
-  }
+  public partial class SimpleArrayDouble : HandleList<double> { public double[] ToArray() => Items.ToArray(); }
 }
 
 namespace Rhino.Display

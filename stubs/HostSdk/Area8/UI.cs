@@ -51,7 +51,6 @@ namespace Rhino.UI
   {
     /// <summary>Asked when the dialog showing this view model is accepted; false keeps it open.</summary>
     public virtual bool OkToClose(object parent) => true;
-    protected void RaisePropertyChanged<T>(Expression<Func<T>> property) => RaisePropertyChanged((property.Body as MemberExpression)?.Member.Name);
   }
 
   public static partial class EtoExtensions
