@@ -141,17 +141,9 @@ namespace Rhino.UI
 
 namespace Rhino.Runtime.InteropWrappers
 {
-  /// <summary>A string that native code fills through a pointer: the pointer is a handle to it.</summary>
-  public partial class StringHolder : IDisposable
+  public partial class StringHolder
   {
-    GCHandle m_handle;
-    string m_text;
-    public StringHolder() { m_handle = GCHandle.Alloc(this); }
-    public IntPtr NonConstPointer() => GCHandle.ToIntPtr(m_handle);
-    public IntPtr ConstPointer() => NonConstPointer();
-    internal static void Set(IntPtr ptr, string s) { if (ptr != IntPtr.Zero && GCHandle.FromIntPtr(ptr).Target is StringHolder h) h.m_text = s; }
-    public override string ToString() => m_text;
-    public void Dispose() { if (m_handle.IsAllocated) m_handle.Free(); }
+    internal static void Set(IntPtr ptr, string s) { if (FromPointer(ptr) is StringHolder h) h.Text = s; }
   }
 
   public partial class SimpleArrayDouble : HandleList<double> { public double[] ToArray() => Items.ToArray(); }

@@ -47,12 +47,6 @@ namespace Rhino.Display
 
 namespace Rhino.UI
 {
-  public abstract partial class ViewModel
-  {
-    /// <summary>Asked when the dialog showing this view model is accepted; false keeps it open.</summary>
-    public virtual bool OkToClose(object parent) => true;
-  }
-
   public static partial class EtoExtensions
   {
     public static Eto.Drawing.Color ToEto(this Color4f color) => new Eto.Drawing.Color(color.R, color.G, color.B, color.A);
