@@ -106,7 +106,7 @@ public static partial class UnsafeNativeMethods
   static void Fill(List<Tuple<RhinoPlotWidthType, double, string>> list, IntPtr types, IntPtr values, IntPtr texts)
   {
     HandleList<int>.From(types)?.Items.AddRange(list.Select(w => (int)w.Item1));
-    HandleList<double>.From(values)?.Items.AddRange(list.Select(w => w.Item2));
+    foreach (var w in list) SimpleArrayBase<double>.Find<SimpleArrayDouble>(values)?.Add(w.Item2);
     ClassArrayString.FromPointer(texts)?.Items.AddRange(list.Select(w => w.Item3));
   }
 
@@ -146,7 +146,6 @@ namespace Rhino.Runtime.InteropWrappers
     internal static void Set(IntPtr ptr, string s) { if (FromPointer(ptr) is StringHolder h) h.Text = s; }
   }
 
-  public partial class SimpleArrayDouble : HandleList<double> { public double[] ToArray() => Items.ToArray(); }
 }
 
 namespace Rhino.Display
