@@ -163,4 +163,10 @@ namespace Rhino.Input.Custom
   {
     public void ClearObjects() => m_objects.Clear();
   }
+
+  public partial class GetOption
+  {
+    /// <summary>At an options prompt that accepts nothing, Enter accepts the options: the command goes on.</summary>
+    public new Commands.Result CommandResult() => m_result == GetResult.Nothing && m_accept_nothing ? Commands.Result.Success : base.CommandResult();
+  }
 }
