@@ -21,8 +21,6 @@ namespace Rhino
 namespace Rhino.DocObjects
 {
   public enum ObjectLinetypeSource { LinetypeFromLayer = 0, LinetypeFromObject = 1, LinetypeFromParent = 3 }
-  public enum LineCapStyle { Round = 0, Flat = 1, Square = 2 }
-  public enum LineJoinStyle { Round = 0, Miter = 1, Bevel = 2 }
 
   public partial class ObjectAttributes
   {
