@@ -21,6 +21,8 @@ namespace Rhino
 namespace Rhino.DocObjects
 {
   public enum ObjectLinetypeSource { LinetypeFromLayer = 0, LinetypeFromObject = 1, LinetypeFromParent = 3 }
+  public enum LineCapStyle { None = 0, Flat = 1, Square = 2, Round = 3 }
+  public enum LineJoinStyle { None = 0, Round = 1, Miter = 2, Bevel = 3 }
 
   public partial class ObjectAttributes
   {
