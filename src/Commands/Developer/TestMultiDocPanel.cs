@@ -8,9 +8,6 @@ using Rhino.DocObjects;
 using Rhino.Geometry;
 using Rhino.PlugIns;
 using Rhino.Render;
-using Rhino.Render.AppearanceSettings;
-using Rhino.Render.Fields;
-using Rhino.Render.UI;
 using Rhino.UI;
 using Command = Rhino.Commands.Command;
 

@@ -161,3 +161,11 @@ namespace Rhino.Geometry
     public int CVCount(int direction) => direction == 0 ? Points.CountU : Points.CountV;
   }
 }
+
+namespace Rhino.Resources
+{
+  public static partial class ResourceIds
+  {
+    public const string TestResolutionIco = "TestResolution.ico";
+  }
+}
