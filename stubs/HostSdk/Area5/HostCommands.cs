@@ -78,7 +78,7 @@ namespace HostSdk
     static IEnumerable<Eto.Forms.Button> Buttons(Eto.Forms.Control control) =>
       control is Eto.Forms.Container c ? c.Children.OfType<Eto.Forms.Button>() : Enumerable.Empty<Eto.Forms.Button>();
 
-    /// <summary>Presses a visible, enabled button of an open panel, named by its text.</summary>
+    /// <summary>Presses a visible, enabled button of an open panel, or flips a check box, named by its text.</summary>
     static Result PressButton()
     {
       var panels = OpenPanels().OfType<Eto.Forms.Control>().ToList();
@@ -88,15 +88,18 @@ namespace HostSdk
       var panel = panels.FirstOrDefault(p => p.GetType().Name.Equals(gs.StringResult().Trim(), StringComparison.OrdinalIgnoreCase));
       if (panel == null) { RhinoApp.WriteLine($"No open panel named {gs.StringResult()}."); return Result.Nothing; }
       var buttons = Buttons(panel).Where(b => b.Visible && b.Enabled && !string.IsNullOrEmpty(b.Text)).ToList();
+      var checks = (panel as Eto.Forms.Container)?.Children.OfType<Eto.Forms.CheckBox>().Where(b => b.Visible && b.Enabled && !string.IsNullOrEmpty(b.Text)).ToList() ?? new List<Eto.Forms.CheckBox>();
       // A command of the panel's view model stands for a button bound to it that is not laid out here.
       var commands = (panel.DataContext?.GetType().GetProperties() ?? new System.Reflection.PropertyInfo[0])
         .Where(p => typeof(System.Windows.Input.ICommand).IsAssignableFrom(p.PropertyType)).ToList();
-      gs.SetCommandPrompt("Button ( " + string.Join(" | ", buttons.Select(b => b.Text).Concat(commands.Select(c => c.Name))) + " )");
+      gs.SetCommandPrompt("Button ( " + string.Join(" | ", buttons.Select(b => b.Text).Concat(checks.Select(c => c.Text)).Concat(commands.Select(c => c.Name))) + " )");
       if (gs.GetLiteralString() != Rhino.Input.GetResult.String) return Result.Cancel;
       var name = gs.StringResult().Trim();
       var button = buttons.FirstOrDefault(b => b.Text.Equals(name, StringComparison.OrdinalIgnoreCase));
       var command = commands.FirstOrDefault(c => c.Name.Equals(name, StringComparison.OrdinalIgnoreCase))?.GetValue(panel.DataContext) as System.Windows.Input.ICommand;
+      var check = checks.FirstOrDefault(b => b.Text.Equals(name, StringComparison.OrdinalIgnoreCase));
       if (button != null) button.PerformClick();
+      else if (check != null) { check.Checked = !(check.Checked ?? false); RhinoApp.WriteLine($"{check.Text}: {(check.Checked == true ? "checked" : "cleared")}"); }
       else if (command != null && command.CanExecute(null)) command.Execute(null);
       else { RhinoApp.WriteLine($"No button named {name}."); return Result.Nothing; }
       return Result.Success;

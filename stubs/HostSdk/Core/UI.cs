@@ -56,7 +56,12 @@ namespace Rhino.UI
     }
     internal static readonly Dictionary<Guid, Registration> Registered = new Dictionary<Guid, Registration>();
     public static void RegisterPanel(PlugIn plugin, Type panelType, string caption, Icon icon) => RegisterPanel(plugin, panelType, caption, icon, PanelType.PerDoc);
-    public static void RegisterPanel(PlugIn plugin, Type panelType, string caption, Icon icon, PanelType panelType2) => Registered[panelType.GUID] = new Registration { PlugIn = plugin, Type = panelType, Caption = caption, PanelType = panelType2 };
+    public static void RegisterPanel(PlugIn plugin, Type panelType, string caption, Icon icon, PanelType panelType2)
+    {
+      // Registering a panel again keeps the first registration and its open panel.
+      if (!Registered.TryGetValue(panelType.GUID, out var r) || r.Type != panelType)
+        Registered[panelType.GUID] = new Registration { PlugIn = plugin, Type = panelType, Caption = caption, PanelType = panelType2 };
+    }
     public static void RegisterPanel(PlugIn plugin, Type panelType, string caption, System.Reflection.Assembly iconAssembly, string iconResourceId, PanelType panelType2) => RegisterPanel(plugin, panelType, caption, (Icon)null, panelType2);
     public static event EventHandler<ShowPanelEventArgs> Show;
     public static event EventHandler<ShowPanelEventArgs> Closed;
@@ -67,7 +72,8 @@ namespace Rhino.UI
       if (r.Control == null)
       {
         var ctor = r.Type.GetConstructor(new[] { typeof(uint) });
-        r.Control = ctor != null ? ctor.Invoke(new object[] { RhinoDoc.ActiveDoc?.RuntimeSerialNumber ?? 0 }) : Activator.CreateInstance(r.Type, true);
+        var doc_ctor = r.Type.GetConstructor(new[] { typeof(RhinoDoc) });
+        r.Control = ctor != null ? ctor.Invoke(new object[] { RhinoDoc.ActiveDoc?.RuntimeSerialNumber ?? 0 }) : doc_ctor != null ? doc_ctor.Invoke(new object[] { RhinoDoc.ActiveDoc }) : Activator.CreateInstance(r.Type, true);
       }
       if (!r.Visible)
       {
