@@ -1,6 +1,7 @@
 // Stand-in for the host application's SDK: the host's own commands that the edit commands work
 // on: Line, SrfPt and Box make input geometry (each says the id it added), Move moves objects
-// (and so replays the history of objects made from them), History turns history recording on.
+// (and so replays the history of objects made from them), History turns history recording on,
+// What describes objects.
 using System;
 using System.Linq;
 using Rhino;
@@ -20,6 +21,7 @@ namespace HostSdk
       StandInHost.AddHostCommand("Box", mode => Box());
       StandInHost.AddHostCommand("Move", mode => Move());
       StandInHost.AddHostCommand("History", mode => History());
+      StandInHost.AddHostCommand("What", mode => What());
     }
 
     static bool Points(string[] prompts, out Point3d[] points)
@@ -59,6 +61,22 @@ namespace HostSdk
       foreach (var id in go.Objects().Select(r => r.ObjectId).Distinct().ToList())
         doc.Objects.Transform(id, Transform.Translation(p[1] - p[0]), true);
       doc.Views.Redraw();
+      return Result.Success;
+    }
+
+    /// <summary>Describes the chosen objects: kind, id, layer and bounding box.</summary>
+    static Result What()
+    {
+      var go = new GetObject();
+      go.SetCommandPrompt("Select objects to describe");
+      if (go.GetMultiple(1, 0) != GetResult.Object) return Result.Cancel;
+      var doc = RhinoDoc.ActiveDoc;
+      foreach (var o in go.Objects().Select(r => r.Object()).Distinct())
+      {
+        var box = o.GetBoundingBox();
+        RhinoApp.WriteLine($"{o.Geometry?.GetType().Name} {o.Id} on layer {doc.Layers.FindIndex(o.Attributes.LayerIndex)?.Name}: {box.Min} to {box.Max}");
+      }
+      doc.Objects.UnselectAll();
       return Result.Success;
     }
 

@@ -19,7 +19,7 @@ namespace Rhino.Display
     internal RhinoViewport(RhinoView parent, string name, bool parallel)
     {
       ParentView = parent; Name = name; IsParallelProjection = parallel;
-      if (parallel) { CameraLocation = new Point3d(0, 0, 100); CameraDirection = new Vector3d(0, 0, -1); }
+      if (parallel) { CameraLocation = new Point3d(0, 0, 100); CameraDirection = new Vector3d(0, 0, -1); CameraUp = Vector3d.YAxis; }
       else { CameraLocation = new Point3d(100, -100, 100); CameraDirection = new Vector3d(-1, 1, -1); }
     }
     public RhinoView ParentView { get; }

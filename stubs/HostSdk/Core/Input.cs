@@ -134,7 +134,8 @@ namespace Rhino.Input.Custom
   public class OptionDouble
   {
     public OptionDouble(double initialValue) { CurrentValue = initialValue; }
-    public OptionDouble(double initialValue, double lowerLimit, double upperLimit) : this(initialValue) { Lower = lowerLimit; Upper = upperLimit; }
+    // An unset limit (RhinoMath.UnsetValue) is no limit.
+    public OptionDouble(double initialValue, double lowerLimit, double upperLimit) : this(initialValue) { if (lowerLimit > -1e308) Lower = lowerLimit; if (upperLimit > -1e308) Upper = upperLimit; }
     public OptionDouble(double initialValue, bool setLowerLimit, double limit) : this(initialValue) { if (setLowerLimit) Lower = limit; else Upper = limit; }
     public double CurrentValue { get; set; }
     internal double Lower = double.MinValue, Upper = double.MaxValue;
