@@ -1,4 +1,4 @@
-// Stand-in for the host application's SDK: the host's own block commands (Dot, Block, Insert,
+// Stand-in for the host application's SDK: the host's own commands SelAll and Dot, and its block commands (Block, Insert,
 // BlockProperties, DropFile), which call the block hooks that the plug-in hands to the host's core.
 using System;
 using System.Linq;
@@ -18,10 +18,19 @@ namespace HostSdk
     internal static void Register()
     {
       StandInHost.AddHostCommand("Dot", mode => Dot());
+      StandInHost.AddHostCommand("SelAll", mode => SelAll());
       StandInHost.AddHostCommand("Block", mode => Block());
       StandInHost.AddHostCommand("Insert", Insert);
       StandInHost.AddHostCommand("BlockProperties", mode => BlockProperties());
       StandInHost.AddHostCommand("DropFile", mode => DropFile());
+    }
+
+    static Result SelAll()
+    {
+      var objects = RhinoDoc.ActiveDoc.Objects.Where(o => o.IsSelectable()).ToList();
+      foreach (var o in objects) o.Select(true);
+      RhinoApp.WriteLine($"{objects.Count} object(s) selected.");
+      return Result.Success;
     }
 
     static Result Dot()
