@@ -162,7 +162,7 @@ namespace Rhino.DocObjects
   [Flags]
   public enum ObjectType : uint
   {
-    None = 0, Point = 1, PointSet = 2, Curve = 4, Surface = 8, Brep = 0x10, Mesh = 0x20, Light = 0x100, Annotation = 0x200, InstanceDefinition = 0x800, InstanceReference = 0x1000, TextDot = 0x2000, Grip = 0x4000, Detail = 0x8000, DetailView = Detail, Hatch = 0x10000, MorphControl = 0x20000, SubD = 0x40000, BrepLoop = 0x80000, BrepVertex = 0x100000, PolysrfFilter = 0x200000, EdgeFilter = 0x400000, PolyedgeFilter = 0x800000, MeshVertex = 0x01000000, MeshEdge = 0x02000000, MeshFace = 0x04000000, Cage = 0x08000000, Phantom = 0x10000000, ClipPlane = 0x20000000, Extrusion = 0x40000000, AnyObject = 0xFFFFFFFF
+    None = 0, Point = 1, PointSet = 2, Curve = 4, Surface = 8, Brep = 0x10, Mesh = 0x20, Light = 0x100, Annotation = 0x200, AnnotationText = Annotation, InstanceDefinition = 0x800, InstanceReference = 0x1000, TextDot = 0x2000, Grip = 0x4000, Detail = 0x8000, DetailView = Detail, Hatch = 0x10000, MorphControl = 0x20000, SubD = 0x40000, BrepLoop = 0x80000, BrepVertex = 0x100000, PolysrfFilter = 0x200000, EdgeFilter = 0x400000, PolyedgeFilter = 0x800000, MeshVertex = 0x01000000, MeshEdge = 0x02000000, MeshFace = 0x04000000, Cage = 0x08000000, Phantom = 0x10000000, ClipPlane = 0x20000000, Extrusion = 0x40000000, AnyObject = 0xFFFFFFFF
   }
 
   public enum ObjectMode { Normal = 0, Hidden = 1, Locked = 2, InstanceDefinitionObject = 3 }
@@ -230,6 +230,7 @@ namespace Rhino.DocObjects
         SubD _ => new SubDObject(),
         Rhino.Geometry.Point _ => new PointObject(),
         TextDot _ => new TextDotObject(),
+        Light _ => new LightObject(),
         _ => CreateMore(geometry) ?? new RhinoObject()
       };
       obj.m_geometry = geometry;
@@ -272,7 +273,7 @@ namespace Rhino.DocObjects
     public int Select(bool on, bool syncHighlight, bool persistentSelect, bool ignoreGripsState, bool ignoreLayerLocking, bool ignoreLayerVisibility) => Select(on, syncHighlight);
     public bool IsValid => m_geometry?.IsValid ?? true;
     public BoundingBox GetBoundingBox() => m_geometry?.GetBoundingBox(true) ?? BoundingBox.Empty;
-    public Layer ObjectLayer => m_doc?.Layers.FindIndex(Attributes.LayerIndex);
+    public Layer ObjectLayer(RhinoDoc doc) => (doc ?? m_doc)?.Layers.FindIndex(Attributes.LayerIndex);
     /// <summary>Attribute changes made through Attributes take effect here.</summary>
     public bool CommitChanges()
     {
@@ -334,16 +335,19 @@ namespace Rhino.DocObjects
   {
     readonly RhinoObject m_object;
     readonly Guid m_id;
+    internal ComponentIndex m_ci = ComponentIndex.Unset;
+    internal Point3d m_pick = Point3d.Unset;
+    bool IsEdge => m_ci.ComponentIndexType == ComponentIndexType.BrepEdge;
     public ObjRef(RhinoObject rhinoObject) { m_object = rhinoObject; m_id = rhinoObject?.Id ?? Guid.Empty; }
     public ObjRef(Guid id) : this(RhinoDoc.ActiveDoc?.Objects.FindId(id)) { m_id = id; }
     public ObjRef(RhinoDoc doc, Guid id) : this(doc?.Objects.FindId(id)) { m_id = id; }
     public Guid ObjectId => m_id;
     public RhinoObject Object() => m_object?.Document?.Objects.FindId(m_id) ?? m_object;
     public GeometryBase Geometry() => Object()?.Geometry;
-    public Curve Curve() => Geometry() as Curve;
+    public Curve Curve() => IsEdge ? (Geometry() as Brep)?.Edges[m_ci.Index] : Geometry() as Curve;
     public Brep Brep() => Geometry() switch { Brep b => b, Extrusion e => e.ToBrep(), Surface s => s.ToBrep(), _ => null };
-    public Surface Surface() => Geometry() as Surface ?? (Geometry() as Brep)?.Faces.FirstOrDefault();
-    public BrepFace Face() => (Geometry() as Brep)?.Faces.FirstOrDefault();
+    public Surface Surface() => IsEdge ? null : Geometry() as Surface ?? Face();
+    public BrepFace Face() => IsEdge ? null : m_ci.ComponentIndexType == ComponentIndexType.BrepFace ? (Geometry() as Brep)?.Faces[m_ci.Index] : (Geometry() as Brep)?.Faces.FirstOrDefault();
     public Mesh Mesh() => Geometry() as Mesh;
     public SubD SubD() => Geometry() as SubD;
     public Rhino.Geometry.Point Point() => Geometry() as Rhino.Geometry.Point;
