@@ -30,6 +30,7 @@ namespace Commands.UI.DocumentProperties
     readonly string m_help_path;
     readonly Func<DocumentPropertiesHost, Control> m_create;
     Control m_control;
+    Image m_image;
 
     public DocumentPropertiesHost(RhinoDoc doc, string englishTitle, string localTitle, string iconPath, string helpPath, Func<DocumentPropertiesHost, Control> createFunc)
       : base(englishTitle)
@@ -44,6 +45,7 @@ namespace Commands.UI.DocumentProperties
     public RhinoDoc Document { get; }
     public override string LocalPageTitle => m_local_title;
     public override object PageControl => m_control ?? (m_control = m_create(this));
+    public override Image PageImage => m_image ?? (m_image = CommandsPlugIn.GetImage(m_icon_path));
     IDocumentPropertiesPage Page => PageControl as IDocumentPropertiesPage;
 
     public override bool OnActivate(bool active) => Page?.OnActivate(active) ?? true;
