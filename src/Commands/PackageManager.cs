@@ -77,7 +77,7 @@ namespace Commands.Commands
           else if (gs.Result() == GetResult.Option)
           {
             var filter = new FileFilter(Localization.LocalizeString("Package", 2491), ".yak");
-            var ofd = new OpenFileDialog { Title = Localization.LocalizeString("Install Package", 2492), Filters = { filter }, CurrentFilter = filter };
+            var ofd = new Eto.Forms.OpenFileDialog { Title = Localization.LocalizeString("Install Package", 2492), Filters = { filter }, CurrentFilter = filter };
             if (ofd.ShowDialog(RhinoEtoApp.MainWindow) != DialogResult.Ok)
               return Result.Cancel;
 

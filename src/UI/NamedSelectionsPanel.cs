@@ -6,7 +6,7 @@ using Commands.ViewModels;
 using Rhino;
 using Rhino.UI;
 
-namespace Commands.UI
+namespace Commands.Commands.UI
 {
   /// <summary>
   /// The named selections panel of a document. Its view model is the one kept in the document's

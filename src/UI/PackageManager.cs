@@ -5,8 +5,9 @@ using Eto.Drawing;
 using Eto.Forms;
 using Rhino;
 using Yak;
+using Commands.UI;
 
-namespace Commands.UI
+namespace Commands.Commands.UI
 {
   /// <summary>
   /// The package manager window: browse and search the package sources, install a version, and
