@@ -2,7 +2,6 @@ using Rhino;
 using Rhino.Commands;
 using Rhino.UI;
 using Rhino.UI.Internal.TabPanels;
-using Rhino.UI.Panels;
 
 namespace Commands.Commands.Developer
 {

@@ -2,7 +2,6 @@ using System;
 using Rhino;
 using Rhino.Commands;
 using Rhino.UI;
-using Rhino.UI.Panels;
 
 namespace Commands.Commands.Developer
 {

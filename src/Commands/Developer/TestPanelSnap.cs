@@ -1,7 +1,7 @@
 using Rhino;
 using Rhino.Commands;
 using Rhino.Input.Custom;
-using Rhino.PersistentSettings;
+using static Rhino.PersistentSettings;
 
 namespace Commands.Commands.Developer
 {

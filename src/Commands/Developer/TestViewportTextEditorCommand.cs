@@ -11,7 +11,7 @@ using Rhino.UI.Controls;
 namespace Commands.Commands.Developer
 {
   [CommandStyle(Style.ScriptRunner)]
-  public class TestViewportTextEditorCommand : Command
+  public class TestViewportTextEditorCommand : Rhino.Commands.Command
   {
     public override string EnglishName => "TestViewportTextEditor";
 

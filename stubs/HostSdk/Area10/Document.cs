@@ -221,7 +221,7 @@ namespace Rhino.Geometry
   }
 
   /// <summary>A linear dimension: two extension points and a dimension line point on its plane.</summary>
-  public partial class LinearDimension : AnnotationBase
+  public partial class LinearDimension : Dimension
   {
     public LinearDimension() { }
     public LinearDimension(Plane dimensionPlane, Point2d extensionLine1End, Point2d extensionLine2End, Point2d pointOnDimensionLine)

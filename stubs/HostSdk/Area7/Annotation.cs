@@ -205,7 +205,7 @@ namespace Rhino.Geometry
     public Guid DimensionStyleId { get; set; }
     public Plane Plane { get; set; } = Plane.WorldXY;
     public string PlainText { get; set; } = "";
-    public string RichText { get => PlainText; set => PlainText = value; }
+    public string RichText { get => RtfCompose(); set => RtfParse(value); }
     public double TextHeight { get; set; } = 1.0;
     public override ObjectType ObjectType => ObjectType.Annotation;
     internal override IEnumerable<Point3d> BoundingPoints() => new[] { Plane.Origin, Plane.Origin + Plane.XAxis * TextHeight * Math.Max(1, PlainText.Length) * 0.6 + Plane.YAxis * TextHeight };

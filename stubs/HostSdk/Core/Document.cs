@@ -231,6 +231,11 @@ namespace Rhino.DocObjects
         Rhino.Geometry.Point _ => new PointObject(),
         TextDot _ => new TextDotObject(),
         Light _ => new LightObject(),
+        LinearDimension _ => new LinearDimensionObject(),
+        AngularDimension _ => new AngularDimensionObject(),
+        Leader _ => new LeaderObject(),
+        TextEntity _ => new TextObject(),
+        AnnotationBase _ => new AnnotationObjectBase(),
         _ => CreateMore(geometry) ?? new RhinoObject()
       };
       obj.m_geometry = geometry;

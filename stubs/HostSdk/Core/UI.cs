@@ -77,8 +77,8 @@ namespace Rhino.UI
       }
       return panelId;
     }
-    public static void OpenPanel(Guid dockBarId, Guid panelId) => OpenPanel(panelId);
-    public static void OpenPanel(Guid dockBarId, Guid panelId, bool makeSelectedPanel) => OpenPanel(panelId);
+    public static void OpenPanel(Guid dockBarId, Guid panelId) => OpenPanel(dockBarId, panelId, true);
+    public static void OpenPanel(Guid dockBarId, Guid panelId, bool makeSelectedPanel) { OpenPanel(panelId); SetDockBar(panelId, dockBarId); }
     public static void ClosePanel(Guid panelId)
     {
       if (!Registered.TryGetValue(panelId, out var r) || !r.Visible) return;

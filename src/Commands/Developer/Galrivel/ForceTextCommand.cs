@@ -16,7 +16,7 @@ using Rhino.UI.Forms;
 namespace Commands.Commands.Developer.Galrivel
 {
   [CommandStyle(Style.Hidden)]
-  public class ForceTextCommand : Command
+  public class ForceTextCommand : Rhino.Commands.Command
   {
     public override string EnglishName { get { return "TestForceDimParts"; } }
 

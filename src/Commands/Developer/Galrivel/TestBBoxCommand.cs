@@ -8,7 +8,6 @@ using Rhino.Input.Custom;
 using Rhino.DocObjects;
 using Rhino.Render;
 using Rhino.Display;
-using Rhino.Render.ChangeQueue;
 
 namespace Commands.Commands.Developer.Galrivel
 {
