@@ -114,18 +114,9 @@ namespace Rhino.Display
   public partial class DisplayModeDescription
   {
     DisplayPipelineAttributes m_attributes;
-    /// <summary>A copy of the mode's attributes; UpdateDisplayMode stores a changed copy back.</summary>
-    public DisplayPipelineAttributes DisplayAttributes
-    {
-      get { m_attributes ??= new DisplayPipelineAttributes { EnglishName = EnglishName }; return (DisplayPipelineAttributes)m_attributes.MemberwiseCopy(); }
-      internal set => m_attributes = value;
-    }
+    /// <summary>The mode's attributes; changes to them take effect with UpdateDisplayMode.</summary>
+    public DisplayPipelineAttributes DisplayAttributes => m_attributes ??= new DisplayPipelineAttributes { EnglishName = EnglishName };
     public static bool UpdateDisplayMode(DisplayModeDescription displayMode) => displayMode != null;
-  }
-
-  public partial class DisplayPipelineAttributes
-  {
-    internal object MemberwiseCopy() => MemberwiseClone();
   }
 }
 

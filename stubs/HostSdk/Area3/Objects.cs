@@ -46,7 +46,8 @@ namespace Rhino.Geometry
   /// the bounding box.</summary>
   public partial class AreaMassProperties
   {
-    AreaMassProperties(GeometryBase g) { Centroid = g.GetBoundingBox(true).Center; }
+    readonly GeometryBase m_geometry;
+    AreaMassProperties(GeometryBase g) { Centroid = g.GetBoundingBox(true).Center; m_geometry = g; }
     public Point3d Centroid { get; }
     static AreaMassProperties Of(GeometryBase g) => g == null ? null : new AreaMassProperties(g);
     public static AreaMassProperties Compute(Brep brep) => Of(brep);

@@ -20,7 +20,7 @@ namespace Rhino
 
 namespace Rhino.DocObjects
 {
-  public enum ObjectLinetypeSource { LinetypeFromLayer = 0, LinetypeFromObject = 1, LinetypeFromParent = 3 }
+  public enum ObjectLinetypeSource { LinetypeFromLayer = 0, LinetypeFromObject = 1, LinetypeFromParent = 3, FromLayer = 0, FromObject = 1, FromParent = 3 }
   public enum LineCapStyle { None = 0, Flat = 1, Square = 2, Round = 3 }
   public enum LineJoinStyle { None = 0, Round = 1, Miter = 2, Bevel = 3 }
 
