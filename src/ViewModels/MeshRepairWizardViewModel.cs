@@ -110,8 +110,13 @@ namespace Commands.ViewModels
     {
       var doc = Document;
       var mesh = CurrentMesh;
-      if (doc == null || mesh == null || m_report == null)
+      if (doc == null || m_report == null)
         return;
+      if (mesh == null)
+      {
+        Report(null);
+        return;
+      }
       var repaired = mesh.DuplicateMesh();
       var bad_faces = m_report.DegenerateFaces.Concat(m_report.ShortEdgeFaces).Concat(m_report.DuplicateFaces).Concat(m_report.NonManifoldFaces).Distinct().ToList();
       if (bad_faces.Count > 0)

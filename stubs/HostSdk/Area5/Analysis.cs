@@ -29,7 +29,6 @@ namespace Rhino.Display
     /// <summary>Shows or hides the mode's panel, as the host does when the mode starts or ends.</summary>
     public void EnableUserInterface(bool enable)
     {
-      if (UserInterfaceEnabled == enable) return;
       UserInterfaceEnabled = enable;
       Rhino.UI.Internal.TabPanels.AnalysisDisplayPanels.ShowForMode(Id, enable);
     }
@@ -81,15 +80,18 @@ namespace Rhino.UI.Internal.TabPanels
   public static partial class AnalysisDisplayPanels
   {
     static readonly Dictionary<Guid, Func<RhinoDoc, object>> g_factories = new Dictionary<Guid, Func<RhinoDoc, object>>();
-    static readonly Dictionary<Guid, object> g_panels = new Dictionary<Guid, object>();
+    static readonly Dictionary<(uint, Guid), object> g_panels = new Dictionary<(uint, Guid), object>();
     public static void Register(Guid panelId, Func<RhinoDoc, object> newPanel) => g_factories[panelId] = newPanel;
-    static readonly HashSet<object> g_shown = new HashSet<object>();
-    internal static IEnumerable<object> ShownPanels => g_shown.ToList();
-    /// <summary>The panel of the type, made on first use for the active document.</summary>
+    static readonly HashSet<(uint, Guid)> g_shown = new HashSet<(uint, Guid)>();
+    static uint ActiveSerial => RhinoDoc.ActiveDoc?.RuntimeSerialNumber ?? 0;
+    /// <summary>The analysis panels shown for the active document.</summary>
+    internal static IEnumerable<object> ShownPanels => g_shown.Where(k => k.Item1 == ActiveSerial).Select(k => g_panels[k]).ToList();
+    /// <summary>The panel of the type for the active document, made on first use: one per document.</summary>
     public static object GetPanel(Guid panelId)
     {
-      if (!g_panels.TryGetValue(panelId, out var panel) && g_factories.TryGetValue(panelId, out var factory))
-        g_panels[panelId] = panel = factory(RhinoDoc.ActiveDoc);
+      var key = (ActiveSerial, panelId);
+      if (!g_panels.TryGetValue(key, out var panel) && g_factories.TryGetValue(panelId, out var factory))
+        g_panels[key] = panel = factory(RhinoDoc.ActiveDoc);
       return panel;
     }
     static Guid ModeOf(object panel) => panel?.GetType().GetProperty("AnalysisModeId")?.GetValue(panel) is Guid g ? g : Guid.Empty;
@@ -99,9 +101,10 @@ namespace Rhino.UI.Internal.TabPanels
       {
         var panel = GetPanel(id);
         if (ModeOf(panel) != modeId) continue;
-        var serial = RhinoDoc.ActiveDoc?.RuntimeSerialNumber ?? 0;
-        if (show) { g_shown.Add(panel); (panel as IPanel)?.PanelShown(serial, ShowPanelReason.Show); }
-        else { g_shown.Remove(panel); (panel as IPanel)?.PanelHidden(serial, ShowPanelReason.Hide); }
+        var key = (ActiveSerial, id);
+        if (show == g_shown.Contains(key)) continue;
+        if (show) { g_shown.Add(key); (panel as IPanel)?.PanelShown(key.Item1, ShowPanelReason.Show); }
+        else { g_shown.Remove(key); (panel as IPanel)?.PanelHidden(key.Item1, ShowPanelReason.Hide); }
         RhinoApp.WriteLine($"{panel.GetType().Name} {(show ? "shown" : "hidden")}.");
       }
     }
