@@ -5,7 +5,6 @@ using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.UI;
 using Rhino.UI.DialogPanels;
-using Eto.Serialization.Xaml; 
 namespace Commands.Commands
 {
   /// <summary>

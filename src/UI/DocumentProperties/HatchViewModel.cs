@@ -570,7 +570,7 @@ namespace Commands.UI.DocumentProperties
         var yesToAll = false;
         // Only the patterns checked in the import dialog are considered.
         foreach (var hatchImportItem in importUi.HatchCollection)
-          if (hatchImportItem.Checked)
+          if (hatchImportItem.CheckState == true)
           {
             // 1. Create hatch item
             var item = CreateHatchItem(hatchImportItem.HatchPattern);

@@ -6,7 +6,7 @@ using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;
 using Rhino.Geometry;
-using Rhino.PersistentSettings;
+using static Rhino.PersistentSettings;
 using Rhino.Resources;
 using Rhino.Runtime;
 using Rhino.UI;

@@ -24,7 +24,7 @@ namespace Rhino.UI.Forms
   public partial class CommandDialog
   {
     [Flags]
-    public enum ShowButtons { None = 0, OK = 1, Cancel = 2, OKCancel = 3, Help = 4, OKCancelHelp = 7 }
+    public enum ShowButtons { None = 0, OK = 1, Cancel = 2, OKCancel = 3, OkCancel = 3, Ok = 1, Help = 4, OKCancelHelp = 7 }
     public static ShowButtons DefaultShowButtons => ShowButtons.OKCancelHelp;
     public ShowButtons Buttons { get; set; } = DefaultShowButtons;
   }

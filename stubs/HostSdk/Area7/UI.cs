@@ -171,16 +171,70 @@ namespace Rhino.UI
       return !string.IsNullOrEmpty(FileName);
     }
   }
+}
 
-  public partial class OpenFileDialog
+namespace Rhino.UI.Controls
+{
+  /// <summary>A row of image buttons.</summary>
+  public partial class RhinoButtonRow : StackLayout
   {
-    public string Title { get; set; }
-    public string Filter { get; set; }
-    public string FileName { get; set; }
-    public bool ShowOpenDialog()
-    {
-      FileName = Rhino.Input.RhinoGet.GetFileName(Rhino.Input.GetFileNameMode.Open, FileName, Title ?? "File name to open", null);
-      return !string.IsNullOrEmpty(FileName);
-    }
+    public RhinoButtonRow() { Orientation = Orientation.Horizontal; Spacing = 4; }
+    public void AddButton(Button button) => Items.Add(button);
+  }
+
+  public partial class ImageButton
+  {
+    public bool UseOverlayIcon { get; set; }
+  }
+
+  public partial class OptionsList
+  {
+    public void AddSection(string text, int indent) => AddSection(text);
+    public void AddSectionItem(string text, Control control, int indent) => AddSectionItem(text, control);
+  }
+}
+
+namespace Rhino.Resources
+{
+  public static partial class ResourceIds
+  {
+    public const string Svg_SetLineTypeSvg = "SetLineType.svg";
+    public const string DocumentsSvg = "Documents.svg";
+    public const string ImportPng = "Import.png";
+    public const string RestoreWorkspaceSvg = "RestoreWorkspace.svg";
+    public const string Svg_PanelLinetypesSvg = "PanelLinetypes.svg";
+  }
+}
+
+namespace Rhino.ApplicationSettings
+{
+  public enum PaintColor { NormalStart = 0, NormalEnd = 1, HotStart = 2, HotEnd = 3, PressedStart = 4, PressedEnd = 5, TextEnabled = 6, TextDisabled = 7, MouseOverControlStart = 8, MouseOverControlEnd = 9, ActiveViewportTitle = 10, InactiveViewportTitle = 11 }
+
+  public static partial class AppearanceSettings
+  {
+    public static System.Drawing.Color GetPaintColor(PaintColor whichColor) => whichColor == PaintColor.TextDisabled ? System.Drawing.Color.Gray : whichColor == PaintColor.TextEnabled ? System.Drawing.Color.Black : System.Drawing.Color.WhiteSmoke;
+  }
+}
+
+public static partial class UnsafeNativeMethods
+{
+  /// <summary>The host's scripted Linetypes page: lists the document's linetypes.</summary>
+  public static int RHC_RhDocPropsLinetypeRunScript(uint docSerialNumber)
+  {
+    var doc = Rhino.RhinoDoc.FromRuntimeSerialNumber(docSerialNumber);
+    if (doc == null) return (int)Result.Failure;
+    foreach (var lt in doc.Linetypes)
+      Rhino.RhinoApp.WriteLine($"{lt.Name}: {lt.SegmentCount} segment(s), pattern length {lt.PatternLength:0.###}");
+    return (int)Result.Success;
+  }
+
+  /// <summary>The host's scripted Hatch page: lists the document's hatch patterns.</summary>
+  public static int RHC_RhDocPropsHatchPatternRunScript(uint docSerialNumber)
+  {
+    var doc = Rhino.RhinoDoc.FromRuntimeSerialNumber(docSerialNumber);
+    if (doc == null) return (int)Result.Failure;
+    foreach (var hp in doc.HatchPatterns)
+      Rhino.RhinoApp.WriteLine($"{hp.Name}: {hp.FillType}");
+    return (int)Result.Success;
   }
 }
