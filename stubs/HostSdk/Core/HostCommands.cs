@@ -66,6 +66,7 @@ namespace HostSdk
       StandInHost.AddHostCommand("TextField", mode => TextField());
       Area6HostCommands.Register();
       Core2HostCommands.Register();
+      Area4HostCommands.Register();
       Rhino.UI.Internal.TabPanels.ToolBarFileController.RegisterHostParts();
     }
 
@@ -178,7 +179,7 @@ namespace HostSdk
         return Result.Failure;
       }
       foreach (var name in args.Names)
-        if (args.TryGetString(name, out var s)) RhinoApp.WriteLine($"{name}={s}");
+        RhinoApp.WriteLine($"{name}={args.Get(name)}");
       return Result.Success;
     }
 
