@@ -36,13 +36,6 @@ namespace Rhino.Geometry
 
 namespace Rhino.DocObjects
 {
-  public partial class ObjectAttributes
-  {
-    /// <summary>0 from layer, 1 from object, 2 from the clipping plane, 3 a custom style of its own.</summary>
-    public int SectionAttributesSource { get; set; }
-    public void RemoveCustomSectionStyle() { if (SectionAttributesSource == 3) SectionAttributesSource = 0; }
-  }
-
   public partial class DocumentProperties { }
 
   public partial class DetailViewObject
@@ -151,11 +144,11 @@ namespace Rhino.UI.ViewModels
       RaisePropertyChanged(nameof(LayerCount));
     }
 
-    public IEnumerable<ListItem> SectionSourceItems => new[] { "From layer", "From object", "From clipping plane", "Custom..." }.Select(t => new ListItem { Text = t });
+    public IEnumerable<ListItem> SectionSourceItems => new[] { "From layer", "From object", "From parent", "From clipping plane" }.Select(t => new ListItem { Text = t });
     int m_section_index = -1;
     public int SectionSourceSelectedIndex
     {
-      get => m_section_index >= 0 ? m_section_index : ClippingPlaneObjects.Select(o => o.Attributes.SectionAttributesSource).Distinct().SingleOrDefault();
+      get => m_section_index >= 0 ? m_section_index : ClippingPlaneObjects.Select(o => (int)o.Attributes.SectionAttributesSource).Distinct().SingleOrDefault();
       set => m_section_index = value;
     }
     public ListItem SectionSourceItem => SectionStyleVaries ? new ListItem { Text = m_varies } : SectionSourceItems.ElementAtOrDefault(SectionSourceSelectedIndex) ?? new ListItem { Text = m_varies };
@@ -163,7 +156,7 @@ namespace Rhino.UI.ViewModels
     /// <summary>The section style list was closed: its choice goes to the planes.</summary>
     public void ClosedSectionDropDown()
     {
-      foreach (var o in ClippingPlaneObjects) { var a = o.Attributes.Duplicate(); a.SectionAttributesSource = SectionSourceSelectedIndex; m_doc.Objects.ModifyAttributes(o, a, true); }
+      foreach (var o in ClippingPlaneObjects) { var a = o.Attributes.Duplicate(); a.SectionAttributesSource = (ObjectSectionAttributesSource)SectionSourceSelectedIndex; m_doc.Objects.ModifyAttributes(o, a, true); }
     }
 
     public void FlipDirectionClick() => Apply((o, s) => { var p = s.Plane; p.Flip(); s.Plane = p; });

@@ -93,22 +93,3 @@ namespace Rhino.DocObjects.Tables
     public int Select(IEnumerable<Guid> objectIds, bool select) => objectIds.Count(id => Select(id, select));
   }
 }
-
-namespace Rhino.ApplicationSettings
-{
-  public enum PaintColor { NormalStart = 0, NormalEnd = 1, HotStart = 2, HotEnd = 3, PressedStart = 4, PressedEnd = 5, TextEnabled = 6, TextDisabled = 7, MouseOverControlStart = 8, MouseOverControlEnd = 9, ActiveViewportTitle = 10, InactiveViewportTitle = 11, DialogText = 12, TextFieldBackground = 13, PanelBackground = 14, EditBoxBackground = 15 }
-
-  public static partial class AppearanceSettings
-  {
-    public static System.Drawing.Color GetPaintColor(PaintColor whichColor)
-    {
-      switch (whichColor)
-      {
-        case PaintColor.TextDisabled: return System.Drawing.Color.Gray;
-        case PaintColor.TextEnabled:
-        case PaintColor.DialogText: return System.Drawing.Color.Black;
-        default: return System.Drawing.Color.White;
-      }
-    }
-  }
-}

@@ -208,7 +208,7 @@ namespace Rhino.Resources
 
 namespace Rhino.ApplicationSettings
 {
-  public enum PaintColor { NormalStart = 0, NormalEnd = 1, HotStart = 2, HotEnd = 3, PressedStart = 4, PressedEnd = 5, TextEnabled = 6, TextDisabled = 7, MouseOverControlStart = 8, MouseOverControlEnd = 9, ActiveViewportTitle = 10, InactiveViewportTitle = 11 }
+  public enum PaintColor { NormalStart = 0, NormalEnd = 1, HotStart = 2, HotEnd = 3, PressedStart = 4, PressedEnd = 5, TextEnabled = 6, TextDisabled = 7, MouseOverControlStart = 8, MouseOverControlEnd = 9, ActiveViewportTitle = 10, InactiveViewportTitle = 11, DialogText = 12, TextFieldBackground = 13 }
 
   public static partial class AppearanceSettings
   {
