@@ -59,6 +59,9 @@ namespace Commands.UI.DocumentProperties
     /// </summary>
     public static void AddPages(RhinoDoc doc, List<OptionsDialogPage> pages)
     {
+      // The test page shows after TestShowTestPropertiesPanels, as the test object pages do.
+      if (Commands.Developer.TestShowTestPropertiesPanels.Instance?.Show == true)
+        pages.Add(Commands.Developer.TestDocPropsPanel.NewHost(doc));
     }
   }
 }
