@@ -132,7 +132,6 @@ namespace HostSdk
       StandInHost.AddHostCommand("Layouts", mode => OpenPanel("562BDA2A-184F-4B22-9607-79D992F28557", "Layouts"));
       StandInHost.AddHostCommand("LayerStateManager", mode => OpenPanel("6DF55E69-E102-4A72-B181-11664046C93F", "Layer States"));
       StandInHost.AddHostCommand("SelNone", mode => { RhinoDoc.ActiveDoc.Objects.UnselectAll(); return Result.Success; });
-      StandInHost.AddHostCommand("SelAll", mode => { foreach (var o in RhinoDoc.ActiveDoc.Objects) o.Select(true); return Result.Success; });
       StandInHost.AddHostCommand("Point", mode => AddPoint());
       StandInHost.AddHostCommand("SetUserText", mode => SetUserText());
       StandInHost.AddHostCommand("Undo", mode => RhinoDoc.ActiveDoc.UndoOrRedo(false) ? Result.Success : Result.Nothing);
