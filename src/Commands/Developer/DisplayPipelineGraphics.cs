@@ -209,6 +209,11 @@ namespace Commands.Commands.Developer
       throw new System.NotSupportedException();
     }
 
+    public void UnhandleEvent(string id)
+    {
+      throw new System.NotSupportedException();
+    }
+
     public void Initialize()
     {
       throw new System.NotSupportedException();

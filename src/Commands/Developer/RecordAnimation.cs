@@ -120,10 +120,10 @@ namespace Commands.Commands.Developer
               var curve = cameraRef.Curve();
               if (curve != null)
               {
-                // These local lists are never copied back to animationProperties, so this branch
-                // leaves the stored arrays as they were.
                 cameraPoints.Add(curve.PointAtStart);
                 targetPoints.Add(curve.PointAtEnd);
+                animationProperties.CameraPoints = cameraPoints.ToArray();
+                animationProperties.TargetPoints = targetPoints.ToArray();
                 break;
               }
               if (HandlePath(animationProperties, cameraRef, cameraPoints, true, true) &&
