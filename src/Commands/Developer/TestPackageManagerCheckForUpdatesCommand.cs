@@ -19,7 +19,7 @@ namespace Commands.Commands.Developer
     /// </summary>
     protected override Result RunCommand(RhinoDoc doc, RunMode mode)
     {
-      PackageManager.UpdatePackagesAsync();
+      PackageManager.UpdatePackagesAsync(0);
       return Result.Success;
     }
   }

@@ -151,3 +151,71 @@ namespace Rhino.Display
     public bool BackOverrideObjectReflectivity { get; set; }
   }
 }
+
+namespace Rhino.UI.Controls
+{
+  /// <summary>A rich text area that can show another text in its place until its value changes.</summary>
+  public partial class RichTextAreaWithAlternateText : Panel
+  {
+    bool m_read_only;
+    public RichTextAreaWithAlternateText() { Content = RichTextArea; RichTextArea.TextChanged += (s, e) => { if (HideAlternateTextWhenValueChanges) ShowAlternateText = false; }; }
+    public RichTextArea RichTextArea { get; } = new RichTextArea();
+    public string AlternateText { get; set; } = "";
+    public bool ShowAlternateText { get; set; }
+    public bool HideAlternateTextWhenValueChanges { get; set; }
+    public bool SelectAllOnGotFocus { get; set; }
+    public bool ReadOnly { get => m_read_only; set { m_read_only = value; RichTextArea.ReadOnly = value; } }
+  }
+}
+
+namespace Rhino.UI
+{
+  /// <summary>Eto's 2d matrices from the host's transforms.</summary>
+  public static partial class Transform2d
+  {
+    public static Eto.Drawing.IMatrix FromTransform(Rhino.Geometry.Transform xform) => Eto.Drawing.Matrix.Create((float)xform.M00, (float)xform.M10, (float)xform.M01, (float)xform.M11, (float)xform.M03, (float)xform.M13);
+  }
+}
+
+namespace Rhino.Render
+{
+  /// <summary>A decal: a texture projected onto an object.</summary>
+  public partial class Decal
+  {
+    public uint CRC => (uint)GetHashCode();
+    public DecalMapping Mapping { get; set; }
+    public DecalProjection Projection { get; set; }
+    public Rhino.Geometry.Point3d Origin { get; set; }
+    public double Transparency { get; set; }
+    public Guid TextureInstanceId { get; set; }
+    public double Radius { get; set; } = 1;
+    public double Height { get; set; } = 1;
+    public Rhino.Geometry.Vector3d VectorUp { get; set; } = Rhino.Geometry.Vector3d.ZAxis;
+    public Rhino.Geometry.Vector3d VectorAcross { get; set; } = Rhino.Geometry.Vector3d.XAxis;
+    public bool MapToInside { get; set; }
+    public System.Collections.Generic.List<NamedValue> CustomData() => new System.Collections.Generic.List<NamedValue>();
+    public void UVBounds(ref double minU, ref double minV, ref double maxU, ref double maxV) { minU = 0; minV = 0; maxU = 1; maxV = 1; }
+    public void HorzSweep(out double start, out double end) { start = 0; end = 2 * Math.PI; }
+    public void VertSweep(out double start, out double end) { start = -Math.PI / 2; end = Math.PI / 2; }
+  }
+  public enum DecalMapping { None = -1, Planar = 0, Cylindrical = 1, Spherical = 2, UV = 3 }
+  public enum DecalProjection { None = -1, Forward = 0, Backward = 1, Both = 2 }
+
+  /// <summary>A named value.</summary>
+  public partial class NamedValue
+  {
+    public NamedValue(string name, object value) { Name = name; Value = value; }
+    public string Name { get; }
+    public object Value { get; }
+  }
+
+  public partial class Decals : System.Collections.Generic.List<Decal> { }
+}
+
+namespace Rhino.DocObjects
+{
+  public partial class ObjectAttributes
+  {
+    public Rhino.Render.Decals Decals { get; } = new Rhino.Render.Decals();
+  }
+}
