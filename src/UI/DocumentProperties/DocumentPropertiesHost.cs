@@ -59,6 +59,12 @@ namespace Commands.UI.DocumentProperties
     /// </summary>
     public static void AddPages(RhinoDoc doc, List<OptionsDialogPage> pages)
     {
+      // The Eto linetype and hatch pages, once enabled by their test commands (the stand-in host
+      // keeps settings for the run only, so the saved setting is read here as well).
+      if (Commands.TestCommands.TestEnableETOLinetypesOptions.ShowEtoLinetypes || Commands.TestCommands.TestEnableETOLinetypesOptions.Instance?.GetEtoLinetypesVisibleState() == true)
+        pages.Add(LinetypesPanel.NewHost(doc));
+      if (Commands.TestCommands.TestEnableETOHatchOptions.ShowEtoHatches || Commands.TestCommands.TestEnableETOHatchOptions.Instance?.GetEtoHatchesVisibleState() == true)
+        pages.Add(HatchPanel.NewHost(doc));
     }
   }
 }
