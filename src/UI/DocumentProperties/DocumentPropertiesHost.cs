@@ -65,6 +65,9 @@ namespace Commands.UI.DocumentProperties
         pages.Add(LinetypesPanel.NewHost(doc));
       if (Commands.TestCommands.TestEnableETOHatchOptions.ShowEtoHatches || Commands.TestCommands.TestEnableETOHatchOptions.Instance?.GetEtoHatchesVisibleState() == true)
         pages.Add(HatchPanel.NewHost(doc));
+      // The test page shows after TestShowTestPropertiesPanels, as the test object pages do.
+      if (Commands.Developer.TestShowTestPropertiesPanels.Instance?.Show == true)
+        pages.Add(Commands.Developer.TestDocPropsPanel.NewHost(doc));
     }
   }
 }
