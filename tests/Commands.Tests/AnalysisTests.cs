@@ -12,7 +12,7 @@ namespace Commands.Tests
   /// <summary>Analysis panels, mesh repair wizard, point deviation and clipping planes, from typed input.</summary>
   public class AnalysisTests
   {
-    static Guid Added(string output) => Guid.Parse(Regex.Matches(output, @"Added (?:box )?([0-9a-f-]{36})").Cast<Match>().Last().Groups[1].Value);
+    static Guid Added(string output) => Guid.Parse(Regex.Matches(output, @"Added (?:\w+ )?([0-9a-f-]{36})").Cast<Match>().Last().Groups[1].Value);
     static VisualAnalysisMode Mode(Guid id) => VisualAnalysisMode.Find(id);
 
     static Guid ClippingPlane(RhinoDoc doc) => Added(Session.Run("ClippingPlane", "0,0,0", "10,10"));
@@ -77,6 +77,25 @@ namespace Commands.Tests
       Session.Run("MeshRepair", "PanelButton", "MeshRepairPanel", "CheckMeshCommand", id.ToString());
       doc.Objects.Delete(id, true);
       Assert.Contains("The mesh is gone.", Session.Run("PanelButton", "MeshRepairPanel", "RepairMeshCommand"));
+    }
+
+    [Fact]
+    public void PointDeviationMeasuresPointsAndMakesHairs()
+    {
+      var doc = Session.NewDocument();
+      var mesh = Added(Session.Run("MeshBox", "0,0,0", "10,10,10"));
+      var p1 = Added(Session.Run("Point", "5,5,12"));
+      var p2 = Added(Session.Run("Point", "5,5,10.2"));
+      var output = Session.Run("PointDeviation", mesh.ToString(), p1 + "," + p2);
+      Assert.Contains("Point count: 1", output);
+      Assert.Contains("Average distance: 0.2", output);
+      var panel = Commands.PointDeviationCommand.PointDeviationPanel.FromDocument(doc.RuntimeSerialNumber);
+      var vm = (Commands.PointDeviationCommand.PointDeviationViewModel)panel.DataContext;
+      Assert.True(vm.Enabled);
+      vm.CreateLines = true;
+      Session.Run("PanelButton", "PointDeviationPanel", "End");
+      Assert.Single(doc.Objects, o => o.ObjectType == ObjectType.Curve);
+      Assert.Equal(0, vm.PointCount);
     }
 
     [Fact]
