@@ -5,6 +5,7 @@ using Rhino.Commands;
 using Rhino.UI;
 using System;
 using System.IO;
+using SaveFileDialog = Eto.Forms.SaveFileDialog;
 
 namespace Commands.Commands
 {

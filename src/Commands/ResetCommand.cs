@@ -20,7 +20,8 @@ using Rhino.UI;
 using Rhino.UI.Controls;
 using Rhino.UI.Forms;
 using Rhino.UI.Internal.TabPanels;
-using Rhino.UI.Panels;
+using Command = Rhino.Commands.Command;
+using SaveFileDialog = Eto.Forms.SaveFileDialog;
 
 namespace Commands.Commands
 {
@@ -82,7 +83,7 @@ namespace Commands.Commands
         checkBox.BindDataContext(c => c.Checked, checkedBinding, DualBindingMode.TwoWay);
         if (bindEnabled)
         {
-          checkBox.BindDataContext<bool>(c => c.Enabled, (ResetViewModel m) => m.EnableMinorOptions,
+          checkBox.BindDataContext(c => c.Enabled, (ResetViewModel m) => m.EnableMinorOptions,
             DualBindingMode.OneWay);
         }
 

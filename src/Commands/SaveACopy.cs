@@ -9,6 +9,7 @@ using System.IO;
 using Eto.Forms;
 using Rhino.FileIO;
 using Rhino.Input;
+using Command = Rhino.Commands.Command;
 
 namespace Commands.Commands
 {

@@ -1,6 +1,7 @@
 using Commands.UI;
 using Rhino;
 using Rhino.Commands;
+using Rhino.UI.Forms;
 
 namespace Commands.Commands.TestCommands
 {

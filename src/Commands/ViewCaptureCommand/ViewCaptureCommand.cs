@@ -15,6 +15,7 @@ using Rhino.UI;
 using Rhino.UI.Forms;
 
 using Eto.Forms;
+using SaveFileDialog = Eto.Forms.SaveFileDialog;
 
 namespace Commands.Commands.ViewCaptureCommand
 {
@@ -47,7 +48,7 @@ namespace Commands.Commands.ViewCaptureCommand
           all_views.Add(v);
       }
       
-      m_options = ViewCaptureProperties.FromSettings(Settings, all_views.ToArray());
+      m_options = ViewCaptureProperties.FromSettings(Settings, all_views.ToArray(), null, false);
 
       // A non-empty realtime display id means the view is drawn by a realtime renderer. For such
       // views transparency is read from the document render settings here and written back to them

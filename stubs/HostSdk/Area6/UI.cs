@@ -44,6 +44,7 @@ namespace Rhino.UI.Forms
     protected override void OnShown(EventArgs e)
     {
       base.OnShown(e);
+      HostSdk.DialogAnswers.Apply(this);
       DefaultButton?.PerformClick();
     }
   }

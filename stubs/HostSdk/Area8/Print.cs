@@ -360,6 +360,7 @@ namespace Rhino.UI.Forms
 
     public static Result ShowPrintDialog(string title, uint documentSerialNumber, PersistentSettings settings, bool modeless, bool pdfOnly)
     {
+      if (RhinoDoc.FromRuntimeSerialNumber(documentSerialNumber) == null) return Result.Failure;
       var dlg = new PrintDialogUi(documentSerialNumber, settings) { Title = title };
       var rc = dlg.ShowModal(RhinoEtoApp.MainWindow);
       if (rc == Result.Success)
@@ -395,5 +396,19 @@ namespace Rhino.UI.Forms
       try { using (File.Open(filename, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) return false; }
       catch (IOException) { return true; }
     }
+  }
+}
+
+namespace Rhino.Display
+{
+  public enum SizeUnit { Pixels = 0, Inches = 1, Millimeters = 2, Centimeters = 3 }
+  public enum Resolutions { Viewport = 0, Default = Viewport, Custom = 1, R640X480, R800X600, R1024X768, R1280X960, R1600X1200, R2048X1536, R2560X1920, R3200X2400, R852X480, R1280X720, R1366X768, R1920X1080 }
+
+  public partial class DisplayPipelineAttributes
+  {
+    public enum FrameBufferFillMode { DefaultColor = 1, SolidColor = 2, Gradient2Color = 3, Gradient4Color = 4, Bitmap = 5, Renderer = 6, Transparent = 7 }
+    public FrameBufferFillMode FillMode { get; set; } = FrameBufferFillMode.DefaultColor;
+    /// <summary>Set for modes drawn by a realtime renderer; the stand-in's modes have none.</summary>
+    public Guid RealtimeDisplayId { get; set; }
   }
 }

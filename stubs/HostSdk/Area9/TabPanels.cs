@@ -282,7 +282,7 @@ namespace Rhino.UI.Internal.TabPanels
       return true;
     }
     public bool Restore(RhinoDoc doc) => Restore(doc, null, false);
-    public bool Restore(RhinoDoc doc, Window parent, bool quiet)
+    public bool Restore(RhinoDoc doc, Control parent, bool quiet)
     {
       RhinoApp.WriteLine($"Window layout \"{Name}\" restored");
       return true;

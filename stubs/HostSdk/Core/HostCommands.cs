@@ -67,6 +67,7 @@ namespace HostSdk
       Area6HostCommands.Register();
       Core2HostCommands.Register();
       Area4HostCommands.Register();
+      DialogAnswers.Register();
       Rhino.UI.Internal.TabPanels.ToolBarFileController.RegisterHostParts();
     }
 
