@@ -66,6 +66,7 @@ namespace HostSdk
       StandInHost.AddHostCommand("TextField", mode => TextField());
       Area6HostCommands.Register();
       Core2HostCommands.Register();
+      Area3HostCommands.Register();
       Rhino.UI.Internal.TabPanels.ToolBarFileController.RegisterHostParts();
     }
 

@@ -402,13 +402,15 @@ namespace Rhino.Geometry
     }
 
     /// <summary>Kernel operation (patch): not computed by the stand-in; the result is a fan of
-    /// triangles over the outer boundary.</summary>
+    /// triangles over the outer boundary, the points or the boundary curves.</summary>
     public static Mesh CreatePatch(Polyline outerBoundary, double angleToleranceRadians, Surface pullbackSurface, IEnumerable<Curve> innerBoundaryCurves,
       IEnumerable<Curve> innerBothSideCurves, IEnumerable<Point3d> innerPoints, bool trimback, int divisions)
     {
       var pts = new List<Point3d>();
       if (outerBoundary != null) pts.AddRange(outerBoundary);
       else if (innerPoints != null) pts.AddRange(innerPoints);
+      if (pts.Count == 0 && innerBothSideCurves != null)
+        foreach (var c in innerBothSideCurves) pts.AddRange(c.Samples(c.Domain, 16));
       return Fan(pts);
     }
 
