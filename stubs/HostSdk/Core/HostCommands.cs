@@ -67,6 +67,7 @@ namespace HostSdk
       Area6HostCommands.Register();
       Core2HostCommands.Register();
       Area3HostCommands.Register();
+      Area4HostCommands.Register();
       Rhino.UI.Internal.TabPanels.ToolBarFileController.RegisterHostParts();
     }
 
@@ -179,7 +180,7 @@ namespace HostSdk
         return Result.Failure;
       }
       foreach (var name in args.Names)
-        if (args.TryGetString(name, out var s)) RhinoApp.WriteLine($"{name}={s}");
+        RhinoApp.WriteLine($"{name}={args.Get(name)}");
       return Result.Success;
     }
 
