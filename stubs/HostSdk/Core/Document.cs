@@ -265,8 +265,8 @@ namespace Rhino.DocObjects
     public virtual string ShortDescription(bool plural) => ObjectType.ToString().ToLowerInvariant() + (plural ? "s" : "");
     public bool IsSelectable() => !IsDeleted && !IsHidden && !IsLocked;
     public bool IsSelectable(bool ignoreSelectionState, bool ignoreGripsState, bool ignoreLayerLocking, bool ignoreLayerVisibility) => !IsDeleted && (ignoreLayerVisibility || !IsHidden);
-    // 2: selected persistently, as a pick outside a command selects.
-    public int IsSelected(bool checkSubObjects) => m_selected ? 2 : 0;
+    // 2: selected persistently, as a pick outside a command selects; grips are never persistent.
+    public int IsSelected(bool checkSubObjects) => !m_selected ? 0 : this is GripObject ? 1 : 2;
     public int Select(bool on) => Select(on, true);
     public int Select(bool on, bool syncHighlight)
     {
