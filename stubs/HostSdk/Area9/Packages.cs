@@ -48,6 +48,14 @@ namespace Rhino.Runtime.Notifications
   public static partial class NotificationCenter
   {
     public static NotificationCollection Notifications { get; } = new NotificationCollection();
+    static readonly System.Collections.Concurrent.ConcurrentQueue<string> g_pending = new System.Collections.Concurrent.ConcurrentQueue<string>();
+    internal static void Post(string line)
+    {
+      // Added from a background task: shown at the next command prompt, as the host shows it when idle.
+      if (System.Threading.Thread.CurrentThread.IsThreadPoolThread) g_pending.Enqueue(line);
+      else RhinoApp.WriteLine(line);
+    }
+    public static void ShowPending() { while (g_pending.TryDequeue(out var line)) RhinoApp.WriteLine(line); }
   }
 
   /// <summary>The notification center: keeps what is added and prints its description on the command line.</summary>
@@ -56,7 +64,7 @@ namespace Rhino.Runtime.Notifications
     protected override void InsertItem(int index, Notification item)
     {
       lock (this) base.InsertItem(index, item);
-      RhinoApp.WriteLine($"[{item.SeverityLevel}] {item.Title}: {item.Description}");
+      NotificationCenter.Post($"[{item.SeverityLevel}] {item.Title}: {item.Description}");
     }
   }
 }

@@ -275,6 +275,7 @@ namespace HostSdk
       ExitRequested = false;
       while (!ExitRequested)
       {
+        Rhino.Runtime.Notifications.NotificationCenter.ShowPending();
         RhinoApp.Write("Command: ");
         var line = Input.ReadLine();
         if (line == null)
