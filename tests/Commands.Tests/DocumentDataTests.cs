@@ -157,24 +157,33 @@ namespace Commands.Tests
     }
 
     [Fact]
-    public void LayerStateManager_saves_and_RestoreLayerState_restores_a_state()
+    public void LayerStateManager_saves_restores_deletes_and_imports_states()
     {
       var doc = Session.NewDocument();
-      var red = doc.Layers[doc.Layers.Add("Walls", System.Drawing.Color.Red)];
+      var walls = doc.Layers[doc.Layers.Add("Walls", System.Drawing.Color.Red)];
+      Assert.DoesNotContain("restored", Session.Run("RestoreLayerState"));
       Session.Run("LayerStateManager");
       var panel = Panels.GetPanel(LayerStatePanel.PanelId);
       Find<ImageToolTipButton>(panel, b => b.ToolTip == "Save").PerformClick();
       Assert.Equal(new[] { "Layer State 01" }, doc.NamedLayerStates.Names);
-      var changed = red.Duplicate();
-      changed.Color = System.Drawing.Color.Blue;
-      doc.Layers.Modify(changed, red.Index, true);
+      var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".3dm");
+      Session.Run("Save", path);
 
-      Assert.DoesNotContain("restored", Session.Run("RestoreLayerState"));
-      var command = RestoreLayerStateCommand.Instance;
-      command.Name = "Layer State 01";
-      command.Properties = Rhino.DocObjects.Tables.RestoreLayerProperties.Color;
-      Assert.Contains("Layer state \"Layer State 01\" restored.", Session.Run("RestoreLayerState"));
+      var changed = walls.Duplicate();
+      changed.Color = System.Drawing.Color.Blue;
+      doc.Layers.Modify(changed, walls.Index, true);
+      Find<GridView>(panel).SelectedRows = new[] { 0 };
+      var output = new System.IO.StringWriter();
+      RhinoApp.Out = output;
+      Find<ImageToolTipButton>(panel, b => b.ToolTip == "Restore").PerformClick();
+      Assert.Contains("Layer state \"Layer State 01\" restored.", output.ToString());
       Assert.Equal(System.Drawing.Color.Red.ToArgb(), doc.Layers.FindName("Walls").Color.ToArgb());
+
+      Find<ImageToolTipButton>(panel, b => b.ToolTip == "Delete").PerformClick();
+      Assert.Equal(0, doc.NamedLayerStates.Count);
+      HostSdk.StandInHost.Input = new System.IO.StringReader(path + "\n");
+      Find<ImageToolTipButton>(panel, b => b.ToolTip == "Import...").PerformClick();
+      Assert.Equal(new[] { "Layer State 01" }, doc.NamedLayerStates.Names);
     }
   }
 }

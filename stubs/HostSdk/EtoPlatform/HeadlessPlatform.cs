@@ -147,6 +147,13 @@ namespace Rhino.Runtime.Headless
         if (method.IsSpecialName && name.StartsWith("get_"))
         {
           var prop = name.Substring(4);
+          // a grid's selected items are the rows of its data store that are selected
+          if (prop == "SelectedItems" && args.Length == 0 && _values.TryGetValue("DataStore", out var store) && store is IEnumerable rows_of_store)
+          {
+            var all = rows_of_store.Cast<object>().ToList();
+            var rows = _values.TryGetValue("SelectedRows", out var sr) && sr is IEnumerable<int> selected ? selected : Enumerable.Empty<int>();
+            return rows.Where(i => i >= 0 && i < all.Count).Select(i => all[i]).ToList();
+          }
           var key = Key(prop, args, args.Length);
           if (_values.TryGetValue(key, out var stored) && Fits(stored, rt))
             return stored;
