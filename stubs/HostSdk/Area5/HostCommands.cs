@@ -18,7 +18,6 @@ namespace HostSdk
       StandInHost.AddHostCommand("EdgeContinuity", mode => UnsafeNativeMethods.RHC_RhAnalysisModeOnAddObjectsButton(VisualAnalysisMode.RhinoEdgeContinuityAlalysisModeId) > 0 ? Result.Success : Result.Cancel);
       StandInHost.AddHostCommand("MeshRepair", mode => OpenPlugInPanel(new Guid("BA2D7D41-FE6E-4C5D-9D6B-6147D8F7EE3B"), "Mesh Repair"));
       StandInHost.AddHostCommand("PanelButton", mode => PressButton());
-      StandInHost.AddHostCommand("Box", mode => AddBox(b => RhinoDoc.ActiveDoc.Objects.AddBrep(Rhino.Geometry.Brep.CreateFromBox(b))));
       StandInHost.AddHostCommand("MeshBox", mode => AddBox(b => RhinoDoc.ActiveDoc.Objects.AddMesh(Rhino.Geometry.Mesh.CreateFromBox(b, 1, 1, 1))));
       StandInHost.AddHostCommand("ClippingPlane", mode => AddClippingPlane());
     }
