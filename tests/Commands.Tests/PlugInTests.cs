@@ -19,6 +19,7 @@ namespace Commands.Tests
         Assert.Contains(name, output);
       Assert.True(CommandsPlugIn.Instance.Settings.TryGetChild("Debug", out var debug));
       Assert.False(debug.GetBool("DisableLayoutPanel"));
+      Assert.Contains(typeof(RDK.ContentDefinitions.HatchTexture), Rhino.Render.RenderContent.RegisteredContentTypes);
     }
 
     [Fact]
