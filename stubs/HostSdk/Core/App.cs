@@ -149,6 +149,13 @@ namespace HostSdk
       if (input != null) Input = input;
       if (output != null) RhinoApp.Out = output;
       Rhino.Runtime.Headless.HeadlessPlatform.Start();
+      // Nobody answers a WinForms modal dialog here: each one closes as soon as it waits, as if
+      // cancelled.
+      System.Windows.Forms.Application.Idle += (s, e) =>
+      {
+        foreach (var f in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Modal).ToList())
+          f.Close();
+      };
       HostCommands.Register();
       if (RhinoDoc.ActiveDoc == null)
         RhinoDoc.Create(null);

@@ -366,7 +366,7 @@ namespace Rhino.DocObjects
 
 namespace Rhino.DocObjects.Tables
 {
-  public partial class ObjectTable : IEnumerable<RhinoObject>
+  public partial class ObjectTable : IList<RhinoObject>
   {
     readonly RhinoDoc m_doc;
     readonly List<RhinoObject> m_objects = new List<RhinoObject>();
@@ -376,6 +376,17 @@ namespace Rhino.DocObjects.Tables
     public int Count => m_objects.Count;
     public IEnumerator<RhinoObject> GetEnumerator() => m_objects.ToList().GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    // The table reads as a list in document order; it is changed only through its own methods.
+    public RhinoObject this[int index] { get => m_objects[index]; set => throw new NotSupportedException(); }
+    public int IndexOf(RhinoObject item) => m_objects.IndexOf(item);
+    public bool Contains(RhinoObject item) => m_objects.Contains(item);
+    public void CopyTo(RhinoObject[] array, int arrayIndex) => m_objects.CopyTo(array, arrayIndex);
+    public bool IsReadOnly => true;
+    void IList<RhinoObject>.Insert(int index, RhinoObject item) => throw new NotSupportedException();
+    void IList<RhinoObject>.RemoveAt(int index) => throw new NotSupportedException();
+    void ICollection<RhinoObject>.Add(RhinoObject item) => throw new NotSupportedException();
+    void ICollection<RhinoObject>.Clear() => throw new NotSupportedException();
+    bool ICollection<RhinoObject>.Remove(RhinoObject item) => throw new NotSupportedException();
 
     /// <summary>Adds an object made elsewhere (a custom object, a duplicate).</summary>
     public Guid AddRhinoObject(RhinoObject obj, ObjectAttributes attributes = null)

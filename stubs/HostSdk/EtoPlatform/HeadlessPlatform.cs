@@ -310,6 +310,9 @@ namespace Rhino.Runtime.Headless
         case "Font.UnderlineThickness": return 1f;
         case "Font.FamilyName": return Get<FontFamily>("family", null)?.Name ?? Get<FontTypeface>("typeface", null)?.Family?.Name ?? "Sans";
         case "Font.Family": return Get<FontTypeface>("typeface", null)?.Family ?? new FontFamily("Sans");
+        case "Font.Typeface": return Get<FontTypeface>("typeface", null) ?? new FontFamily("Sans").Typefaces.FirstOrDefault();
+        case "FontFamily.Typefaces": return new[] { new FontTypeface(new FontFamily("Sans"), (FontTypeface.IHandler)HandlerProxy.Create(typeof(FontTypeface.IHandler))) };
+        case "FontTypeface.Name": return "Regular";
         case "Fonts.AvailableFontFamilies": return new[] { "Sans", "Serif", "Monospace" }.Select(n => new FontFamily(n)).ToList();
         case "FontFamily.LocalizedName": return Get("Name", "Sans");
         case "FontFamily.Name": return "Sans";
