@@ -65,8 +65,11 @@ namespace HostSdk
       StandInHost.AddHostCommand("Callback", mode => Callback());
       StandInHost.AddHostCommand("TextField", mode => TextField());
       Area6HostCommands.Register();
+      Area5HostCommands.Register();
       Core2HostCommands.Register();
+      Area3HostCommands.Register();
       Area4HostCommands.Register();
+      DialogAnswers.Register();
       Rhino.UI.Internal.TabPanels.ToolBarFileController.RegisterHostParts();
     }
 
