@@ -186,7 +186,7 @@ namespace Commands.Commands
             if (mode == RunMode.Interactive)
             {
               var styleName = doc.DimStyles.Select(ds => ds.Name);
-              var dialog = new UI.DimstyleSelectorDialog(styleName, doc.DimStyles.Current.Name); 
+              var dialog = new global::Commands.UI.DimstyleSelectorDialog(styleName, doc.DimStyles.Current.Name); 
               if (dialog.ShowModal(RhinoEtoApp.MainWindow))
                 style_name = dialog.SelectedDimstyleName;
             }

@@ -214,3 +214,8 @@ namespace Rhino.Display
     public void DrawAnnotationArrowhead(Arrowhead arrowhead, Transform xform, Color color) { }
   }
 }
+
+namespace Rhino.Display
+{
+  public enum ViewportType { StandardModelingViewport = 0, DetailViewport = 1, PageViewMainViewport = 2, UVEditorViewport = 3, BlockEditorViewport = 4 }
+}

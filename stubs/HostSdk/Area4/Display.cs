@@ -21,7 +21,7 @@ namespace Rhino.Display
 
   public partial class RhinoViewport
   {
-    public DefinedViewportProjection ViewportType => IsParallelProjection ? DefinedViewportProjection.Top : DefinedViewportProjection.Perspective;
+    public ViewportType ViewportType => ParentView is RhinoPageView ? ViewportType.PageViewMainViewport : ViewportType.StandardModelingViewport;
   }
 
   public partial class DisplayPipeline
