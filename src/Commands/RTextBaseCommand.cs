@@ -47,9 +47,11 @@ namespace Commands.Commands
 
       var gs = new GetString();
       gs.SetCommandPrompt(Localization.LocalizeString("Text", 1160));
-      if (gs.GetLiteralString() != GetResult.String)
+      gs.AcceptNothing(true);
+      var rc = gs.GetLiteralString();
+      if (rc != GetResult.String && rc != GetResult.Nothing)
         return Result.Cancel;
-      var text = gs.StringResult()?.Trim();
+      var text = rc == GetResult.String ? gs.StringResult()?.Trim() : null;
       if (string.IsNullOrEmpty(text))
       {
         RhinoApp.WriteLine(Localization.LocalizeString("No text entered.", 1161));

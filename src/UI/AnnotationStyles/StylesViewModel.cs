@@ -275,7 +275,10 @@ namespace Commands.UI.AnnotationStyles
     StyleViewModel GetStyle(string prompt, string defaultName)
     {
       var name = defaultName;
-      if (RhinoGet.GetString(prompt, !string.IsNullOrEmpty(defaultName), ref name) != Result.Success)
+      var rc = RhinoGet.GetString(prompt, !string.IsNullOrEmpty(defaultName), ref name);
+      if (rc == Result.Nothing)
+        name = defaultName;
+      else if (rc != Result.Success)
         return null;
       var style = Find(name?.Trim());
       if (style == null)
@@ -286,7 +289,10 @@ namespace Commands.UI.AnnotationStyles
     string GetNewName(string prompt, string defaultName)
     {
       var name = defaultName;
-      if (RhinoGet.GetString(prompt, true, ref name) != Result.Success)
+      var rc = RhinoGet.GetString(prompt, true, ref name);
+      if (rc == Result.Nothing)
+        name = defaultName;
+      else if (rc != Result.Success)
         return null;
       name = name?.Trim();
       if (string.IsNullOrWhiteSpace(name))

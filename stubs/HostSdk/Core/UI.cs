@@ -56,7 +56,11 @@ namespace Rhino.UI
     }
     internal static readonly Dictionary<Guid, Registration> Registered = new Dictionary<Guid, Registration>();
     public static void RegisterPanel(PlugIn plugin, Type panelType, string caption, Icon icon) => RegisterPanel(plugin, panelType, caption, icon, PanelType.PerDoc);
-    public static void RegisterPanel(PlugIn plugin, Type panelType, string caption, Icon icon, PanelType panelType2) => Registered[panelType.GUID] = new Registration { PlugIn = plugin, Type = panelType, Caption = caption, PanelType = panelType2 };
+    // Registering a panel again keeps its control and whether it is open.
+    public static void RegisterPanel(PlugIn plugin, Type panelType, string caption, Icon icon, PanelType panelType2) =>
+      Registered[panelType.GUID] = Registered.TryGetValue(panelType.GUID, out var r) && r.Type == panelType
+        ? new Registration { PlugIn = plugin, Type = panelType, Caption = caption, PanelType = panelType2, Control = r.Control, Visible = r.Visible }
+        : new Registration { PlugIn = plugin, Type = panelType, Caption = caption, PanelType = panelType2 };
     public static void RegisterPanel(PlugIn plugin, Type panelType, string caption, System.Reflection.Assembly iconAssembly, string iconResourceId, PanelType panelType2) => RegisterPanel(plugin, panelType, caption, (Icon)null, panelType2);
     public static event EventHandler<ShowPanelEventArgs> Show;
     public static event EventHandler<ShowPanelEventArgs> Closed;
