@@ -141,5 +141,16 @@ namespace Commands.Tests
       Assert.Equal(12, doc.Objects.Count(o => o.Attributes.LayerIndex == layer.Index));
       Assert.Contains("Time to Make2D", Session.Run("Make2D", id));
     }
+
+    [Fact]
+    public void Make2DMarksTheDrawingOfABlockWithItsName()
+    {
+      var doc = Session.NewDocument();
+      var id = Ids(Session.Run("Box", "0,0,0", "1,1,1"))[0];
+      Session.Run("Block", id, "0,0,0", "Cube", "-Make2D", "All", "");
+      var data = doc.Objects.Select(o => o.Attributes.UserData.Find(typeof(Commands.Make2DCommand.Make2DBlockData))).OfType<Commands.Make2DCommand.Make2DBlockData>().ToList();
+      Assert.Equal(12, data.Count);
+      Assert.Equal("Cube", data[0].BlockName);
+    }
   }
 }

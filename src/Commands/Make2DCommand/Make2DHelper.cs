@@ -96,8 +96,17 @@ namespace Commands.Commands.Make2DCommand
         case Surface s: foreach (var e in s.ToBrep().Edges) yield return e.ToNurbsCurve(); break;
         case Mesh m: for (var i = 0; i < m.TopologyEdges.Count; i++) yield return new LineCurve(m.TopologyEdges.EdgeLine(i)); break;
         case Rhino.Geometry.Point p: yield return new Rhino.Geometry.Point(p.Location); break;
-        case InstanceReferenceGeometry r: yield return new Rhino.Geometry.Point(r.GetBoundingBox(true).Min); break;
       }
+    }
+
+    /// <summary>A block instance is drawn as its definition's objects, placed by the instance.</summary>
+    static IEnumerable<GeometryBase> DrawnParts(RhinoObject source)
+    {
+      var definition = (source as InstanceObject)?.InstanceDefinition;
+      if (definition == null)
+        return DrawnParts(source.Geometry);
+      var xform = ((InstanceObject)source).InstanceXform;
+      return definition.GetObjects().SelectMany(DrawnParts).Where(part => part.Transform(xform)).ToList();
     }
 
     /// <summary>Flattens the objects into the view's camera coordinates; fails when nothing can be drawn.</summary>
@@ -111,7 +120,7 @@ namespace Commands.Commands.Make2DCommand
       {
         var source = objref.Object();
         if (source?.Geometry == null) continue;
-        foreach (var part in DrawnParts(source.Geometry))
+        foreach (var part in DrawnParts(source))
           if (part.Transform(toCamera)) _drawing.Add((part, source));
       }
       _drawingRect = null;
@@ -163,8 +172,8 @@ namespace Commands.Commands.Make2DCommand
           attributes.ColorSource = ObjectColorSource.ColorFromObject;
           attributes.ObjectColor = source.Attributes.DrawColor(_doc);
         }
-        if (source?.Geometry is InstanceReferenceGeometry block)
-          attributes.UserData.Add(new Make2DBlockData(source.Attributes.Name ?? block.ParentIdefId.ToString(), source.Id));
+        if ((source as InstanceObject)?.InstanceDefinition is InstanceDefinition block)
+          attributes.UserData.Add(new Make2DBlockData(block.Name, source.Id));
         _doc.Objects.Add(g, attributes);
         _placed.Union(g.GetBoundingBox(true));
       }
