@@ -68,6 +68,7 @@ namespace HostSdk
       Area5HostCommands.Register();
       Core2HostCommands.Register();
       Area4HostCommands.Register();
+      DialogAnswers.Register();
       Rhino.UI.Internal.TabPanels.ToolBarFileController.RegisterHostParts();
     }
 
