@@ -110,6 +110,13 @@ namespace Commands.Tests
     }
 
     [Fact]
+    public void TestClipBoardFormatsListsTheClipboardsFormats()
+    {
+      System.Windows.Forms.Clipboard.SetText("abc");
+      Assert.Contains("UnicodeText", Session.Run("TestClipBoardFormats"));
+    }
+
+    [Fact]
     public void FileTestCommandsRun()
     {
       var output = Session.Run("TestScriptedReadFile", "VelnefenTestFile3dm", "TestDotNetContentSafety");
