@@ -27,6 +27,9 @@ namespace Rhino.UI
     /// <summary>Shows, hides or toggles a panel in a floating window; false for a panel nobody registered.</summary>
     public static bool FloatPanel(Guid panelId, FloatPanelMode mode)
     {
+      // The host's own dialog panels are always there.
+      foreach (var t in new[] { typeof(DialogPanels.PlotWidth), typeof(DialogPanels.Linetype) })
+        if (t.GUID == panelId && !Registered.ContainsKey(panelId)) RegisterPanel(null, t, t.Name, (System.Drawing.Icon)null, PanelType.System);
       if (!Registered.ContainsKey(panelId)) { RhinoApp.WriteLine($"Panel {panelId} is not registered."); return false; }
       if (mode == FloatPanelMode.Hide || (mode == FloatPanelMode.Toggle && IsPanelVisible(panelId))) ClosePanel(panelId);
       else OpenPanel(panelId);

@@ -137,7 +137,8 @@ namespace Rhino.Input.Custom
       return rc;
     }
 
-    // A brep edge (typed id:eN) is a curve, a brep face (id:fN) or a one-face brep a surface.
+    // A brep edge (typed id:eN) is a curve, a brep face (id:fN) or a one-face brep a surface, a
+    // mesh face is typed id:mN.
     bool Accepts(ObjRef r)
     {
       var o = r.Object();
@@ -146,6 +147,7 @@ namespace Rhino.Input.Custom
       {
         ComponentIndexType.BrepEdge => ObjectType.Curve | ObjectType.EdgeFilter,
         ComponentIndexType.BrepFace => ObjectType.Surface,
+        ComponentIndexType.MeshFace => ObjectType.MeshFace,
         _ => o.ObjectType | (o.Geometry is Brep b ? (b.Faces.Count == 1 ? ObjectType.Surface : ObjectType.PolysrfFilter) : 0)
       };
       if ((type & GeometryFilter) == 0) return false;
@@ -194,8 +196,9 @@ namespace Rhino.Input.Custom
         if (colon >= 0)
         {
           var sub = part.Substring(colon + 1);
-          if (sub.Length < 2 || !int.TryParse(sub.Substring(1), out var index) || (char.ToLowerInvariant(sub[0]) != 'e' && char.ToLowerInvariant(sub[0]) != 'f')) return GetResult.NoResult;
-          ci = new ComponentIndex(char.ToLowerInvariant(sub[0]) == 'e' ? ComponentIndexType.BrepEdge : ComponentIndexType.BrepFace, index);
+          var kind = sub.Length < 2 ? ' ' : char.ToLowerInvariant(sub[0]);
+          if (!int.TryParse(sub.Substring(Math.Min(1, sub.Length)), out var index) || "efm".IndexOf(kind) < 0) return GetResult.NoResult;
+          ci = new ComponentIndex(kind == 'e' ? ComponentIndexType.BrepEdge : kind == 'f' ? ComponentIndexType.BrepFace : ComponentIndexType.MeshFace, index);
         }
         found.Add(new ObjRef(obj, ci));
       }
