@@ -42,18 +42,6 @@ namespace Rhino.UI.Controls
   }
 
   public partial class ImageButton : Button { }
-
-  /// <summary>The host's factories of UI parts; a plug-in registers those its assembly holds.</summary>
-  public abstract partial class FactoryBase
-  {
-    static readonly List<FactoryBase> g_factories = new List<FactoryBase>();
-    public static IReadOnlyList<FactoryBase> Factories => g_factories;
-    public static void Register(PlugIn plugIn)
-    {
-      foreach (var t in plugIn.Assembly.GetTypes().Where(t => !t.IsAbstract && typeof(FactoryBase).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null))
-        if (g_factories.All(f => f.GetType() != t)) g_factories.Add((FactoryBase)Activator.CreateInstance(t));
-    }
-  }
 }
 
 namespace Rhino.UI.ViewModels
@@ -108,6 +96,18 @@ namespace Rhino.Resources
 
 namespace Rhino.Render
 {
+  /// <summary>The host's render content factories; a plug-in registers those its assembly holds.</summary>
+  public abstract partial class FactoryBase
+  {
+    static readonly List<FactoryBase> g_factories = new List<FactoryBase>();
+    public static IReadOnlyList<FactoryBase> Factories => g_factories;
+    public static void Register(PlugIn plugIn)
+    {
+      foreach (var t in plugIn.Assembly.GetTypes().Where(t => !t.IsAbstract && typeof(FactoryBase).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null))
+        if (g_factories.All(f => f.GetType() != t)) g_factories.Add((FactoryBase)Activator.CreateInstance(t));
+    }
+  }
+
   public partial class RenderContent
   {
     static readonly List<Type> g_registered = new List<Type>();
