@@ -189,7 +189,7 @@ namespace HostSdk
   /// The host's history manager: keeps which objects a history record made, and when one of the
   /// record's input objects is replaced, replays the record's command to update those objects.
   /// </summary>
-  static class HistoryManager
+  static partial class HistoryManager
   {
     static readonly Dictionary<Guid, HistoryRecord> g_results = new Dictionary<Guid, HistoryRecord>();
     static bool g_hooked, g_replaying;

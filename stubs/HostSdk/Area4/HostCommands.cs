@@ -12,7 +12,7 @@ using Rhino.Input.Custom;
 
 namespace HostSdk
 {
-  static class Area4HostCommands
+  static partial class Area4HostCommands
   {
     internal static void Register()
     {

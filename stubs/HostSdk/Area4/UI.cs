@@ -99,18 +99,6 @@ namespace Rhino.UI.Controls
   }
 }
 
-namespace Rhino.UI.Gumball
-{
-  /// <summary>The host's gumball; the edit commands only import its namespace.</summary>
-  public partial class GumballObject { }
-}
-
-namespace Rhino.UI.Internal.TabPanels.Controls
-{
-  /// <summary>The host's tab panel controls; the edit commands only import their namespace.</summary>
-  public static partial class TabPanelControls { }
-}
-
 namespace Rhino.UI
 {
   public static partial class Localization
