@@ -136,7 +136,7 @@ namespace Commands.Tests
     }
 
     [Fact]
-    public void Layouts_panel_creates_activates_and_deletes_layouts()
+    public void Layouts_panel_creates_activates_copies_and_deletes_layouts()
     {
       var doc = Session.NewDocument();
       Session.Run("Layouts");
@@ -152,8 +152,10 @@ namespace Commands.Tests
       RhinoApp.Out = output;
       ((ButtonMenuItem)grid.ContextMenu.Items[0]).PerformClick();
       Assert.Contains("Layout \"Page 1\" is active.", output.ToString());
+      Find<ImageToolTipButton>(panel, b => b.ToolTip == "Duplicate Layout").PerformClick();
+      Assert.Equal(new[] { "Page 1", "Page 1 (copy)", "Page 2" }, doc.Views.GetPageViews().Select(p => p.PageName));
       Find<ImageToolTipButton>(panel, b => b.ToolTip == "Delete").PerformClick();
-      Assert.Equal("Page 2", doc.Views.GetPageViews().Single().PageName);
+      Assert.Equal(new[] { "Page 1 (copy)", "Page 2" }, doc.Views.GetPageViews().Select(p => p.PageName));
     }
 
     [Fact]
