@@ -78,19 +78,6 @@ namespace Rhino.Geometry
   }
 }
 
-namespace Rhino.DocObjects
-{
-  public partial class MeshObject
-  {
-    /// <summary>Channel 1 of every mesh has a planar mapping on world XY; other channels have none.</summary>
-    public Rhino.Render.TextureMapping GetTextureMapping(int channel, out Transform objectTransform)
-    {
-      objectTransform = Transform.Identity;
-      return channel == 1 ? new Rhino.Render.TextureMapping() : null;
-    }
-  }
-}
-
 namespace Rhino.FileIO
 {
   public partial class FileObjWriteOptions

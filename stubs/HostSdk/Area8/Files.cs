@@ -99,11 +99,12 @@ namespace Rhino.ApplicationSettings
   /// <summary>The host's settings service.</summary>
   public static partial class Service
   {
-    /// <summary>Forgets every setting kept for the run.</summary>
+    /// <summary>Forgets every setting kept for the run; the host's own option groups stay, empty.</summary>
     public static void FactoryResetSettings()
     {
       PersistentSettings.RhinoAppSettings.Clear();
       PersistentSettings.Root.Clear();
+      PersistentSettings.RhinoAppSettings.AddChild("Options").AddChild("PackageManager");
     }
   }
 }

@@ -82,12 +82,8 @@ namespace Rhino.DocObjects
   {
     public System.Drawing.Color BackgroundColor { get; set; } = System.Drawing.Color.Black;
     public Texture BackgroundImage { get; set; }
-    public TextureMapping.ProjectionTypes BackgroundProjection { get; set; }
-  }
-
-  public partial class TextureMapping
-  {
-    public enum ProjectionTypes { Planar = 0, Spherical = 1, Emap = 2, Box = 3, Automatic = 4, LightProbe = 5, CubeMap = 6, VerticalCrossCubeMap = 7, HorizontalCrossCubeMap = 8, Hemispherical = 9 }
+    public enum BackgroundProjections { Planar = 0, Spherical = 1, Emap = 2, Box = 3, Automatic = 4, LightProbe = 5, CubeMap = 6, VerticalCrossCubeMap = 7, HorizontalCrossCubeMap = 8, Hemispherical = 9 }
+    public BackgroundProjections BackgroundProjection { get; set; }
   }
 }
 

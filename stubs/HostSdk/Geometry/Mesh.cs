@@ -69,13 +69,15 @@ namespace Rhino.Geometry
 
     public override GeometryBase Duplicate() => DuplicateMesh();
 
-    /// <summary>Adds a copy of the other mesh's vertices, faces, normals and ngons.</summary>
+    /// <summary>Adds a copy of the other mesh's vertices, faces, normals, texture coordinates and ngons.</summary>
     public void Append(Mesh other)
     {
       if (other == null) return;
       int v0 = m_vertices.Count, f0 = m_faces.Count;
       bool normals = m_normals.Count == m_vertices.Count && other.m_normals.Count == other.m_vertices.Count;
+      bool tcs = m_texture_coordinates.Count == m_vertices.Count && other.m_texture_coordinates.Count == other.m_vertices.Count;
       m_vertices.AddRange(other.m_vertices);
+      if (tcs) m_texture_coordinates.AddRange(other.m_texture_coordinates); else m_texture_coordinates.Clear();
       foreach (var f in other.m_faces) m_faces.Add(new MeshFace(f.A + v0, f.B + v0, f.C + v0, f.D + v0));
       if (normals) m_normals.AddRange(other.m_normals); else m_normals.Clear();
       m_faceNormals.Clear();
