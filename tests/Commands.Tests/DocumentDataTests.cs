@@ -136,7 +136,7 @@ namespace Commands.Tests
     }
 
     [Fact]
-    public void Layouts_panel_creates_activates_copies_and_deletes_layouts()
+    public void Layouts_panel_creates_activates_copies_deletes_and_renames_layouts()
     {
       var doc = Session.NewDocument();
       Session.Run("Layouts");
@@ -156,6 +156,11 @@ namespace Commands.Tests
       Assert.Equal(new[] { "Page 1", "Page 1 (copy)", "Page 2" }, doc.Views.GetPageViews().Select(p => p.PageName));
       Find<ImageToolTipButton>(panel, b => b.ToolTip == "Delete").PerformClick();
       Assert.Equal(new[] { "Page 1 (copy)", "Page 2" }, doc.Views.GetPageViews().Select(p => p.PageName));
+      var row = grid.DataStore.OfType<Commands.Layouts.Layout>().First();
+      row.Text = "Cover";
+      typeof(Grid).GetMethod("OnCellEdited", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+        .Invoke(grid, new object[] { new GridViewCellEventArgs(grid.Columns[1], 0, 1, row) });
+      Assert.Equal("Cover", doc.Views.GetPageViews()[0].PageName);
     }
 
     [Fact]
