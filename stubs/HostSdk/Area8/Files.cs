@@ -104,6 +104,8 @@ namespace Rhino.ApplicationSettings
     {
       PersistentSettings.RhinoAppSettings.Clear();
       PersistentSettings.Root.Clear();
+      // The host writes its own sections again at once.
+      PersistentSettings.AddHostSections();
     }
   }
 }

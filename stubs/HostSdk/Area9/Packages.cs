@@ -13,7 +13,8 @@ namespace Rhino
   public partial class PersistentSettings
   {
     /// <summary>The host's own settings have the options of its package manager.</summary>
-    static PersistentSettings() => RhinoAppSettings.AddChild("Options").AddChild("PackageManager");
+    static PersistentSettings() => AddHostSections();
+    internal static void AddHostSections() => RhinoAppSettings.AddChild("Options").AddChild("PackageManager");
   }
 }
 
