@@ -99,13 +99,12 @@ namespace Rhino.ApplicationSettings
   /// <summary>The host's settings service.</summary>
   public static partial class Service
   {
-    /// <summary>Forgets every setting kept for the run.</summary>
+    /// <summary>Forgets every setting kept for the run; the host's own option groups stay, empty.</summary>
     public static void FactoryResetSettings()
     {
       PersistentSettings.RhinoAppSettings.Clear();
       PersistentSettings.Root.Clear();
-      // The host writes its own sections again at once.
-      PersistentSettings.AddHostSections();
+      PersistentSettings.RhinoAppSettings.AddChild("Options").AddChild("PackageManager");
     }
   }
 }
