@@ -39,104 +39,180 @@ namespace Commands.Tests
       Session.Run(lines.Select(l => ids.Aggregate(l, (s, kv) => s.Replace("{" + kv.Key + "}", kv.Value.ToString()))).ToArray());
 
     [Theory]
-    [InlineData("a", "AddObjectsToBlock", "{block}", "{line}", "")]
-    [InlineData("a", "TestRtfApplyModes", "RtfFontApplyMode=Face", "")]
-    [InlineData("a", "TestRndAc")]
-    [InlineData("a", "TestFindReplaceAc")]
+    [InlineData("", "AddObjectsToBlock", "{block}", "{line}", "")]
+    [InlineData("", "TestRtfApplyModes", "RtfFontApplyMode=Face", "")]
+    [InlineData("", "TestRndAc")]
+    [InlineData("", "TestFindReplaceAc")]
     [InlineData("Rhino:", "TestFontAc")]
-    [InlineData("a", "TestTextString", "{text}")]
+    [InlineData("", "TestTextString", "{text}")]
     [InlineData("Regular", "TestEnumFontsEto")]
-    [InlineData("a", "TestEnumFontsWpf")]
-    [InlineData("a", "TestForceDimParts", "{dim}")]
+    [InlineData("", "TestEnumFontsWpf")]
+    [InlineData("", "TestForceDimParts", "{dim}")]
     [InlineData("Style name: NewLocalDimstyle1", "TestTextBBox")]
-    [InlineData("a", "TestBold", "{text}")]
-    [InlineData("a", "TestSetFont", "{text}", "Arial", "")]
+    [InlineData("", "TestBold", "{text}")]
+    [InlineData("", "TestSetFont", "{text}", "Arial", "")]
     [InlineData("*Current style*", "TestDimstyle")]
     [InlineData("PostScriptName\t\tArial-Bold", "TestFontStrings", "")]
-    [InlineData("a", "TestFirstChar", "{text}")]
+    [InlineData("", "TestFirstChar", "{text}")]
     [InlineData("Text height: 11", "TestTextHt")]
-    [InlineData("a", "TestInsertMeshEdge", "{mesh}:m0")]
-    [InlineData("a", "CreateUniqueBlock", "{block}")]
+    [InlineData("", "TestInsertMeshEdge", "{mesh}:m0")]
+    [InlineData("", "CreateUniqueBlock", "{block}")]
     [InlineData("There is nothing to record", "RecordAnimation")]
-    [InlineData("a", "TestBlockPreview", "{block}")]
+    [InlineData("", "TestBlockPreview", "{block}")]
     [InlineData("mirrored blocks selected", "SelMirroredBlocks")]
-    [InlineData("a", "TestSdfCallback")]
-    [InlineData("a", "TabPanelDockBars")]
+    [InlineData("", "TestSdfCallback")]
+    [InlineData("", "TabPanelDockBars")]
     [InlineData("Panel Macro Editor", "TabPanels")]
-    [InlineData("a", "Test76450")]
-    [InlineData("a", "TestAddGuideNet", "0,0,0", "1,1,0", "")]
-    [InlineData("a", "TestAddKeyboardShortcut")]
-    [InlineData("a", "TestBillLightObjectAttributes")]
-    [InlineData("a", "TestBrowseSystemColors")]
-    [InlineData("a", "TestCapsuleFrame", "{text}")]
+    [InlineData("", "Test76450")]
+    [InlineData("", "TestAddGuideNet", "0,0,0", "1,1,0", "")]
+    [InlineData("", "TestAddKeyboardShortcut")]
+    [InlineData("", "TestBillLightObjectAttributes")]
+    [InlineData("", "TestBrowseSystemColors")]
+    [InlineData("", "TestCapsuleFrame", "{text}")]
     [InlineData("Settings counter:", "TestChangeSettingsFile", "")]
-    [InlineData("a", "TestCommandDialogButtons")]
+    [InlineData("", "TestCommandDialogButtons")]
     [InlineData("Content browser", "TestContentInstanceBrowser")]
     [InlineData("General Display Property Success", "TestRalroNo7")]
-    [InlineData("a", "TestCreateMeshForSurfaceCommand", "{brep}")]
-    [InlineData("a", "TestDecals", "{brep}")]
-    [InlineData("a", "TestDelayedAdvancedSetting")]
-    [InlineData("a", "TestDocRsSetters")]
-    [InlineData("a", "TestETODragStrength")]
-    [InlineData("a", "TestDumpBitmaps", "16")]
-    [InlineData("a", "TestDumpSvgs")]
-    [InlineData("a", "TestETODisplayPropertiesPanel")]
-    [InlineData("a", "testFixNoisyPoles", "{brep}:f0")]
+    [InlineData("", "TestCreateMeshForSurfaceCommand", "{brep}")]
+    [InlineData("", "TestDecals", "{brep}")]
+    [InlineData("", "TestDelayedAdvancedSetting")]
+    [InlineData("", "TestDocRsSetters")]
+    [InlineData("", "TestETODragStrength")]
+    [InlineData("", "TestDumpBitmaps", "16")]
+    [InlineData("", "TestDumpSvgs")]
+    [InlineData("", "TestETODisplayPropertiesPanel")]
+    [InlineData("", "testFixNoisyPoles", "{brep}:f0")]
     [InlineData("ok:", "TestFontDialogAc")]
-    [InlineData("a", "TestFontPicker")]
-    [InlineData("a", "TestHatchAttributesV8", "{hatch}")]
+    [InlineData("", "TestFontPicker")]
+    [InlineData("", "TestHatchAttributesV8", "{hatch}")]
     [InlineData("Under construction.", "TestManageNativePtr")]
     [InlineData("MDI client test", "TestMdiClient")]
     [InlineData("packages/8.0/ghi/1.0.0", "TestMergeSearchPaths")]
-    [InlineData("a", "TestMultiDocPanel")]
-    [InlineData("a", "TestCL2")]
+    [InlineData("", "TestMultiDocPanel")]
+    [InlineData("", "TestCL2")]
     [InlineData("panel(s) floating", "TestNewFloatingPanel")]
-    [InlineData("a", "TestNewPanelSystem")]
-    [InlineData("a", "TestObjectLinetypeScale", "{line}")]
-    [InlineData("a", "TestOverrideSplashSettings")]
-    [InlineData("a", "TestPackageManagerCheckForUpdates")]
-    [InlineData("a", "TestPackageManagerClearUserDataIgnoreList")]
+    [InlineData("", "TestNewPanelSystem")]
+    [InlineData("", "TestObjectLinetypeScale", "{line}")]
+    [InlineData("", "TestOverrideSplashSettings")]
+    [InlineData("", "TestPackageManagerCheckForUpdates")]
+    [InlineData("", "TestPackageManagerClearUserDataIgnoreList")]
     [InlineData("Package Manager install directory", "TestPackageManagerDebugFolder")]
-    [InlineData("a", "TestPanelSnap", "SoftSnap")]
-    [InlineData("a", "TestParallelReflected")]
-    [InlineData("a", "TestPenStyle", "{line}")]
+    [InlineData("", "TestPanelSnap", "SoftSnap")]
+    [InlineData("", "TestParallelReflected")]
+    [InlineData("", "TestPenStyle", "{line}")]
     [InlineData("No printer hardware was found", "TestPrintHardwareList")]
-    [InlineData("a", "TestQuasarenMeshPolyline", "0,0,0", "4,0,0", "4,4,0", "0,0,0")]
-    [InlineData("a", "TestQuasarenMeshPolylineAndHoles", "{square}")]
-    [InlineData("a", "TestQuasarenMeshPolylineEx", "{square}")]
-    [InlineData("a", "TestQuasarenMeshPolylineEx2", "{square} {open}")]
-    [InlineData("a", "TestQuasarenConvexHull2D2", "{p1} {p2} {p3}")]
-    [InlineData("a", "TestQuasarenEnclosingCircle", "{p1} {p2} {p3}")]
-    [InlineData("a", "TestQuasarenEnclosingTriangle", "{p1} {p2} {p3}")]
+    [InlineData("", "TestQuasarenMeshPolyline", "0,0,0", "4,0,0", "4,4,0", "0,0,0")]
+    [InlineData("", "TestQuasarenMeshPolylineAndHoles", "{square}")]
+    [InlineData("", "TestQuasarenMeshPolylineEx", "{square}")]
+    [InlineData("", "TestQuasarenMeshPolylineEx2", "{square} {open}")]
+    [InlineData("", "TestQuasarenConvexHull2D2", "{p1} {p2} {p3}")]
+    [InlineData("", "TestQuasarenEnclosingCircle", "{p1} {p2} {p3}")]
+    [InlineData("", "TestQuasarenEnclosingTriangle", "{p1} {p2} {p3}")]
     [InlineData("RH87592 Property Success", "TestRH87592")]
     [InlineData("General Display Property Success", "TestRalroNo6")]
-    [InlineData("a", "TestRhinoUiViewControl")]
-    [InlineData("a", "TestSectionOnlyViewport")]
-    [InlineData("a", "TestSectionStyleLinetype", "{brep}")]
-    [InlineData("a", "TestSectionsV8", "{brep}")]
-    [InlineData("a", "TestSelectiveClipping", "ByObject", "{brep}")]
-    [InlineData("a", "TestShowRhinoUiDialogPanels")]
-    [InlineData("a", "TestShowTestAnnotationPropertiesPanel", "Yes")]
-    [InlineData("a", "TestShrinkWrapRhinoCommon", "{mesh}")]
-    [InlineData("a", "SplashCards", "ShowCards=No", "")]
+    [InlineData("", "TestRhinoUiViewControl")]
+    [InlineData("", "TestSectionOnlyViewport")]
+    [InlineData("", "TestSectionStyleLinetype", "{brep}")]
+    [InlineData("", "TestSectionsV8", "{brep}")]
+    [InlineData("", "TestSelectiveClipping", "ByObject", "{brep}")]
+    [InlineData("", "TestShowRhinoUiDialogPanels")]
+    [InlineData("", "TestShowTestAnnotationPropertiesPanel", "Yes")]
+    [InlineData("", "TestShrinkWrapRhinoCommon", "{mesh}")]
+    [InlineData("", "SplashCards", "ShowCards=No", "")]
     [InlineData("Progress: test progress", "TestStatusBarProgressMeter")]
-    [InlineData("a", "TestSystemColors")]
-    [InlineData("a", "TestToPolyline", "{line}")]
+    [InlineData("", "TestSystemColors")]
+    [InlineData("", "TestToPolyline", "{line}")]
     [InlineData("Left sidebar", "TestToggleDockSites")]
     [InlineData("spell checking", "TestToggleSpellCheckOnAnnotationText")]
-    [InlineData("a", "TestToolbarDebugging")]
-    [InlineData("a", "TestTrav", "{mesh}")]
-    [InlineData("a", "TestUseDotNetObjectProperties")]
-    [InlineData("a", "TestVelnefen2")]
-    [InlineData("a", "TestViewportTextEditor")]
-    [InlineData("a", "TreeGridViewCellFormatTest")]
+    [InlineData("", "TestToolbarDebugging")]
+    [InlineData("", "TestTrav", "{mesh}")]
+    [InlineData("", "TestUseDotNetObjectProperties")]
+    [InlineData("", "TestVelnefen2")]
+    [InlineData("", "TestViewportTextEditor")]
+    [InlineData("", "TreeGridViewCellFormatTest")]
+    [InlineData("1 meshes, 8 vertices, 6 faces", "TestMeshDialog")]
+    [InlineData("No objects added to selection.", "TestReselectClippingPlanes")]
+    [InlineData("", "TestRibbonOffsetSDK")]
+    [InlineData("", "TestShrinkWrapGeometry")]
+    [InlineData("Select Centering Method", "TestCenterObjects", "{brep}", "")]
+    [InlineData("Print width: Type(Hairline)", "TestZenroRexIterateTables")]
+    [InlineData("Not running on Mac", "TestMonoVersion")]
+    [InlineData("", "TestEtoTabIndex")]
+    [InlineData("", "TestRichTextAreaWithAlternateText")]
     public void DeveloperCommandRuns(string expected, params string[] lines)
     {
       var output = Run(Scene(), lines);
-      File.AppendAllText("/tmp/devtests.log", $"==== {string.Join(" | ", lines)}\n{output}\n");
       Assert.DoesNotContain("Command failed", output);
       Assert.DoesNotContain("Unknown command", output);
       Assert.Contains(expected, output);
+    }
+
+    [Theory]
+    [InlineData("TestQuasarenMeshPolyline", "0,0,0", "4,0,0", "4,4,0", "0,0,0")]
+    [InlineData("TestQuasarenConvexHull2D2", "{p1} {p2} {p3}")]
+    [InlineData("TestQuasarenEnclosingCircle", "{p1} {p2} {p3}")]
+    [InlineData("TestShrinkWrapRhinoCommon", "{mesh}")]
+    [InlineData("TestTrav", "NGonsOnly=No", "{mesh}")]
+    public void DeveloperCommandAddsObjects(params string[] lines)
+    {
+      var ids = Scene();
+      var count = RhinoDoc.ActiveDoc.Objects.Count;
+      Assert.DoesNotContain("Command failed", Run(ids, lines));
+      Assert.True(RhinoDoc.ActiveDoc.Objects.Count > count);
+    }
+
+    [Fact]
+    public void BlockCommandsChangeDefinitions()
+    {
+      var ids = Scene();
+      var doc = RhinoDoc.ActiveDoc;
+      Run(ids, "AddObjectsToBlock", "{block}", "{line}", "");
+      Assert.Equal(2, doc.InstanceDefinitions.Find("Block").ObjectCount);
+      Run(ids, "CreateUniqueBlock", "{block}", "");
+      Assert.NotEqual("Block", ((InstanceObject)doc.Objects.FindId(ids["block"])).InstanceDefinition.Name);
+    }
+
+    [Fact]
+    public void AnnotationCommandsFormatText()
+    {
+      var ids = Scene();
+      var doc = RhinoDoc.ActiveDoc;
+      Run(ids, "TestBold", "{text}");
+      Assert.Contains("\\b ", ((AnnotationBase)doc.Objects.FindId(ids["text"]).Geometry).RichText);
+      Assert.Contains("Bold: yes", Run(ids, "TestFirstChar", "{text}"));
+      Run(ids, "TestCapsuleFrame", "{text}");
+      Assert.Equal(DimensionStyle.MaskFrame.CapsuleFrame, ((AnnotationBase)doc.Objects.FindId(ids["text"]).Geometry).MaskFrame);
+    }
+
+    [Fact]
+    public void SettingCommandsKeepTheirValues()
+    {
+      Run(Scene(), "TestAddKeyboardShortcut", "TestPanelSnap", "SoftSnap", "TestRtfApplyModes", "RtfFontApplyMode=Face", "");
+      Assert.Equal("Sphere", Rhino.ApplicationSettings.ShortcutKeySettings.GetMacro(Rhino.ApplicationSettings.KeyboardKey.D, Rhino.ApplicationSettings.ModifierKey.Control | Rhino.ApplicationSettings.ModifierKey.Shift | Rhino.ApplicationSettings.ModifierKey.Alt));
+      Assert.Equal(2, PersistentSettings.RhinoAppSettings.GetInteger("PanelSnappingMode", 0));
+      Assert.Equal(Rhino.UI.ViewModels.RtfFontApplyModes.Face, Rhino.UI.ViewModels.AnnotationViewModel.RtfFontApplyMode);
+    }
+
+    [Fact]
+    public void ToggleFlipsTheStoredSetting()
+    {
+      PersistentSettings.RhinoAppSettings.SetBool("LinetypeUsage", false);
+      Run(Scene(), "TestLinetypeUsage", "Toggle");
+      Assert.True(PersistentSettings.RhinoAppSettings.GetBool("LinetypeUsage", false));
+      Run(Scene(), "TestLinetypeUsage", "Toggle");
+      Assert.False(PersistentSettings.RhinoAppSettings.GetBool("LinetypeUsage", true));
+    }
+
+    [Fact]
+    public void RenderSettingsAndLightsAreSet()
+    {
+      var ids = Scene();
+      var doc = RhinoDoc.ActiveDoc;
+      doc.Lights.Add(new Light());
+      Run(ids, "TestDocRsSetters", "TestBillLightObjectAttributes");
+      Assert.Equal(77.3, doc.RenderSettings.GroundPlane.Altitude);
+      Assert.True(doc.RenderSettings.Sun.Enabled);
+      Assert.Equal(0, doc.Lights[0].Attributes.LayerIndex);
     }
   }
 }

@@ -270,9 +270,7 @@ namespace Commands.Commands.Developer
       if (go.CommandResult() != Result.Success)
         return go.CommandResult();
 
-      // The toggle branch reads Settings while the prompt above reads RhinoAppSettings; "Toggle"
-      // flips whatever the Settings value is.
-      var useCommaCopyUserTexts = Settings.GetBool("UserTextCopySeparator", false);
+      var useCommaCopyUserTexts = RhinoAppSettings.GetBool("UserTextCopySeparator", false);
 
       if (go.OptionIndex() == idxComma)
         RhinoAppSettings.SetBool("UserTextCopySeparator", true);
@@ -302,9 +300,7 @@ namespace Commands.Commands.Developer
 
       if (go.CommandResult() != Result.Success)
         return go.CommandResult();
-      // Toggle reads the value from Settings and writes it through RhinoAppSettings, as in the
-      // other setting commands.
-      bool useCustomPdfSavePath = Settings.GetBool("CustomPdfSavePath", false);
+      bool useCustomPdfSavePath = RhinoAppSettings.GetBool("CustomPdfSavePath", false);
 
       if (go.OptionIndex() == idxOn)
         RhinoAppSettings.SetBool("CustomPdfSavePath", true);
@@ -334,7 +330,7 @@ namespace Commands.Commands.Developer
 
       if (go.CommandResult() != Result.Success)
         return go.CommandResult();
-      bool val = Settings.GetBool("UseHatchDropDown", false);
+      bool val = RhinoAppSettings.GetBool("UseHatchDropDown", false);
 
       if (go.OptionIndex() == idxOn)
         RhinoAppSettings.SetBool("UseHatchDropDown", true);
@@ -481,7 +477,7 @@ namespace Commands.Commands.Developer
 
       if (go.CommandResult() != Result.Success)
         return go.CommandResult();
-      bool val = Settings.GetBool("LinetypeUsage", false);
+      bool val = RhinoAppSettings.GetBool("LinetypeUsage", false);
 
       if (go.OptionIndex() == idxOn)
         RhinoAppSettings.SetBool("LinetypeUsage", true);
