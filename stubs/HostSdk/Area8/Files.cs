@@ -104,8 +104,6 @@ namespace Rhino.ApplicationSettings
     {
       PersistentSettings.RhinoAppSettings.Clear();
       PersistentSettings.Root.Clear();
-      // The host's own default sections come back (its package manager options).
-      PersistentSettings.RhinoAppSettings.AddChild("Options").AddChild("PackageManager");
       PersistentSettings.RhinoAppSettings.AddChild("Options").AddChild("PackageManager");
     }
   }
