@@ -34,7 +34,6 @@ namespace Rhino.Geometry.Intersect
   public partial class IntersectionEvent
   {
     public bool IsPoint => true;
-    public Point3d PointA { get; internal set; }
     public Point3d PointB { get; internal set; }
     public Interval OverlapB { get; internal set; }
   }
@@ -56,7 +55,7 @@ namespace Rhino.Geometry.Intersect
         if (!surface.ClosestPoint(p, out var u, out var v)) continue;
         var q = surface.PointAt(u, v);
         if (q.DistanceTo(p) > Math.Max(tolerance, d.Length / n)) continue;
-        result.Add(new IntersectionEvent { PointA = p, PointB = q, OverlapB = new Interval(u, v) });
+        result.Add(new IntersectionEvent { PointB = q, OverlapB = new Interval(u, v) });
         break;
       }
       return result;
@@ -70,7 +69,6 @@ namespace Rhino.Render
   public partial class TextureMapping
   {
     public Plane Plane { get; set; } = Plane.WorldXY;
-    public static TextureMapping CreatePlaneMapping(Plane plane, Interval dx, Interval dy, Interval dz) => new TextureMapping { Plane = plane };
   }
 }
 

@@ -134,7 +134,6 @@ namespace Rhino.Runtime.InteropWrappers
     GCHandle m_handle;
     public IntPtr ConstPointer() { if (!m_handle.IsAllocated) m_handle = GCHandle.Alloc(this); return GCHandle.ToIntPtr(m_handle); }
     public IntPtr NonConstPointer() => ConstPointer();
-    public int Count => m_items.Count;
     internal void Add(T item) => m_items.Add(item);
     internal static S Find<S>(IntPtr p) where S : SimpleArrayBase<T> => p == IntPtr.Zero ? null : GCHandle.FromIntPtr(p).Target as S;
     public void Dispose() { if (m_handle.IsAllocated) m_handle.Free(); }

@@ -60,7 +60,6 @@ namespace Rhino.Geometry
   public partial class Mesh
   {
     readonly List<Point2d> m_texture_coordinates = new List<Point2d>();
-    public int TextureCoordinateCount => m_texture_coordinates.Count;
     /// <summary>Planar mapping: each vertex gets its coordinates in the mapping's plane.</summary>
     public bool SetTextureCoordinates(Rhino.Render.TextureMapping tm, Transform xform, bool lazy)
     {
@@ -96,8 +95,7 @@ namespace Rhino.FileIO
   public partial class FileObjWriteOptions
   {
     public enum GeometryType { Nurbs = 0, Mesh = 1 }
-    public FileObjWriteOptions(FileWriteOptions writeOptions) { WriteOptions = writeOptions; }
-    public FileWriteOptions WriteOptions { get; }
+    public FileObjWriteOptions(FileWriteOptions writeOptions) { }
     public GeometryType ObjectType { get; set; }
     public bool ExportMaterialDefinitions { get; set; } = true;
   }
