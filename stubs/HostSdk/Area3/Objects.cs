@@ -60,6 +60,7 @@ namespace Rhino.Geometry
   public partial class Mesh
   {
     readonly List<Point2d> m_texture_coordinates = new List<Point2d>();
+    public int TextureCoordinateCount => m_texture_coordinates.Count;
     /// <summary>Planar mapping: each vertex gets its coordinates in the mapping's plane.</summary>
     public bool SetTextureCoordinates(Rhino.Render.TextureMapping tm, Transform xform, bool lazy)
     {
