@@ -83,8 +83,7 @@ namespace Rhino.FileIO
   public partial class FileObjWriteOptions
   {
     public enum GeometryType { Nurbs = 0, Mesh = 1 }
-    public FileObjWriteOptions(FileWriteOptions writeOptions) { WriteOptions = writeOptions; }
-    public FileWriteOptions WriteOptions { get; }
+    public FileObjWriteOptions(FileWriteOptions writeOptions) { }
     public GeometryType ObjectType { get; set; }
     public bool ExportMaterialDefinitions { get; set; } = true;
   }
