@@ -14,6 +14,7 @@ namespace Commands.UI
   class TestTextEditPropertiesPage : ObjectPropertiesPage
   {
     TextArea m_text;
+    bool m_updating;
 
     public override string EnglishPageTitle => nameof(TestTextEditPropertiesPage);
     public override PropertyPageType PageType => PropertyPageType.Text;
@@ -25,7 +26,7 @@ namespace Commands.UI
         if (m_text != null)
           return m_text;
         m_text = new TextArea();
-        m_text.TextChanged += (s, e) => ModifyPage(ApplyText);
+        m_text.TextChanged += (s, e) => { if (!m_updating) ModifyPage(ApplyText); };
         return m_text;
       }
     }
@@ -39,7 +40,11 @@ namespace Commands.UI
     {
       var dot = e.Objects.Select(o => o.Geometry).OfType<TextDot>().FirstOrDefault();
       if (m_text != null && dot != null && m_text.Text != dot.Text)
+      {
+        m_updating = true;
         m_text.Text = dot.Text;
+        m_updating = false;
+      }
       RhinoApp.WriteLine($"{nameof(TestTextEditPropertiesPage)}: {dot?.Text}");
     }
 
