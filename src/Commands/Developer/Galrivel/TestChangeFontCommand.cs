@@ -43,10 +43,6 @@ namespace Commands.Commands.Developer.Galrivel
       // entered.
       var installedFonts = Rhino.DocObjects.Font.InstalledFonts(faceName);
 
-      // Keys are option indexes from AddOption, so a picked option index maps straight back to its
-      // Font.
-      Dictionary<int, Font> fontoptions = installedFonts.ToDictionary(s => familygs.AddOption(RhinoGet.StringToCommandOptionName(s.FaceName)));
-
       List<LocalizeStringPair> fontpair = new List<LocalizeStringPair>();
       var i = 0;
       Font currentfont = installedFonts.First();
@@ -66,7 +62,7 @@ namespace Commands.Commands.Developer.Galrivel
       go2.Get();
 
       if (go2.Result() == GetResult.Option && go2.Option() != null)
-        fontoptions.TryGetValue(go2.Option().Index, out currentfont);
+        currentfont = installedFonts[go2.Option().CurrentListOptionIndex];
       
       if(currentfont!= null && text != null)
       {
