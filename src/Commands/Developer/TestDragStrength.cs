@@ -12,6 +12,7 @@ namespace Commands.Commands.Developer
     public TestDragStrength()
     {
       Instance = this;
+      Panels.RegisterPanel(PlugIn, typeof(DragStrengthPanel), Localization.LocalizeString("Drag Strength", 0), null, PanelType.System);
     }
 
     public static TestDragStrength Instance { get; private set; }
@@ -20,7 +21,7 @@ namespace Commands.Commands.Developer
 
     protected override Result RunCommand(RhinoDoc doc, RunMode mode)
     {
-      return Result.Success;
+      return RunCommandLine(Panels.IsPanelVisible(DragStrengthPanel.DockBarId));
     }
 
     /// <summary>
