@@ -197,7 +197,7 @@ namespace Commands.ViewModels
           else if (list.Count == 2 && list[0].forward == list[1].forward && list[0].face != list[1].face)
             FlippedEdgeCount++;
         }
-        var used = mesh.Faces.SelectMany(f => new[] { f.A, f.B, f.C, f.D }).Where(v => v >= 0 && v < parent.Length).Distinct();
+        var used = mesh.Faces.Where((f, fi) => !DegenerateFaces.Contains(fi)).SelectMany(f => new[] { f.A, f.B, f.C, f.D }).Where(v => v >= 0 && v < parent.Length).Distinct();
         PieceCount = used.Select(Find).Distinct().Count();
       }
 
