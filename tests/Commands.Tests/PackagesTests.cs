@@ -132,10 +132,21 @@ namespace Commands.Tests
     public void PopupToolbarOpensToolbar() => Assert.Contains("\"default.Transform\" popped up", Session.Run("PopupToolbar", "Transform"));
 
     [Fact]
-    public void DocumentToolBarButtonsOffersFiles() => Assert.Contains("File to process ( default )", Session.Run("DocumentToolBarButtons", "Escape"));
+    public void DocumentToolBarButtonsWritesPagesIntoTypedFolder()
+    {
+      var folder = Path.Combine(Path.GetTempPath(), "a15-pages-" + Guid.NewGuid().ToString("N"));
+      Session.Run("DocumentToolBarButtons", "default", folder);
+      Assert.Contains("tooltipmouseright.png\" alt=\"\" style=\"border: none;\" width=\"13\" height=\"11\" border=\"0\" />Polyline", File.ReadAllText(Path.Combine(folder, "HTML", "Line.html")));
+      Assert.True(File.Exists(Path.Combine(folder + "_dark", "HTML", "Line.html")));
+    }
 
     [Fact]
-    public void ExportRuiFileStopsAtFileDialog() => Assert.DoesNotContain("Error", Session.Run("ExportRuiFile"));
+    public void ExportRuiFileWritesTypedPathWithExtension()
+    {
+      var path = Path.Combine(Path.GetTempPath(), "a15-export-" + Guid.NewGuid().ToString("N"));
+      Session.Run("ExportRuiFile", path);
+      Assert.Contains("<script>! _Line</script>", File.ReadAllText(path + ".rui"));
+    }
 
     [Fact]
     public void WindowLayoutsSaveListAndRestore()

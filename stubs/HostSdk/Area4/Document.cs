@@ -148,7 +148,7 @@ namespace Rhino.DocObjects
 
   public partial class ViewInfo
   {
-    public ViewInfo(Rhino.Display.RhinoViewport viewport) { Name = viewport.Name; Viewport = new ViewportInfo(viewport); }
+    public ViewInfo(Rhino.Display.RhinoViewport viewport) { Name = viewport.Name; Viewport = new ViewportInfo(viewport); SectionBehavior = viewport.SectionBehavior; }
     public string Name { get; set; }
     public ViewportInfo Viewport { get; }
   }

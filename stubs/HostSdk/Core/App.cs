@@ -77,7 +77,12 @@ namespace Rhino.Runtime
       return TryGet(name, out value);
     }
     internal object Get(string name) => m_values.TryGetValue(name, out var v) ? v : null;
-    public bool TryGetDouble(string name, out double value) => TryGet(name, out value);
+    // A whole number typed at the command line comes as an int, and reads as a double too.
+    public bool TryGetDouble(string name, out double value)
+    {
+      if (TryGet(name, out int i)) { value = i; return true; }
+      return TryGet(name, out value);
+    }
     public bool TryGetString(string name, out string value) => TryGet(name, out value);
     public bool TryGetGuid(string name, out Guid value) => TryGet(name, out value);
     public bool TryGetPointer(string name, out IntPtr value) => TryGet(name, out value);
@@ -150,15 +155,42 @@ namespace HostSdk
       if (output != null) RhinoApp.Out = output;
       Rhino.Runtime.Headless.HeadlessPlatform.Start();
       // Nobody answers a WinForms modal dialog here: each one closes as soon as it waits, as if
-      // cancelled.
+      // cancelled; a file or folder dialog first asks its path on the command line.
       System.Windows.Forms.Application.Idle += (s, e) =>
       {
-        foreach (var f in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Modal).ToList())
-          f.Close();
+        foreach (var f in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Modal && f.DialogResult == System.Windows.Forms.DialogResult.None).ToList())
+          if (!AnswerFileDialog(f))
+            f.Close();
       };
       HostCommands.Register();
       if (RhinoDoc.ActiveDoc == null)
         RhinoDoc.Create(null);
+    }
+
+    /// <summary>
+    /// A file or folder dialog of Mono's WinForms takes the path typed at the prompt, as the host's
+    /// file dialogs here do, and closes with OK; false when it is no such dialog or nothing was typed.
+    /// </summary>
+    static bool AnswerFileDialog(System.Windows.Forms.Form form)
+    {
+      const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+      // Mono's dialog form knows its dialog by the field "owner"
+      var dialog = form.GetType().GetField("owner", Private)?.GetValue(form);
+      var file = dialog as System.Windows.Forms.FileDialog;
+      var folder = dialog as System.Windows.Forms.FolderBrowserDialog;
+      if (file == null && folder == null) return false;
+      var mode = file is System.Windows.Forms.SaveFileDialog ? Rhino.Input.GetFileNameMode.Save : Rhino.Input.GetFileNameMode.Open;
+      var path = Rhino.Input.RhinoGet.GetFileName(mode, null, file?.Title ?? folder.Description, null);
+      if (string.IsNullOrEmpty(path)) return false;
+      if (folder != null) folder.SelectedPath = path;
+      else
+      {
+        file.FileName = path;
+        // Mono's file dialog takes a closing form for Cancel unless its own OK button closed it
+        typeof(System.Windows.Forms.FileDialog).GetField("disable_form_closed_event", Private)?.SetValue(file, true);
+      }
+      form.DialogResult = System.Windows.Forms.DialogResult.OK;
+      return true;
     }
 
     /// <summary>Creates the plug-in and runs the host's load sequence.</summary>

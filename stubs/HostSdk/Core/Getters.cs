@@ -116,7 +116,8 @@ namespace Rhino.Input.Custom
     public void EnablePostSelect(bool enable) { }
     public void EnableHighlight(bool enable) { }
     public void EnableUnselectObjectsOnExit(bool enable) { }
-    public void EnableClearObjectsOnEntry(bool enable) { }
+    bool m_clear_on_entry = true;
+    public void EnableClearObjectsOnEntry(bool enable) => m_clear_on_entry = enable;
     public void EnablePressEnterWhenDonePrompt(bool enable) { }
     public void EnableSelPrevious(bool enable) { }
     public void SetCustomGeometryFilter(GetObjectGeometryFilter filter) => m_custom_filter = filter;
@@ -131,7 +132,7 @@ namespace Rhino.Input.Custom
     {
       m_min = minimumNumber;
       m_max = maximumNumber;
-      m_objects.Clear();
+      if (m_clear_on_entry) m_objects.Clear();
       ObjectsWerePreselected = false;
       var rc = GetCore();
       return rc;
@@ -153,6 +154,7 @@ namespace Rhino.Input.Custom
       if ((type & GeometryFilter) == 0) return false;
       if (GeometryAttributeFilter.HasFlag(GeometryAttributeFilter.EdgeCurve) && o.Geometry is Curve) return false;
       var geometry = r.m_ci.ComponentIndexType == ComponentIndexType.BrepEdge ? r.Curve() : r.m_ci.ComponentIndexType == ComponentIndexType.BrepFace ? r.Face() : o.Geometry;
+      if (GeometryAttributeFilter.HasFlag(GeometryAttributeFilter.ClosedCurve) && geometry is Curve c && !c.IsClosed) return false;
       return geometry != null && CustomGeometryFilter(o, geometry, r.m_ci);
     }
 
@@ -169,6 +171,8 @@ namespace Rhino.Input.Custom
 
     protected override GetResult OnEnter()
     {
+      // objects kept from an earlier pass (clearing on entry off) are taken as they are
+      if (m_objects.Count > 0 && m_objects.Count >= m_min) return GetResult.Object;
       var doc = RhinoDoc.ActiveDoc;
       if (doc == null || !m_preselect) return GetResult.NoResult;
       if (Take(doc.Objects.GetSelectedObjects(false, false)))

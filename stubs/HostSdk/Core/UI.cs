@@ -75,6 +75,8 @@ namespace Rhino.UI
         var doc_ctor = r.Type.GetConstructor(new[] { typeof(RhinoDoc) });
         r.Control = ctor != null ? ctor.Invoke(new object[] { RhinoDoc.ActiveDoc?.RuntimeSerialNumber ?? 0 }) : doc_ctor != null ? doc_ctor.Invoke(new object[] { RhinoDoc.ActiveDoc }) : Activator.CreateInstance(r.Type, true);
       }
+      // placed in the host's window: an Eto panel gets its Load and LoadComplete (once)
+      (r.Control as Eto.Forms.Control)?.AttachNative();
       if (!r.Visible)
       {
         r.Visible = true;

@@ -4,6 +4,7 @@
 // default), so that controls, layouts, bindings and dialogs can be created and used. A modal
 // dialog returns at once with its default result, a message box with its default button,
 // Invoke/AsyncInvoke run the action at once on the calling thread, and timers never fire.
+// File and folder dialogs ask for a typed path; the clipboard is the system clipboard.
 
 namespace Rhino.Runtime.Headless
 {
@@ -88,7 +89,6 @@ namespace Rhino.Runtime.Headless
     static readonly MethodInfo s_create = typeof(DispatchProxy).GetMethod(nameof(DispatchProxy.Create));
     static readonly Dictionary<Type, MethodInfo> s_creators = new Dictionary<Type, MethodInfo>();
 
-    static readonly Dictionary<string, object> s_clipboard = NewValues();
     Dictionary<string, object> _values = NewValues();
     Type _interface;
 
@@ -101,8 +101,6 @@ namespace Rhino.Runtime.Headless
           s_creators[iface] = create = s_create.MakeGenericMethod(iface, typeof(HandlerProxy));
       var proxy = create.Invoke(null, null);
       ((HandlerProxy)proxy)._interface = iface;
-      if (iface == typeof(Clipboard.IHandler))
-        ((HandlerProxy)proxy)._values = s_clipboard; // one clipboard for the process
       return proxy;
     }
 
@@ -116,6 +114,11 @@ namespace Rhino.Runtime.Headless
       var name = method.Name;
       var rt = method.ReturnType;
       var owner = method.DeclaringType?.DeclaringType?.Name ?? method.DeclaringType?.Name ?? "";
+      if (_interface == typeof(Clipboard.IHandler) && SystemClipboard.Handles(method))
+      {
+        var data = SystemClipboard.Call(name, args);
+        return Fits(data, rt) ? data : MethodDefault(rt);
+      }
       if (method.IsSpecialName && name.StartsWith("set_"))
       {
         var prop = name.Substring(4);
@@ -221,6 +224,16 @@ namespace Rhino.Runtime.Headless
           }
         case "FontFamilyAvailable":
           return true;
+        case "ShowDialog" when _interface == typeof(OpenFileDialog.IHandler) || _interface == typeof(SaveFileDialog.IHandler) || _interface == typeof(SelectFolderDialog.IHandler):
+          {
+            // a prompt, as the host's own file dialogs here: the typed line is the path, Enter or Escape cancels
+            var save = _interface == typeof(SaveFileDialog.IHandler);
+            var path = global::Rhino.Input.RhinoGet.GetFileName(save ? global::Rhino.Input.GetFileNameMode.Save : global::Rhino.Input.GetFileNameMode.Open, null, Get("Title", ""), null);
+            if (string.IsNullOrEmpty(path)) return DialogResult.Cancel;
+            _values[_interface == typeof(SelectFolderDialog.IHandler) ? "Directory" : "FileName"] = path;
+            _values["Filenames"] = new[] { path };
+            return DialogResult.Ok;
+          }
         case "GetFolderPath" when args.Length == 1 && args[0] is EtoSpecialFolder folder:
           return FolderPath(folder);
         case "TrySetObject" when args.Length == 2:
@@ -411,6 +424,46 @@ namespace Rhino.Runtime.Headless
       if (typeof(EtoWidget).IsAssignableFrom(rt) && !rt.IsAbstract && rt.GetConstructor(Type.EmptyTypes) != null)
         return Activator.CreateInstance(rt); // e.g. the primary screen
       return null;
+    }
+  }
+
+  /// <summary>
+  /// The headless clipboard is the system clipboard (Mono's WinForms one), as on the host's own UI
+  /// platform: what Eto code puts there, WinForms code reads, and the other way round.
+  /// </summary>
+  static class SystemClipboard
+  {
+    /// <summary>True for the clipboard's data members, not the widget's.</summary>
+    internal static bool Handles(MethodInfo method) => method.DeclaringType == typeof(IDataObject) || method.DeclaringType == typeof(Clipboard.IHandler);
+
+    static string Format(string property) =>
+      property == "Text" ? System.Windows.Forms.DataFormats.UnicodeText : property == "Html" ? System.Windows.Forms.DataFormats.Html : property;
+
+    internal static object Call(string name, object[] args)
+    {
+      var data = System.Windows.Forms.Clipboard.GetDataObject();
+      if (name == "Clear")
+      {
+        System.Windows.Forms.Clipboard.Clear();
+        return null;
+      }
+      if (name.StartsWith("Set") || name.StartsWith("set_") || name == "TrySetObject")
+      {
+        // a set replaces the whole system clipboard, so the formats already there are copied along
+        var copy = new System.Windows.Forms.DataObject();
+        foreach (var format in data?.GetFormats(false) ?? new string[0])
+          copy.SetData(format, data.GetData(format, false));
+        copy.SetData(name.StartsWith("set_") ? Format(name.Substring(4)) : (string)args[1], args[0]);
+        System.Windows.Forms.Clipboard.SetDataObject(copy, true);
+        return true;
+      }
+      if (name == "get_Types") return data?.GetFormats() ?? new string[0];
+      if (name.StartsWith("get_Contains")) return data?.GetDataPresent(Format(name.Substring(12))) ?? false;
+      if (name == "Contains") return data?.GetDataPresent((string)args[0]) ?? false;
+      var value = data?.GetData(name.StartsWith("get_") ? Format(name.Substring(4)) : (string)args[0]);
+      if (name != "TryGetObject") return value;
+      args[2] = value;
+      return value != null;
     }
   }
 }

@@ -192,14 +192,18 @@ namespace Rhino.Geometry
       if (modifyNormals) Normals.ComputeNormals();
     }
 
-    /// <summary>Orients faces consistently with their neighbours (across shared edges); returns
-    /// the number of faces flipped.</summary>
+    /// <summary>Orients faces consistently with their neighbours (across edges shared by
+    /// position, as topology vertices are); returns the number of faces flipped.</summary>
     public int UnifyNormals()
     {
       int flipped = 0;
+      // each vertex stands for the first vertex at its position
+      var first = new Dictionary<Point3f, int>();
+      var topo = m_vertices.Select((p, i) => first.TryGetValue(p, out var t) ? t : first[p] = i).ToArray();
+      IEnumerable<(int, int)> Edges(MeshFace f) => f.Edges().Select(e => (topo[e.Item1], topo[e.Item2]));
       var edgeFaces = new Dictionary<(int, int), List<int>>();
       for (int i = 0; i < m_faces.Count; i++)
-        foreach (var (a, b) in m_faces[i].Edges())
+        foreach (var (a, b) in Edges(m_faces[i]))
         {
           var key = (Math.Min(a, b), Math.Max(a, b));
           if (!edgeFaces.TryGetValue(key, out var l)) edgeFaces[key] = l = new List<int>();
@@ -215,13 +219,13 @@ namespace Rhino.Geometry
         while (queue.Count > 0)
         {
           int fi = queue.Dequeue();
-          foreach (var (a, b) in m_faces[fi].Edges())
+          foreach (var (a, b) in Edges(m_faces[fi]))
           {
             foreach (var nj in edgeFaces[(Math.Min(a, b), Math.Max(a, b))])
             {
               if (done[nj]) continue;
               // A consistently oriented neighbour runs the shared edge the other way.
-              if (m_faces[nj].Edges().Any(e => e.Item1 == a && e.Item2 == b))
+              if (Edges(m_faces[nj]).Any(e => e.Item1 == a && e.Item2 == b))
               {
                 m_faces[nj] = m_faces[nj].Flip();
                 flipped++;
