@@ -156,12 +156,13 @@ namespace Rhino.Input
 
   public static partial class RhinoGet
   {
-    /// <summary>The file dialog is a prompt here: the typed line is the file name.</summary>
+    /// <summary>The file dialog is a prompt here: the typed line is the file name; Enter or Escape cancels.</summary>
     public static string GetFileName(GetFileNameMode mode, string defaultName, string title, object parent)
     {
       var gs = new Custom.GetString();
       gs.SetCommandPrompt(string.IsNullOrEmpty(title) ? "File name" : title);
-      return gs.GetLiteralString() == GetResult.String ? gs.StringResult().Trim().Trim('"') : null;
+      var name = gs.GetLiteralString() == GetResult.String ? gs.StringResult().Trim().Trim('"') : null;
+      return string.Equals(name, "Escape", System.StringComparison.OrdinalIgnoreCase) ? null : name;
     }
   }
 }
