@@ -69,6 +69,7 @@ namespace HostSdk
       Core2HostCommands.Register();
       Area3HostCommands.Register();
       Area4HostCommands.Register();
+      Area4HostCommands.RegisterInput();
       DialogAnswers.Register();
       Rhino.UI.Internal.TabPanels.ToolBarFileController.RegisterHostParts();
     }
