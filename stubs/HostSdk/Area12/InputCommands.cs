@@ -109,7 +109,7 @@ namespace HostSdk
     static Result SetTexture()
     {
       var doc = RhinoDoc.ActiveDoc;
-      var rc = RhinoGet.GetOneObject("Select object", false, ObjectType.AnyObject, out var objref);
+      var rc = RhinoGet.GetOneObject("Select object", false, ObjectType.Mesh | ObjectType.Brep | ObjectType.Extrusion | ObjectType.SubD, out var objref);
       if (rc != Result.Success) return rc;
       var slot = Choose("Texture slot", "Bitmap", "Bump", "Transparency", "Environment");
       if (slot == null) return Result.Cancel;
