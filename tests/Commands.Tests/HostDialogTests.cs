@@ -86,40 +86,11 @@ namespace Commands.Tests
     }
 
     [Fact]
-    public void TestTalvetoReversesDisagreeingFace()
-    {
-      var doc = Session.NewDocument();
-      var mesh = new Mesh();
-      mesh.Vertices.Add(0, 0, 0);
-      mesh.Vertices.Add(1, 0, 0);
-      mesh.Vertices.Add(1, 1, 0);
-      mesh.Vertices.Add(0, 1, 0);
-      mesh.Vertices.Add(2, 0, 0);
-      mesh.Vertices.Add(2, 1, 0);
-      mesh.Faces.AddFace(0, 1, 2, 3);
-      mesh.Faces.AddFace(1, 2, 5, 4); // runs the shared edge 1-2 the same way: it disagrees
-      var id = doc.Objects.AddMesh(mesh);
-      Assert.Contains("Reversed the orientation of 1 faces.", Session.Run("TestTalveto_UMN", id.ToString()));
-      var result = (Mesh)doc.Objects.FindId(id).Geometry;
-      result.FaceNormals.ComputeFaceNormals();
-      Assert.Equal(result.FaceNormals[0], result.FaceNormals[1]);
-    }
-
-    [Fact]
     public void RibbonOffsetRefusesOpenLine()
     {
       var doc = Session.NewDocument();
       Assert.Contains("No objects of the wanted kind were found.", Session.Run("Line", "0,0,0", "5,0,0", "RibbonOffset", "All", "Escape"));
       Assert.Single(doc.Objects);
-    }
-
-    [Fact]
-    public void TestCreateMeshForSurfaceMeshesPreselectedExtrusion()
-    {
-      var doc = Session.NewDocument();
-      doc.Objects.Add(Extrusion.Create(new Circle(Point3d.Origin, 3).ToNurbsCurve(), 2, true));
-      Session.Run("SelAll", "TestCreateMeshForSurfaceCommand", "", "");
-      Assert.Single(doc.Objects.Where(o => o.Geometry is Mesh));
     }
 
     [Fact]

@@ -39,7 +39,7 @@ namespace Commands.Tests
     public void CreateMeshForSurfaceMeshesEachExtrusion()
     {
       Session.NewDocument();
-      Session.Run("Circle", "0,0,0", "2", "Circle", "10,0,0", "1", "ExtrudeCrv", "All", "5", "SelAll", "TestCreateMeshForSurfaceCommand", "", "All");
+      Session.Run("Circle", "0,0,0", "2", "Circle", "10,0,0", "1", "ExtrudeCrv", "All", "5", "SelAll", "TestCreateMeshForSurfaceCommand", "", "");
       var boxes = Doc.Objects.Where(o => o.Geometry is Extrusion).Select(o => o.GetBoundingBox().Max);
       Assert.Equal(boxes, Doc.Objects.Where(o => o.Geometry is Mesh).Select(o => o.GetBoundingBox().Max));
     }
