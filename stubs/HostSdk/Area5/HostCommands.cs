@@ -1,6 +1,6 @@
 // Stand-in for the host application's SDK: the host's own commands that reach this area's panels
-// (edge continuity, mesh repair) and a way to press a button on an open panel, since nothing is
-// drawn for a user to click.
+// (edge continuity, mesh repair), and the registration of the commands that press buttons and type
+// values on open panels, since nothing is drawn for a user to click (Area12/PanelInput.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +17,7 @@ namespace HostSdk
     {
       StandInHost.AddHostCommand("EdgeContinuity", mode => UnsafeNativeMethods.RHC_RhAnalysisModeOnAddObjectsButton(VisualAnalysisMode.RhinoEdgeContinuityAlalysisModeId) > 0 ? Result.Success : Result.Cancel);
       StandInHost.AddHostCommand("MeshRepair", mode => OpenPlugInPanel(new Guid("BA2D7D41-FE6E-4C5D-9D6B-6147D8F7EE3B"), "Mesh Repair"));
-      StandInHost.AddHostCommand("PanelButton", mode => PressButton());
+      PanelInput.Register();
       StandInHost.AddHostCommand("MeshBox", mode => AddBox(b => RhinoDoc.ActiveDoc.Objects.AddMesh(Rhino.Geometry.Mesh.CreateFromBox(b, 1, 1, 1))));
       StandInHost.AddHostCommand("ClippingPlane", mode => AddClippingPlane());
     }
@@ -68,39 +68,6 @@ namespace HostSdk
       surface.AddClipViewportId(viewport.Id);
       RhinoApp.WriteLine($"Added {doc.Objects.Add(surface)}");
       doc.Views.Redraw();
-      return Result.Success;
-    }
-
-    static IEnumerable<object> OpenPanels() =>
-      Panels.GetOpenPanelIds().Select(Panels.GetPanel).Concat(Rhino.UI.Internal.TabPanels.AnalysisDisplayPanels.ShownPanels).Where(p => p != null);
-
-    static IEnumerable<Eto.Forms.Button> Buttons(Eto.Forms.Control control) =>
-      control is Eto.Forms.Container c ? c.Children.OfType<Eto.Forms.Button>() : Enumerable.Empty<Eto.Forms.Button>();
-
-    /// <summary>Presses a visible, enabled button of an open panel, or flips a check box, named by its text.</summary>
-    static Result PressButton()
-    {
-      var panels = OpenPanels().OfType<Eto.Forms.Control>().ToList();
-      var gs = new Rhino.Input.Custom.GetString();
-      gs.SetCommandPrompt("Panel ( " + string.Join(" ", panels.Select(p => p.GetType().Name)) + " )");
-      if (gs.GetLiteralString() != Rhino.Input.GetResult.String) return Result.Cancel;
-      var panel = panels.FirstOrDefault(p => p.GetType().Name.Equals(gs.StringResult().Trim(), StringComparison.OrdinalIgnoreCase));
-      if (panel == null) { RhinoApp.WriteLine($"No open panel named {gs.StringResult()}."); return Result.Nothing; }
-      var buttons = Buttons(panel).Where(b => b.Visible && b.Enabled && !string.IsNullOrEmpty(b.Text)).ToList();
-      var checks = (panel as Eto.Forms.Container)?.Children.OfType<Eto.Forms.CheckBox>().Where(b => b.Visible && b.Enabled && !string.IsNullOrEmpty(b.Text)).ToList() ?? new List<Eto.Forms.CheckBox>();
-      // A command of the panel's view model stands for a button bound to it that is not laid out here.
-      var commands = (panel.DataContext?.GetType().GetProperties() ?? new System.Reflection.PropertyInfo[0])
-        .Where(p => typeof(System.Windows.Input.ICommand).IsAssignableFrom(p.PropertyType)).ToList();
-      gs.SetCommandPrompt("Button ( " + string.Join(" | ", buttons.Select(b => b.Text).Concat(checks.Select(c => c.Text)).Concat(commands.Select(c => c.Name))) + " )");
-      if (gs.GetLiteralString() != Rhino.Input.GetResult.String) return Result.Cancel;
-      var name = gs.StringResult().Trim();
-      var button = buttons.FirstOrDefault(b => b.Text.Equals(name, StringComparison.OrdinalIgnoreCase));
-      var command = commands.FirstOrDefault(c => c.Name.Equals(name, StringComparison.OrdinalIgnoreCase))?.GetValue(panel.DataContext) as System.Windows.Input.ICommand;
-      var check = checks.FirstOrDefault(b => b.Text.Equals(name, StringComparison.OrdinalIgnoreCase));
-      if (button != null) button.PerformClick();
-      else if (check != null) { check.Checked = !(check.Checked ?? false); RhinoApp.WriteLine($"{check.Text}: {(check.Checked == true ? "checked" : "cleared")}"); }
-      else if (command != null && command.CanExecute(null)) command.Execute(null);
-      else { RhinoApp.WriteLine($"No button named {name}."); return Result.Nothing; }
       return Result.Success;
     }
   }

@@ -147,7 +147,8 @@ namespace HostSdk
 {
   /// <summary>
   /// Answers for the next dialog, typed at the DialogAnswers command as "text=value": each sets the
-  /// check box whose text starts with that text (Yes/No) before the dialog's OK is pressed.
+  /// check box whose text starts with that text (Yes/No), else the field whose name starts with it
+  /// (named as PanelValue names it), before the dialog's OK is pressed.
   /// </summary>
   static class DialogAnswers
   {
@@ -176,6 +177,8 @@ namespace HostSdk
       foreach (var box in dialog.Children.OfType<CheckBox>())
         foreach (var a in g_answers.Where(a => a.Key.Length > 0 && Key(box.Text).StartsWith(a.Key)))
           box.Checked = a.Value.StartsWith("y", StringComparison.OrdinalIgnoreCase) || a.Value.StartsWith("t", StringComparison.OrdinalIgnoreCase);
+      foreach (var a in g_answers.Where(a => a.Key.Length > 0 && !dialog.Children.OfType<CheckBox>().Any(b => Key(b.Text).StartsWith(a.Key))))
+        PanelInput.Answer(dialog, a.Key, a.Value);
       g_answers.Clear();
     }
   }

@@ -100,6 +100,7 @@ namespace HostSdk
     static void ShowPage(StackedDialogPage page, int depth)
     {
       var control = page.PageControl;
+      PanelInput.PageShown(page, control);
       page.OnActivate(true);
       RhinoApp.WriteLine($"{new string(' ', depth * 2)}{page.EnglishPageTitle}: {control?.GetType().Name ?? "no control"}");
       foreach (var child in page.Children)
@@ -124,6 +125,7 @@ namespace HostSdk
         }
         page.CurrentObjects = selected;
         var control = page.PageControl;
+        PanelInput.PageShown(page, control);
         page.OnActivate(true);
         page.UpdatePage(e);
         RhinoApp.WriteLine($"  {page.EnglishPageTitle}: {control?.GetType().Name ?? "no control"}");
