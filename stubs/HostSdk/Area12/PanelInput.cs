@@ -48,6 +48,7 @@ namespace HostSdk
         form.Shown += (s, e) => { g_forms.Remove(form); g_forms.Add(form); };
         form.Closed += (s, e) => g_forms.Remove(form);
       });
+      Eto.Style.Add<Eto.Forms.Dialog>(null, dialog => dialog.Shown += (s, e) => DialogAnswers.Apply(dialog));
     }
 
     static string Key(string s) => new string((s ?? "").Where(char.IsLetterOrDigit).ToArray()).ToLowerInvariant();
@@ -195,9 +196,9 @@ namespace HostSdk
           var several = cells.Count(IsField) > 1;
           for (int i = 0; i < cells.Count; i++)
           {
-            var label = cells.Take(i).OfType<Label>().LastOrDefault()?.Text;
+            var label = cells.Take(i).OfType<Label>().LastOrDefault()?.Text?.Trim().TrimEnd(':');
             if (label != null && IsField(cells[i]))
-              inTable[cells[i]] = several && header?.ElementAtOrDefault(i) is Label column ? label + " " + column.Text : label;
+              inTable[cells[i]] = several && header?.ElementAtOrDefault(i) is Label column ? label + " " + column.Text.Trim() : label;
           }
         }
       }
@@ -205,7 +206,7 @@ namespace HostSdk
       string pending = null;
       foreach (var c in controls)
       {
-        if (c is Label label) { pending = label.Text; continue; }
+        if (c is Label label) { pending = label.Text?.Trim().TrimEnd(':'); continue; }
         if (!IsField(c)) continue;
         var name = new[] { inTable.TryGetValue(c, out var n) ? n : pending, (c as TextBox)?.PlaceholderText, c.ToolTip, c.GetType().Name }.First(s => !string.IsNullOrWhiteSpace(s));
         pending = null;
@@ -271,7 +272,7 @@ namespace HostSdk
       return Flatten((grid as TreeGridView)?.DataStore as IEnumerable);
     }
 
-    /// <summary>The rows of the lists, named by their first text; picking one selects it.</summary>
+    /// <summary>The rows of the lists; picking one selects it.</summary>
     static List<Input> Rows(Control root)
     {
       var rows = new List<Input>();
@@ -285,8 +286,9 @@ namespace HostSdk
           {
             var row = index++;
             Func<string> texts = () => string.Join("\n", columns.Select((col, i) => col.DataCell is CheckBoxCell ? null : CellText(grid, col.DataCell, row, i, item)).Where(t => !string.IsNullOrWhiteSpace(t)));
-            if (texts().Length > 0)
-              rows.Add(new Input { Name = texts().Split('\n')[0], Get = texts, Set = v => Select(grid, row, item, texts()) });
+            var all = texts().Split('\n');
+            if (all[0].Length > 0) // named by its first text that is not a number
+              rows.Add(new Input { Name = all.FirstOrDefault(t => !double.TryParse(t, out _)) ?? all[0], Get = texts, Set = v => Select(grid, row, item, texts()) });
           }
         }
         else if (c is ListBox list)

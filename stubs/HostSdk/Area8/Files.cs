@@ -148,7 +148,8 @@ namespace HostSdk
   /// <summary>
   /// Answers for the next dialog, typed at the DialogAnswers command as "text=value": each sets the
   /// check box whose text starts with that text (Yes/No), else the field whose name starts with it
-  /// (named as PanelValue names it), before the dialog's OK is pressed.
+  /// (named as PanelValue names it), before the dialog's OK is pressed; a text alone presses the
+  /// button whose text starts with it.
   /// </summary>
   static class DialogAnswers
   {
@@ -165,7 +166,7 @@ namespace HostSdk
       while (gs.Get() == Rhino.Input.GetResult.String)
       {
         var kv = gs.StringResult().Split(new[] { '=' }, 2);
-        if (kv.Length == 2) g_answers.Add(new KeyValuePair<string, string>(Key(kv[0]), kv[1].Trim()));
+        g_answers.Add(new KeyValuePair<string, string>(Key(kv[0]), kv.Length == 2 ? kv[1].Trim() : null));
       }
       RhinoApp.WriteLine($"{g_answers.Count} answer(s) for the next dialog");
       return Result.Success;
@@ -175,11 +176,13 @@ namespace HostSdk
     {
       if (g_answers.Count == 0) return;
       foreach (var box in dialog.Children.OfType<CheckBox>())
-        foreach (var a in g_answers.Where(a => a.Key.Length > 0 && Key(box.Text).StartsWith(a.Key)))
+        foreach (var a in g_answers.Where(a => a.Key.Length > 0 && a.Value != null && Key(box.Text).StartsWith(a.Key)))
           box.Checked = a.Value.StartsWith("y", StringComparison.OrdinalIgnoreCase) || a.Value.StartsWith("t", StringComparison.OrdinalIgnoreCase);
-      foreach (var a in g_answers.Where(a => a.Key.Length > 0 && !dialog.Children.OfType<CheckBox>().Any(b => Key(b.Text).StartsWith(a.Key))))
+      foreach (var a in g_answers.Where(a => a.Key.Length > 0 && a.Value != null && !dialog.Children.OfType<CheckBox>().Any(b => Key(b.Text).StartsWith(a.Key))))
         PanelInput.Answer(dialog, a.Key, a.Value);
+      var press = g_answers.Where(a => a.Value == null).Select(a => dialog.Children.OfType<Button>().FirstOrDefault(b => Key(b.Text).StartsWith(a.Key))).ToList();
       g_answers.Clear();
+      press.ForEach(b => b?.PerformClick());
     }
   }
 }

@@ -271,16 +271,24 @@ namespace Yak
         .Select(n => AllVersions(n).FirstOrDefault()).Where(v => v != null && Matches(v, query))
         .Select(v => v.ToPackage()).ToArray());
 
-    /// <summary>Installs a version (the latest when none is given) from the repositories.</summary>
-    public Task Install(string name, string version, IProgress<string> progress = null) => Task.Run(() =>
+    /// <summary>
+    /// Installs a version (the latest when none is given) from the repositories. The folders are at
+    /// hand, so the install is done when this returns, as typed input that follows expects.
+    /// </summary>
+    public Task Install(string name, string version, IProgress<string> progress = null)
     {
-      progress?.Report($"Looking up {name}...");
-      var v = string.IsNullOrEmpty(version) ? AllVersions(name).FirstOrDefault() ?? throw new ApiException(404, $"Package '{name}' not found")
-        : Find(name, version);
-      progress?.Report($"Installing {v.PackageName} ({v.Number})...");
-      InstallFolder(v);
-      progress?.Report($"Installed {v.PackageName} ({v.Number})");
-    });
+      try
+      {
+        progress?.Report($"Looking up {name}...");
+        var v = string.IsNullOrEmpty(version) ? AllVersions(name).FirstOrDefault() ?? throw new ApiException(404, $"Package '{name}' not found")
+          : Find(name, version);
+        progress?.Report($"Installing {v.PackageName} ({v.Number})...");
+        InstallFolder(v);
+        progress?.Report($"Installed {v.PackageName} ({v.Number})");
+        return Task.CompletedTask;
+      }
+      catch (Exception ex) { return Task.FromException(ex); }
+    }
 
     /// <summary>Installs from a downloaded version folder or a package file (a zip archive with a manifest).</summary>
     public void Install(string path)
