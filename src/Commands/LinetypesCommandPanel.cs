@@ -6,9 +6,9 @@ using Commands.UI.DocumentProperties;
 
 namespace Commands.Commands
 {
-  /// <summary>The Linetypes panel: the document's Linetypes page in a dockable panel, applied as it is edited.</summary>
+  /// <summary>The Linetypes panel: the document's Linetypes page in a dockable panel, applied when the panel is hidden or closed.</summary>
   [Guid("6C8A4C52-8D0B-4B8F-9E57-3A3C45A0D7E1")]
-  class LinetypesCommandPanel : Panel
+  class LinetypesCommandPanel : Panel, Rhino.UI.IPanel
   {
     public static Guid PanelId => typeof(LinetypesCommandPanel).GUID;
 
@@ -21,5 +21,9 @@ namespace Commands.Commands
     }
 
     public DocumentPropertiesHost Host { get; }
+
+    public void PanelShown(uint documentSerialNumber, Rhino.UI.ShowPanelReason reason) { }
+    public void PanelHidden(uint documentSerialNumber, Rhino.UI.ShowPanelReason reason) => Host.OnApply();
+    public void PanelClosing(uint documentSerialNumber, bool onCloseDocument) => Host.OnApply();
   }
 }

@@ -117,8 +117,15 @@ namespace Commands.UI.DocumentProperties
         m_selected_row = value;
         if (value >= 0)
           LastSelectedIndex = value;
-        RaisePropertyChanged(null);
+        RaiseAllChanged();
       }
+    }
+
+    // Eto's bindings listen by property name and skip a change without one, so each is named.
+    void RaiseAllChanged()
+    {
+      foreach (var property in GetType().GetProperties())
+        RaisePropertyChanged(property.Name);
     }
 
     public int SelectedGridViewIndex
@@ -142,7 +149,7 @@ namespace Commands.UI.DocumentProperties
         return;
       edit(item.LineType);
       item.Modified = true;
-      RaisePropertyChanged(null);
+      RaiseAllChanged();
       LinetypeChanged?.Invoke(this, EventArgs.Empty);
     }
 
