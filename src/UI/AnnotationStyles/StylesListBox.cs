@@ -23,7 +23,7 @@ namespace Commands.UI.AnnotationStyles
         };
 
       // The selection follows the current style through the data context binding.
-      list_box.SelectedValueBinding.BindDataContext((StylesViewModel m) => m.Current);
+      list_box.SelectedValueBinding.BindDataContext((StylesViewModel m) => m.Current, DualBindingMode.OneWay);
 
       list_box.SelectedValueChanged +=
         (sender, args) =>
