@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Commands.Commands.BoxEdit;
-using Eto.Forms;
 using Rhino;
 using Rhino.Geometry;
 using Xunit;
@@ -27,18 +26,14 @@ namespace Commands.Tests
     public void BoxEditPanelResizesTheSelection()
     {
       var doc = Session.NewDocument();
-      var id = Ids(Session.Run("Box", "0,0,0", "2,4,6"))[0];
-      doc.Objects.Select(new Guid(id));
-      Session.Run("BoxEdit");
-      var panel = (Panel)Rhino.UI.Panels.GetPanel(Type.GetType("Commands.Commands.BoxEdit.BoxEditPanel, Commands").GUID);
-      Assert.Equal("1 object selected", panel.Children.OfType<Label>().First().Text);
-      var sizeX = panel.Children.OfType<NumericStepper>().First();
-      Assert.Equal(2.0, sizeX.Value, 6);
-      sizeX.Value = 5;
-      panel.Children.OfType<Button>().First(b => b.Text == "Apply").PerformClick();
-      Assert.Equal(5.0, Box(doc, id).Diagonal.X, 6);
+      var ids = Ids(Session.Run("Box", "0,0,0", "2,4,6", "Box", "10,0,0", "11,1,1"));
+      Session.Run("SelAll", "BoxEdit", "PanelValue", "BoxEditPanel", "SizeX=5", "PositionZ=5", "", "PanelButton", "BoxEditPanel", "Apply");
+      Assert.Equal(3.0, Box(doc, ids[0]).Min.X, 6);
+      Assert.Equal(8.0, Box(doc, ids[1]).Max.X, 6);
+      Assert.Equal(2.0, Box(doc, ids[0]).Min.Z, 6);
+      Assert.Equal(2.0, Box(doc, ids[1]).Min.Z, 6);
       Assert.Contains("Visible=Yes", Session.Run("-BoxEdit", "Visible=No"));
-      Assert.False(Rhino.UI.Panels.IsPanelVisible(panel.GetType().GUID));
+      Assert.False(Rhino.UI.Panels.IsPanelVisible(Type.GetType("Commands.Commands.BoxEdit.BoxEditPanel, Commands").GUID));
     }
 
     [Fact]
@@ -57,7 +52,7 @@ namespace Commands.Tests
 
     [Fact]
     public void BoxEditNumericControlBindsItsValue() =>
-      Assert.Contains("Value.get(1)", Session.Run("TestBoxEditNumericControl"));
+      Assert.Contains("Value.set(2.5)", Session.Run("DialogAnswers", "BoxEdit NumericUpDown=2.5", "", "TestBoxEditNumericControl"));
 
     [Fact]
     public void FilletEdgeTetherFilletsTheEdgesOfAPickedFace()

@@ -63,9 +63,9 @@ namespace HostSdk
       g_pages.Add(new Target { Names = Names(c, page.GetType().Name, Title(page)), Control = c, Page = page });
     }
 
-    /// <summary>The control's own class when it is not Eto's, then the other names.</summary>
+    /// <summary>The control's own class when it is not Eto's, then the other names, then its class.</summary>
     static string[] Names(Control c, params string[] others) =>
-      new[] { c.GetType().Namespace?.StartsWith("Eto") == true ? null : c.GetType().Name }.Concat(others)
+      new[] { c.GetType().Namespace?.StartsWith("Eto") == true ? null : c.GetType().Name }.Concat(others).Concat(new[] { c.GetType().Name })
         .Where(n => !string.IsNullOrWhiteSpace(n)).Select(n => n.Replace(" ", "")).Distinct().ToArray();
 
     static IEnumerable<Target> Targets() =>
