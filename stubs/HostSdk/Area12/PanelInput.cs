@@ -319,7 +319,6 @@ namespace HostSdk
         case TextBoxCell t: return t.Binding?.GetValue(item);
         case ImageTextCell it: return it.TextBinding?.GetValue(item);
         case CheckBoxCell check: var on = check.Binding?.GetValue(item); return on == null ? "" : on.Value ? "Yes" : "No";
-        case ComboBoxCell combo: return combo.Binding?.GetValue(item)?.ToString();
         case CustomCell custom:
           // the cell's control, made for the row as the grid would, shows the row's texts
           var control = custom.CreateCell?.Invoke(new CellEventArgs(grid, cell, row, column, item, CellStates.None, null));
@@ -341,17 +340,12 @@ namespace HostSdk
         case TextBoxCell t: t.Binding?.SetValue(item, value); break;
         case ImageTextCell it: it.TextBinding?.SetValue(item, value); break;
         case CheckBoxCell check: check.Binding?.SetValue(item, new[] { "yes", "true", "on", "1" }.Contains(value.ToLowerInvariant())); break;
-        case ComboBoxCell combo: combo.Binding?.SetValue(item, value); break;
       }
       callback.OnCellEdited(grid, args);
     }
 
     /// <summary>Sets the fields of a dialog named by an answer (the start of a field's name) before it is accepted.</summary>
-    internal static bool Answer(Control dialog, string key, string value)
-    {
-      var field = Fields(dialog).FirstOrDefault(f => Key(f.Name).StartsWith(key));
-      field?.Set(value);
-      return field != null;
-    }
+    internal static void Answer(Control dialog, string key, string value) =>
+      Fields(dialog).FirstOrDefault(f => Key(f.Name).StartsWith(key))?.Set(value);
   }
 }
