@@ -102,6 +102,7 @@ namespace HostSdk
     {
       var control = page.PageControl;
       (control as Eto.Forms.Control)?.AttachNative(); // Load and LoadComplete, as when the page is shown
+      PanelInput.PageShown(page, control);
       page.OnActivate(true);
       RhinoApp.WriteLine($"{new string(' ', depth * 2)}{page.EnglishPageTitle}: {control?.GetType().Name ?? "no control"}");
       foreach (var child in page.Children)
@@ -127,6 +128,7 @@ namespace HostSdk
         page.CurrentObjects = selected;
         var control = page.PageControl;
         (control as Eto.Forms.Control)?.AttachNative(); // Load and LoadComplete, as when the page is shown
+        PanelInput.PageShown(page, control);
         page.OnActivate(true);
         page.UpdatePage(e);
         RhinoApp.WriteLine($"  {page.EnglishPageTitle}: {control?.GetType().Name ?? "no control"}");
