@@ -28,10 +28,11 @@ namespace Commands.Tests
     }
 
     [Fact]
-    public void DragStrengthShowsTogglesAndHidesItsPanel()
+    public void DragStrengthPanelShowsTogglesHidesAndStoresItsSlider()
     {
-      Session.Run("TestETODragStrength", "Show");
+      Session.Run("TestETODragStrength", "Show", "PanelValue", "DragStrengthPanel", "Drag strength=40", "");
       Assert.True(Panels.IsPanelVisible(DragStrengthPanel.DockBarId));
+      Assert.Equal(40, global::Commands.Commands.Developer.TestDragStrength.Instance.Settings.GetInteger("DragStrength", 100));
       Session.Run("TestETODragStrength", "Toggle");
       Assert.False(Panels.IsPanelVisible(DragStrengthPanel.DockBarId));
       Session.Run("TestETODragStrength", "Hide");
