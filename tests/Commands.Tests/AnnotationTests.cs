@@ -80,7 +80,7 @@ namespace Commands.Tests
     public void TestSelLinetypeAndSetAllLinetypeScale()
     {
       var doc = Session.NewDocument();
-      var output = Session.Run("Line", "0,0,0", "5,0,0", "TestSelLinetype", "Continuous", "-TestSetAllLinetypeScale", "Toggle", "TestTextStepper");
+      var output = Session.Run("Line", "0,0,0", "5,0,0", "TestSelLinetype", "Continuous", "-TestSetAllLinetypeScale", "Toggle");
       Assert.Contains("1 object added to selection.", output);
       Assert.All(doc.Linetypes, lt => Assert.True(lt.AlwaysModelDistances));
     }

@@ -132,7 +132,12 @@ namespace Commands.Tests
       var doc = Session.NewDocument();
       Assert.Contains("Layout \"Page 1\" 215.9 x 279.4.", Session.Run("Layout"));
       Assert.Equal("Page 1", doc.Views.GetPageViews().Single().PageName);
-      Assert.DoesNotContain("failed", Session.Run("TestLayout"));
+      var dialogs = new System.Collections.Generic.List<Window>();
+      EventHandler<Eto.WidgetCreatedEventArgs> made = (s, e) => { if (e.Instance is Window w) dialogs.Add(w); };
+      Eto.Platform.Instance.WidgetCreated += made;
+      Session.Run("TestLayout");
+      Eto.Platform.Instance.WidgetCreated -= made;
+      Assert.Equal("Page 2", Find<TextBox>(dialogs.Single(d => d.Title == "New Layout")).Text);
     }
 
     [Fact]

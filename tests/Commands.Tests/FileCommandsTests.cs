@@ -67,10 +67,12 @@ namespace Commands.Tests
     public void OptionsExportThenImport()
     {
       var file = Path.Combine(TempFolder(), "options");
+      PersistentSettings.RhinoAppSettings.SetString("OptionsExportTest", "exported");
       Session.Run("-OptionsExport", file);
-      Assert.True(File.Exists(file + ".ini"));
       Assert.Contains("Unable to export options.", Session.Run("-OptionsExport", file));
+      PersistentSettings.RhinoAppSettings.SetString("OptionsExportTest", "changed");
       Assert.Contains("Options imported from " + file + ".ini", Session.Run("-OptionsImport", file));
+      Assert.Equal("exported", PersistentSettings.RhinoAppSettings.GetString("OptionsExportTest"));
     }
 
     [Fact]
@@ -106,7 +108,9 @@ namespace Commands.Tests
     {
       var file = Path.Combine(TempFolder(), "s.3dm");
       Session.NewDocument();
-      Assert.Matches(@"DocumentOpenCount: \d+", Session.Run("Save", file, "Open", file, "TestStatistics"));
+      int Count(string output) => int.Parse(System.Text.RegularExpressions.Regex.Match(output, @"DocumentOpenCount: (\d+)").Groups[1].Value);
+      var count = Count(Session.Run("Save", file, "Open", file, "TestStatistics"));
+      Assert.Equal(count + 2, Count(Session.Run("Open", file, "Open", file, "TestStatistics")));
     }
 
     [Fact]
@@ -117,11 +121,32 @@ namespace Commands.Tests
     }
 
     [Fact]
-    public void FileTestCommandsRun()
+    public void FileTestCommandsReadTheirFiles()
     {
-      var output = Session.Run("TestScriptedReadFile", "VelnefenTestFile3dm", "TestDotNetContentSafety");
-      Assert.Contains("Default content name =Renamed", output);
-      Assert.DoesNotContain("Command failed", output);
+      // The commands read fixed Windows paths, relative to the working folder here. MONO_IOMAP maps
+      // the backslashes when a file is opened but not when it is looked for (nor when it is the
+      // target of a move), so the document is put at both names.
+      var saved = Environment.CurrentDirectory;
+      Environment.CurrentDirectory = TempFolder();
+      try
+      {
+        Directory.CreateDirectory("C:/Users/designer/Desktop");
+        Directory.CreateDirectory("C:/Users/jdoe/Desktop");
+        Session.NewDocument();
+        Session.Run("Dot", "x", "1,2,3", "Save", "C:/Users/jdoe/Desktop/untitled.fbx", "Save", "C:/Users/designer/Desktop/ONX-IN.3dm");
+        File.Copy("C:/Users/jdoe/Desktop/untitled.fbx", "copy");
+        File.Move("copy", @"C:\Users\jdoe\Desktop\untitled.fbx");
+        Session.NewDocument();
+        var output = Session.Run("TestScriptedReadFile", "VelnefenTestFile3dm", "TestDotNetContentSafety");
+        Assert.Equal(@"C:\Users\jdoe\Desktop\untitled.fbx", RhinoDoc.ActiveDoc.Path);
+        Assert.Single(RhinoDoc.ActiveDoc.Objects);
+        Assert.Equal(File.ReadAllBytes("C:/Users/designer/Desktop/ONX-IN.3dm"), File.ReadAllBytes("C:/Users/designer/Desktop/ONX-OUT.3dm"));
+        Assert.Contains("Default content name =Renamed", output);
+      }
+      finally
+      {
+        Environment.CurrentDirectory = saved;
+      }
     }
 
     [Fact]

@@ -65,10 +65,10 @@ namespace Commands.Tests
       Session.NewDocument();
       Session.Run(SrfPt());
       var id = Last<Brep>();
-      var output = Session.Run("RefitTrim", $"{id}:e0", "Degree=3", "EditKnots", "5,5,0", "Automatic", "", "");
+      Session.Run("RefitTrim", $"{id}:e0", "Degree=3", "EditKnots", "5,5,0", "Automatic", "", "");
       Assert.Null(Doc.Objects.FindId(id));
-      Assert.Equal(1, Count<Brep>());
-      Assert.Contains("Degree=3", output);
+      var srf = ((Brep)Doc.Objects.Single().Geometry).Faces[0].ToNurbsSurface();
+      Assert.Equal(new[] { 3, 1 }, new[] { srf.Degree(0), srf.Degree(1) });
     }
 
     [Fact]

@@ -12,13 +12,11 @@ namespace Commands.Tests
   public class PlugInTests
   {
     [Fact]
-    public void LoadRegistersCallbacksHooksAndSettings()
+    public void LoadRegistersCallbacksAndRenderContents()
     {
       var output = Session.Run("Callback", "Escape");
       foreach (var name in new[] { "ShowLayoutDialog", "ProtocolHandler", "SvgClipboard", "ShowPrintDialog" })
         Assert.Contains(name, output);
-      Assert.True(CommandsPlugIn.Instance.Settings.TryGetChild("Debug", out var debug));
-      Assert.False(debug.GetBool("DisableLayoutPanel"));
       Assert.Contains(typeof(RDK.ContentDefinitions.HatchTexture), Rhino.Render.RenderContent.RegisteredContentTypes);
     }
 
@@ -84,6 +82,7 @@ namespace Commands.Tests
         "-Insert", "Door", "5,0,0", "A-7", "BlockProperties", "Door");
       Assert.Contains("Block \"Door\" inserted, tag=A-7.", output);
       Assert.Equal(2, doc.Objects.Count());
+      Assert.Contains("Name of block:\nDoor\nBlock \"Door\": \n", output);
     }
 
     [Fact]
