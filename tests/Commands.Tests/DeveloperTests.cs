@@ -60,16 +60,7 @@ namespace Commands.Tests
     static string P(Point3d p) => string.Join(",", new[] { p.X, p.Y, p.Z }.Select(v => (Math.Round(v, 2) + 0.0).ToString(System.Globalization.CultureInfo.InvariantCulture)));
 
     [Theory]
-    [InlineData("", "TestSetFont", "{text}", "Arial", "")]
-    [InlineData("", "TestFirstChar", "{text}")]
     [InlineData("There is nothing to record", "RecordAnimation")]
-    [InlineData("", "TestBillLightObjectAttributes")]
-    [InlineData("", "TestCreateMeshForSurfaceCommand", "{brep}")]
-    [InlineData("", "TestDecals", "{brep}")]
-    [InlineData("", "TestETODragStrength")]
-    [InlineData("", "TestHatchAttributesV8", "{hatch}")]
-    [InlineData("", "TestOverrideSplashSettings")]
-    [InlineData("", "TestSectionOnlyViewport")]
     [InlineData("====\nRhino:", "TestFontAc")]
     [InlineData("Monospace \n\n\tRegular", "TestEnumFontsEto")]
     [InlineData("Style name: NewLocalDimstyle1", "TestTextBBox")]

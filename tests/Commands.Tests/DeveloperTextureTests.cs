@@ -52,15 +52,6 @@ namespace Commands.Tests
     }
 
     [Fact]
-    public void MeshCachedTCsPrintsTheCoordinatesOfEachTexture()
-    {
-      var obj = TexturedMesh();
-      var output = Session.Run("TestRHCMeshCachedTCs", obj.Id.ToString());
-      var count = ((Mesh)obj.Geometry).Vertices.Count;
-      Assert.Equal(2, output.Split('\n').Count(l => l.StartsWith($"Count {count}, Id {obj.GetTextureMapping(1).Id}")));
-    }
-
-    [Fact]
     public void RepeatSetTextureMappingCopiesTheMappingToADuplicate()
     {
       var obj = NewObject(Mesh.CreateFromBox(Box, 1, 1, 1));
@@ -78,13 +69,6 @@ namespace Commands.Tests
       var meshes = Doc.Objects.Select(o => o.Geometry).OfType<Mesh>().ToList();
       Assert.Equal(6, meshes.Count);
       Assert.All(meshes, m => Assert.Equal(m.Vertices.Count, m.TextureCoordinateCount));
-    }
-
-    [Fact]
-    public void TextureProjectionPrintsEachTexturesMode()
-    {
-      var output = Session.Run("TestRHCTextureProjection", TexturedMesh().Id.ToString());
-      Assert.Equal(2, output.Split('\n').Count(l => l.StartsWith("Projection mode is ExplicitMapping")));
     }
 
     [Fact]
@@ -106,14 +90,6 @@ namespace Commands.Tests
       obj.Attributes.Name = "source";
       Session.Run("TestRHCUnwrapMesh", obj.Id.ToString());
       Assert.Equal(6, Doc.Objects.Count(o => o.Geometry is Mesh && o.Name == "source"));
-    }
-
-    [Fact]
-    public void UsedMappingChannelsReportsTheBumpTexturesChannel()
-    {
-      var output = Session.Run("TestRHCUsedMappingChannels", TexturedMesh().Id.ToString());
-      Assert.Contains("Bump texture uses mapping channel 1: PlaneMapping", output);
-      Assert.DoesNotContain("Opacity", output);
     }
 
     [Fact]

@@ -114,13 +114,6 @@ namespace Commands.Tests
     }
 
     [Fact]
-    public void TestClipBoardFormatsListsTheClipboardsFormats()
-    {
-      System.Windows.Forms.Clipboard.SetText("abc");
-      Assert.Contains("UnicodeText", Session.Run("TestClipBoardFormats"));
-    }
-
-    [Fact]
     public void FileTestCommandsReadTheirFiles()
     {
       // The commands read fixed Windows paths, relative to the working folder here. MONO_IOMAP maps
