@@ -83,7 +83,7 @@ public static partial class UnsafeNativeMethods
     var mesh = new Mesh();
     foreach (var p in points.Take(count)) mesh.Vertices.Add(p.X, p.Y, 0);
     for (var k = 1; k + 1 < count; k++) mesh.Faces.AddFace(0, k, k + 1);
-    return mesh.NonConstPointer();
+    return mesh.MadePointer();
   }
   public static IntPtr RHC_Mesh2dPointsAndEdges_R8SR11(Point2d[] points, int pointCount, IndexPair[] edges, int edgeCount, bool allowNewVertices, bool deleteOutside, double tolerance) => Mesh2d(points, pointCount);
   public static IntPtr RHC_GH2_Mesh2dPointsAndEdges_V00_R8SR11(Point2d[] points, int pointCount, IndexPair[] edges, int edgeCount, int[] walls, bool allowNewVertices, bool deleteOutside, double tolerance) => Mesh2d(points, pointCount);

@@ -29,6 +29,15 @@ namespace Rhino.Geometry
 
     public IntPtr NonConstPointer() => ConstPointer();
 
+    static readonly Dictionary<IntPtr, CommonObject> s_made = new Dictionary<IntPtr, CommonObject>();
+    /// <summary>The handle of an object that the native core made: held until its caller takes it.</summary>
+    internal IntPtr MadePointer()
+    {
+      var handle = ConstPointer();
+      lock (s_objects) s_made[handle] = this;
+      return handle;
+    }
+
     /// <summary>A copy made by MemberwiseClone gets its own handle.</summary>
     internal void ForgetHandle() => m_handle = IntPtr.Zero;
 
@@ -37,7 +46,7 @@ namespace Rhino.Geometry
     {
       if (pointer == IntPtr.Zero) return null;
       lock (s_objects)
-        return s_objects.TryGetValue(pointer, out var w) ? w.Target as CommonObject : null;
+        return s_made.TryGetValue(pointer, out var made) && s_made.Remove(pointer) ? made : s_objects.TryGetValue(pointer, out var w) ? w.Target as CommonObject : null;
     }
 
     public virtual bool IsValid => true;
