@@ -89,13 +89,10 @@ namespace Commands.Tests
       var output = Session.Run("PointDeviation", mesh.ToString(), p1 + "," + p2);
       Assert.Contains("Point count: 1", output);
       Assert.Contains("Average distance: 0.2", output);
-      var panel = Commands.PointDeviationCommand.PointDeviationPanel.FromDocument(doc.RuntimeSerialNumber);
-      var vm = (Commands.PointDeviationCommand.PointDeviationViewModel)panel.DataContext;
-      Assert.True(vm.Enabled);
-      vm.CreateLines = true;
-      Session.Run("PanelButton", "PointDeviationPanel", "End");
-      Assert.Single(doc.Objects, o => o.ObjectType == ObjectType.Curve);
-      Assert.Equal(0, vm.PointCount);
+      Session.Run("PanelValue", "PointDeviationPanel", "Ignore=3", "Hair scale=2", "",
+        "PanelButton", "PointDeviationPanel", "Make hair permanent", "PanelButton", "PointDeviationPanel", "End");
+      var hairs = doc.Objects.Where(o => o.ObjectType == ObjectType.Curve).Select(o => Math.Round(((Curve)o.Geometry).GetLength(), 6));
+      Assert.Equal(new[] { 0.4, 4 }, hairs.OrderBy(l => l));
     }
 
     [Fact]

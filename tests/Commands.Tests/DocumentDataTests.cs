@@ -67,6 +67,15 @@ namespace Commands.Tests
     }
 
     [Fact]
+    public void NamedSelections_saved_right_after_host_commands_list_only_themselves()
+    {
+      Session.NewDocument();
+      var output = Session.Run("NamedSelections", "Circle", "0,0,0", "5", "Box", "0,0,0", "1,1,1", "SelAll",
+        "-NamedSelections", "Save", "Everything", "-NamedSelections", "List");
+      Assert.DoesNotContain("Everything - Copy", output);
+    }
+
+    [Fact]
     public void NamedSelections_are_saved_with_the_document()
     {
       DocWithPoints(1);

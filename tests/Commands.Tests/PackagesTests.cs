@@ -144,6 +144,8 @@ namespace Commands.Tests
     public void ExportRuiFileWritesTypedPathWithExtension()
     {
       var path = Path.Combine(Path.GetTempPath(), "a15-export-" + Guid.NewGuid().ToString("N"));
+      Session.Run("DialogAnswers", "Cancel", "", "ExportRuiFile", path);
+      Assert.False(File.Exists(path + ".rui"));
       Session.Run("ExportRuiFile", path);
       Assert.Contains("<script>! _Line</script>", File.ReadAllText(path + ".rui"));
     }

@@ -39,6 +39,8 @@ namespace Commands.Tests
       Assert.Equal(47.5, doc.EarthAnchorPoint.EarthBasepointLatitude);
       Assert.Equal(8.25, doc.EarthAnchorPoint.EarthBasepointLongitude);
       Assert.Equal(400, doc.EarthAnchorPoint.EarthBasepointElevation);
+      Session.Run(new[] { "PanelValue", "EarthLocationOptionsDialogPage", "Latitude=95", "" }.Concat(Press("EarthLocationOptionsDialogPage", "OK")).ToArray());
+      Assert.Equal(90, doc.EarthAnchorPoint.EarthBasepointLatitude);
     }
 
     // Two rows added and given a key and a value, then the second deleted.
@@ -121,6 +123,20 @@ namespace Commands.Tests
         .Concat(Press("MacMainPanel", "Delete")).Concat(Press("MacMainPanel", "OK")).ToArray());
       Assert.Equal(new[] { "Default 01" }, doc.DimStyles.Select(s => s.Name));
       Assert.Equal("Default 01", doc.DimStyles.Current.Name);
+    }
+
+    [Fact]
+    public void NewAnnotationStyleTakesTypedNameAndPickedSourceAndRefusesBadNames()
+    {
+      var doc = Session.NewDocument();
+      var output = Session.Run(new[] { "DocumentProperties", "DialogAnswers", "(built in) Millimeter Small", "Name=Arch", "" }.Concat(Press("MacMainPanel", "New..."))
+        .Concat(new[] { "DialogAnswers", "Name=", "" }).Concat(Press("MacMainPanel", "New..."))
+        .Concat(new[] { "DialogAnswers", "Name=Arch", "" }).Concat(Press("MacMainPanel", "New...")).Concat(Press("MacMainPanel", "OK")).ToArray());
+      Assert.Contains("Annotation style name can not be blank.", output);
+      Assert.Contains("Annotation style name is already in use.", output);
+      Assert.Equal(new[] { "Default", "Arch" }, doc.DimStyles.Select(s => s.Name));
+      var source = doc.DimStyles.BuiltInStyles.Single(s => s.Name == "Millimeter Small");
+      Assert.Equal(source.TextHeight, doc.DimStyles.FindName("Arch").TextHeight);
     }
 
     [Fact]

@@ -155,7 +155,7 @@ namespace Commands.UI.AnnotationStyles
     {
       m_label_name = new Label { Text = Localization.LocalizeString(@"Name", 1094), Visible = !inMatchMode };
       m_text_box_name = new TextBox { Visible = !inMatchMode };
-      m_text_box_name.TextBinding.BindDataContext((NewStylesViewModel m) => m.Name, mode: DualBindingMode.OneWay);
+      m_text_box_name.TextBinding.BindDataContext((NewStylesViewModel m) => m.Name);
       // Edits that would introduce " : " are rejected while typing.
       m_text_box_name.TextChanging += (sender, e) => e.Cancel = (e.NewText != null) && e.NewText.Contains(" : ");
 
@@ -166,7 +166,7 @@ namespace Commands.UI.AnnotationStyles
         DataStore = ViewModel.Styles,
         ItemTextBinding = Binding.Delegate((NewStyleViewModel m) => m.Name),
       };
-      ListBoxCopyFrom.SelectedValueBinding.BindDataContext((NewStylesViewModel m) => m.CurrentStyle, DualBindingMode.OneWay);
+      ListBoxCopyFrom.SelectedValueBinding.BindDataContext((NewStylesViewModel m) => m.CurrentStyle);
 
       Content = new TableLayout
       {

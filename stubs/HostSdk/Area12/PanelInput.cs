@@ -248,6 +248,7 @@ namespace HostSdk
       var number = double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var d);
       switch (c)
       {
+        case Rhino.UI.Controls.NumericUpDownWithUnitParsing typed when number: typed.TypeValue(d); return;
         case NumericStepper n when number: n.Value = d; return;
         case Slider s when number: s.Value = (int)Math.Round(d); return;
         case DropDown list:
@@ -343,6 +344,10 @@ namespace HostSdk
       }
       callback.OnCellEdited(grid, args);
     }
+
+    /// <summary>Picks the row of a dialog's list that an answer names, before its fields are set.</summary>
+    internal static void Pick(Control dialog, string key) =>
+      Rows(dialog).FirstOrDefault(r => Key(r.Name) == key)?.Set(null);
 
     /// <summary>Sets the fields of a dialog named by an answer (the start of a field's name) before it is accepted.</summary>
     internal static void Answer(Control dialog, string key, string value) =>

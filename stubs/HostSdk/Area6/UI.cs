@@ -41,11 +41,21 @@ namespace Rhino.UI.Forms
     }
     public new Control Content { get => m_content.Content; set => m_content.Content = value; }
     public bool ShowHelpButton { get; set; } = true;
+    bool m_closed;
     protected override void OnShown(EventArgs e)
     {
+      m_closed = false;
       base.OnShown(e);
+      // what the answers closed stays closed with their result; else OK, and a dialog that refuses
+      // to close (nobody is there to correct it) is cancelled
       HostSdk.DialogAnswers.Apply(this);
-      DefaultButton?.PerformClick();
+      if (!m_closed) DefaultButton?.PerformClick();
+      if (!m_closed) Result = Result.Cancel;
+    }
+    protected override void OnClosed(EventArgs e)
+    {
+      m_closed = true;
+      base.OnClosed(e);
     }
   }
 

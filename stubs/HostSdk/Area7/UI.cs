@@ -153,6 +153,14 @@ namespace Rhino.UI.Controls
     public event EventHandler<NumericUpDownWithUnitParsingEventArgs> SteppingDone;
     public event EventHandler<NumericUpDownWithUnitParsingEventArgs> TextChangingStarted;
     public event EventHandler<NumericUpDownWithUnitParsingEventArgs> TextChangingDone;
+
+    /// <summary>A typed edit: the value between the text-changing events, as the host raises them.</summary>
+    internal void TypeValue(double value)
+    {
+      TextChangingStarted?.Invoke(this, new NumericUpDownWithUnitParsingEventArgs());
+      Value = value;
+      TextChangingDone?.Invoke(this, new NumericUpDownWithUnitParsingEventArgs());
+    }
   }
 }
 

@@ -178,6 +178,8 @@ namespace HostSdk
       foreach (var box in dialog.Children.OfType<CheckBox>())
         foreach (var a in g_answers.Where(a => a.Key.Length > 0 && a.Value != null && Key(box.Text).StartsWith(a.Key)))
           box.Checked = a.Value.StartsWith("y", StringComparison.OrdinalIgnoreCase) || a.Value.StartsWith("t", StringComparison.OrdinalIgnoreCase);
+      foreach (var a in g_answers.Where(a => a.Key.Length > 0 && a.Value == null))
+        PanelInput.Pick(dialog, a.Key);
       foreach (var a in g_answers.Where(a => a.Key.Length > 0 && a.Value != null && !dialog.Children.OfType<CheckBox>().Any(b => Key(b.Text).StartsWith(a.Key))))
         PanelInput.Answer(dialog, a.Key, a.Value);
       var press = g_answers.Where(a => a.Value == null).Select(a => dialog.Children.OfType<Button>().FirstOrDefault(b => Key(b.Text).StartsWith(a.Key))).ToList();

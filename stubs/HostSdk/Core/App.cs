@@ -230,7 +230,12 @@ namespace HostSdk
         line = line.Substring(1);
       }
       if (g_host_commands.TryGetValue(line, out var host_command))
-        return host_command(mode);
+      {
+        // the host goes idle after its own commands too
+        var host_rc = host_command(mode);
+        RhinoApp.RaiseIdle();
+        return host_rc;
+      }
       var cmd = Find(line);
       if (cmd == null)
       {

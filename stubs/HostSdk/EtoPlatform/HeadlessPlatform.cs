@@ -1,9 +1,10 @@
 // Stand-in for the host application's SDK: the host program supplies Eto's platform at run time.
 // This headless platform draws nothing. It registers, for every handler interface in Eto's
 // assembly, a proxy handler that keeps the values set on it and gives them back (or a plain
-// default), so that controls, layouts, bindings and dialogs can be created and used. A modal
-// dialog returns at once with its default result, a message box with its default button,
-// Invoke/AsyncInvoke run the action at once on the calling thread, and timers never fire.
+// default; a stepper or slider keeps its value within its limits), so that controls, layouts,
+// bindings and dialogs can be created and used. A modal dialog returns at once with its default
+// result, a message box with its default button, Invoke/AsyncInvoke run the action at once on the
+// calling thread, and timers never fire.
 // File and folder dialogs ask for a typed path; the clipboard is the system clipboard.
 
 namespace Rhino.Runtime.Headless
@@ -122,6 +123,8 @@ namespace Rhino.Runtime.Headless
       if (method.IsSpecialName && name.StartsWith("set_"))
       {
         var prop = name.Substring(4);
+        if (prop == "Value" && args.Length == 1 && (_interface == typeof(NumericStepper.IHandler) || _interface == typeof(Slider.IHandler)))
+          args[0] = WithinLimits(args[0]); // as Eto's platforms keep a stepper's or slider's value
         bool changed;
         lock (_values)
           changed = SetValue(Key(prop, args, args.Length - 1), args[args.Length - 1]);
@@ -200,6 +203,16 @@ namespace Rhino.Runtime.Headless
       else if ((key == "Width" || key == "Height") && value is int)
         _values["Size"] = new Size(Get("Width", 0), Get("Height", 0));
       return changed;
+    }
+
+    object WithinLimits(object value)
+    {
+      lock (_values)
+      {
+        if (value is double d) return Math.Max(Get("MinValue", double.MinValue), Math.Min(Get("MaxValue", double.MaxValue), d));
+        if (value is int i) return Math.Max(Get("MinValue", 0), Math.Min(Get("MaxValue", 100), i));
+      }
+      return value;
     }
 
     T Get<T>(string key, T fallback) => _values.TryGetValue(key, out var v) && v is T t ? t : fallback;
