@@ -140,6 +140,16 @@ namespace Commands.Tests
     }
 
     [Fact]
+    public void MatchCopiesThePickedStyleIntoTheSelectedOne()
+    {
+      var doc = Session.NewDocument();
+      Session.Run("-DocumentProperties", "AnnotationStyles", "New", "Big", "Edit", "Big", "TextHeight=2.5", "", "");
+      Session.Run(new[] { "DocumentProperties", "PanelValue", "MacMainPanel", "Default", "", "DialogAnswers", "Big", "" }
+        .Concat(Press("MacMainPanel", "Match...")).Concat(Press("MacMainPanel", "OK")).ToArray());
+      Assert.Equal(2.5, doc.DimStyles.FindName("Default").TextHeight);
+    }
+
+    [Fact]
     public void PackageManagerWindowInstallsAPickedVersionThenUpdatesAndUninstalls()
     {
       var repo = Path.Combine(Path.GetTempPath(), "panel-input-repo-" + Guid.NewGuid().ToString("N"));

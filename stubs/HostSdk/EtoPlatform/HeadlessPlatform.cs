@@ -1,10 +1,10 @@
 // Stand-in for the host application's SDK: the host program supplies Eto's platform at run time.
 // This headless platform draws nothing. It registers, for every handler interface in Eto's
 // assembly, a proxy handler that keeps the values set on it and gives them back (or a plain
-// default; a stepper or slider keeps its value within its limits), so that controls, layouts,
-// bindings and dialogs can be created and used. A modal dialog returns at once with its default
-// result, a message box with its default button, Invoke/AsyncInvoke run the action at once on the
-// calling thread, and timers never fire.
+// default; a stepper or slider keeps its value within its limits, a list whose items are cleared
+// loses its selection), so that controls, layouts, bindings and dialogs can be created and used.
+// A modal dialog returns at once with its default result, a message box with its default button,
+// Invoke/AsyncInvoke run the action at once on the calling thread, and timers never fire.
 // File and folder dialogs ask for a typed path; the clipboard is the system clipboard.
 
 namespace Rhino.Runtime.Headless
@@ -13,6 +13,7 @@ namespace Rhino.Runtime.Headless
   using System;
   using System.Collections;
   using System.Collections.Generic;
+  using System.Collections.Specialized;
   using System.ComponentModel;
   using System.Linq;
   using System.Reflection;
@@ -125,6 +126,8 @@ namespace Rhino.Runtime.Headless
         var prop = name.Substring(4);
         if (prop == "Value" && args.Length == 1 && (_interface == typeof(NumericStepper.IHandler) || _interface == typeof(Slider.IHandler)))
           args[0] = WithinLimits(args[0]); // as Eto's platforms keep a stepper's or slider's value
+        if (prop == "DataStore" && args.Length == 1 && args[0] is INotifyCollectionChanged items && typeof(ListControl.IHandler).IsAssignableFrom(_interface))
+          items.CollectionChanged += (s, e) => { if (e.Action == NotifyCollectionChangedAction.Reset && Get<object>("DataStore", null) == items) ClearSelection(); };
         bool changed;
         lock (_values)
           changed = SetValue(Key(prop, args, args.Length - 1), args[args.Length - 1]);
@@ -203,6 +206,17 @@ namespace Rhino.Runtime.Headless
       else if ((key == "Width" || key == "Height") && value is int)
         _values["Size"] = new Size(Get("Width", 0), Get("Height", 0));
       return changed;
+    }
+
+    /// <summary>A list whose items are cleared loses its selection, as on Eto's platforms.</summary>
+    void ClearSelection()
+    {
+      lock (_values)
+      {
+        if (Get("SelectedIndex", -1) == -1) return;
+        _values["SelectedIndex"] = -1;
+      }
+      Raise("OnSelectedIndexChanged", EventArgs.Empty);
     }
 
     object WithinLimits(object value)
