@@ -435,8 +435,9 @@ namespace Commands.Commands
                         // RestoreOldCplane.
                         if (mainView.ActiveViewport.IsPlanView && mainView.ActiveViewport.IsParallelProjection)
                         {
+                            if (!UpdatePanSetting)
+                                OriginalPanSetting = ApplicationSettings.ViewSettings.AlwaysPanParallelViews;
                             UpdatePanSetting = true;
-                            OriginalPanSetting = ApplicationSettings.ViewSettings.AlwaysPanParallelViews;
                             ApplicationSettings.ViewSettings.AlwaysPanParallelViews = true;
                         }
 
