@@ -210,7 +210,8 @@ namespace Commands.Commands.BoxEdit
           // We only need to get the first item because in global mode all objects should have the same properties.
           var firstObject = _viewmodel.GetObjects()[0];
           var obj = firstObject.GetObject(e.RhinoDoc);
-          m_object_color = obj.Attributes.DrawColor(e.RhinoDoc);
+          if (null != obj)
+            m_object_color = obj.Attributes.DrawColor(e.RhinoDoc);
           if (0 == classification)
           {
             DrawBox(corners);
