@@ -59,11 +59,11 @@ namespace Commands.Commands.Developer.Galrivel
     
 #pragma warning disable CS0618 // Type or member is obsolete
       // Add returns an index; the style is fetched again by that index so the entity points at the
-      // table's copy.
+      // table's copy, or by name when a style of that name is already in the table.
       var index = doc.DimStyles.Add(newDimstyle, false); //This is supposed to create a LOCAL dimstyle (default) versus derived from model
 #pragma warning restore CS0618 // Type or member is obsolete
       
-      newDimstyle = doc.DimStyles.FindIndex(index);
+      newDimstyle = index >= 0 ? doc.DimStyles.FindIndex(index) : doc.DimStyles.FindName(newDimstyle.Name);
       t2.ParentDimensionStyle = newDimstyle;
       t2.TextHeight = 10;
       t2.PlainText = "Hello World";
