@@ -75,8 +75,8 @@ namespace Commands.Commands.Developer
         return;
       for (int i = 0; i < m_guides.Count(); i++)
       {
-        // Only guides whose stored space differs from the document's active space are drawn.
-        if (m_guides[i].activeSpace != e.RhinoDoc.ActiveSpace)
+        // Only guides whose stored space matches the document's active space are drawn.
+        if (m_guides[i].activeSpace == e.RhinoDoc.ActiveSpace)
           e.Display.DrawInferenceLine(m_guides[i].line.m_from, m_guides[i].line.m_to, SmartTrackSettings.GuideColor, DisplayPipeline.InferenceLineType.Dash);
       }
     }
