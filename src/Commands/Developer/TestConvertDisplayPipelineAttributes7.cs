@@ -66,7 +66,7 @@ namespace Commands.Commands.Developer
       displayMode = DisplayModeDescription.FindByName("Shaded");
 
       // Now test that all of the items are correct
-      if (displayPipelineAttributes.BackfaceDisplayStyle == original)
+      if (displayMode.DisplayAttributes.BackfaceDisplayStyle == original)
         success = false;
 
       if (success)
