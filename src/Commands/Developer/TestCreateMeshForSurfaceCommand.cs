@@ -58,9 +58,8 @@ namespace Commands.Commands.Developer
         break;
       }
 
-      // Meshes are made only when preselected objects were found in an earlier pass; otherwise the
-      // command returns Success without creating any.
-      if (bHavePreselectedObjects)
+      // Meshes are made for every picked object, whether it was preselected or picked at the prompt.
+      if (go.ObjectCount > 0)
       {
         // If there are preselected objects at this point and
         // you respond to GetResult.Object by calling
