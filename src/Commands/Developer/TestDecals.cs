@@ -100,9 +100,9 @@ namespace Commands.Commands.Developer
       var robj = go.Object(0);
 
       var e = robj.Object().Attributes.Decals.GetEnumerator();
-      // The MoveNext result is not checked, so an object with no decals reaches the reads below
-      // with no current decal.
-      e.MoveNext();
+      // An object with no decals has no current decal, so the reads below are skipped.
+      if (!e.MoveNext())
+        return Result.Nothing;
 
       var d0 = e.Current;
       var d1 = e.Current;
