@@ -29,6 +29,20 @@ namespace Rhino.DocObjects
   }
 }
 
+namespace Rhino.Display
+{
+  public partial class RhinoViewport
+  {
+    /// <summary>Takes the projection and the camera of a viewport info.</summary>
+    public bool SetViewProjection(DocObjects.ViewportInfo projection, bool updateTargetLocation)
+    {
+      IsParallelProjection = projection.IsParallelProjection;
+      (CameraLocation, CameraDirection, CameraUp) = (projection.CameraLocation, projection.CameraDirection, projection.CameraUp);
+      return true;
+    }
+  }
+}
+
 namespace Rhino.UI
 {
   /// <summary>The host's status bar: the progress meter's state is kept and printed.</summary>
