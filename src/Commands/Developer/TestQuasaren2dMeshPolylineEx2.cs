@@ -41,8 +41,8 @@ namespace Commands.Commands.Developer
                     if (polylines[i].IsClosed)
                     {
                         // AreaMassProperties.Compute can return null for a degenerate loop, which
-                        // would throw here.
-                        var area = AreaMassProperties.Compute(polylines[i].ToPolylineCurve()).Area;
+                        // is then treated as zero area.
+                        var area = AreaMassProperties.Compute(polylines[i].ToPolylineCurve())?.Area ?? 0.0;
                         if (area >= maxArea)
                         {
                             maxArea = area;
