@@ -47,7 +47,7 @@ namespace Commands.Tests
       var faces = ((BrepObject)obj).BrepGeometry.Faces;
       Assert.Equal(new[] { 1, 0, 1, 0, 1, 0 }, Enumerable.Range(0, faces.Count).Select(i => faces[i].MaterialChannelIndex));
       Assert.Equal(2, Doc.RenderMaterials.Count);
-      Assert.Equal("Magenta PBR material", obj.Attributes.RenderMaterial.Name);
+      Assert.Equal(1, obj.GetMaterial(true).MaterialChannelIndexFromId(Doc.Materials[0].Id, false));
       Assert.Equal(System.Drawing.Color.Lime.ToArgb(), Doc.Materials[0].DiffuseColor.ToArgb());
     }
 

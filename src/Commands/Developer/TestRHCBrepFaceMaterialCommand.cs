@@ -71,7 +71,9 @@ namespace Commands.Commands.Developer
         // Passing true adds the Id as a new channel when secondMaterial has none for it.
         int material_channel_index = secondMaterial.MaterialChannelIndexFromId(doc.Materials[add_ix].Id, true);
 
-        brepObject.Attributes.RenderMaterial = physMaterial;
+        int second_ix = doc.Materials.Add(secondMaterial);
+        brepObject.Attributes.MaterialIndex = second_ix;
+        brepObject.Attributes.MaterialSource = ObjectMaterialSource.MaterialFromObject;
 
         // Set material channel index per face
         Brep brep = brepObject.BrepGeometry;

@@ -82,17 +82,24 @@ namespace Rhino.DocObjects
     }
   }
 
+  public enum ObjectMaterialSource { MaterialFromLayer, MaterialFromObject }
+
   public partial class ObjectAttributes
   {
     public RenderMaterial RenderMaterial { get; set; }
+    /// <summary>The document material that the object uses when its source is the object.</summary>
+    public int MaterialIndex { get; set; } = -1;
+    public ObjectMaterialSource MaterialSource { get; set; }
   }
 
   public partial class RhinoObject
   {
     readonly Dictionary<int, (TextureMapping mapping, Transform xform)> m_mappings = new Dictionary<int, (TextureMapping, Transform)>();
     public RenderMaterial RenderMaterial { get => Attributes.RenderMaterial; set => Attributes.RenderMaterial = value; }
-    /// <summary>The render material's simulation, or the default material when the object has none.</summary>
-    public Material GetMaterial(bool frontMaterial) => Attributes.RenderMaterial?.ToMaterial(RenderTexture.TextureGeneration.Allow) ?? Material.DefaultMaterial;
+    /// <summary>The object's own document material, else the render material's simulation, or the default material when the object has none.</summary>
+    public Material GetMaterial(bool frontMaterial) => Attributes.MaterialSource == ObjectMaterialSource.MaterialFromObject && Attributes.MaterialIndex >= 0
+      ? Document.Materials[Attributes.MaterialIndex]
+      : Attributes.RenderMaterial?.ToMaterial(RenderTexture.TextureGeneration.Allow) ?? Material.DefaultMaterial;
     public RenderMaterial GetRenderMaterial(bool frontMaterial) => Attributes.RenderMaterial;
 
     /// <summary>Copies of the render meshes. Kernel operation (meshing) done plainly: a mesh is its own
