@@ -47,7 +47,11 @@ namespace Commands.Commands.Developer
             // Channel 1 is read here and written back on the same channel, together with the
             // object's local mapping transform.
             var t1 = orgObj.GetTextureMapping(1, out Transform localMappingTransform);
-            t1.TryGetMappingMesh(out var mesh);
+            if (t1 == null || !t1.TryGetMappingMesh(out var mesh))
+            {
+                doc.Objects.Delete(dupBrepId, true);
+                return Result.Failure;
+            }
             var t2 = TextureMapping.CreateCustomMeshMapping(mesh);
 
             // Timing starts after the mapping is read and the custom mesh mapping is built, so
