@@ -57,13 +57,13 @@ namespace Commands.Commands.Developer
       }
 
       RhinoObject ro1 = GetFirst(ot);
-      RhinoObject ro3 = doc.Objects.First();
+      RhinoObject ro3 = doc.Objects.FirstOrDefault();
 
-      RhinoObject ro4 = Rhino.RhinoDoc.ActiveDoc.Objects.First();
-      // The cast and index 2 throw when the table is not an IList or holds fewer than three
+      RhinoObject ro4 = Rhino.RhinoDoc.ActiveDoc.Objects.FirstOrDefault();
+      // Index 2 yields null when the table holds fewer than three
       // objects.
-      RhinoObject ro5 = ((IList<RhinoObject>)doc.Objects)[2];
-      RhinoObject ro6 = doc.Objects.Last();
+      RhinoObject ro5 = doc.Objects.ElementAtOrDefault(2);
+      RhinoObject ro6 = doc.Objects.LastOrDefault();
 
       return Result.Success;
     }
