@@ -358,9 +358,8 @@ public class FilletEdgeCommand : Command
           //Refine the picked component when the object was picked with the mouse
           if (objRef.SelectionMethod() == SelectionMethod.MousePick)
           {
-            // The refined pick always uses the first object of the selection, whichever objRef the
-            // loop is on.
-            GetBetterBrepPickPoint(go, 0, out var componentIndex, out var pickPoint);
+            // The refined pick uses the object of the selection that the loop is on.
+            GetBetterBrepPickPoint(go, Array.IndexOf(objRefs, objRef), out var componentIndex, out var pickPoint);
 
 
 
@@ -509,11 +508,12 @@ public class FilletEdgeCommand : Command
 
     //If no breps, return
     if(breps == null) {
+      DisposePreviewGeometry();
       return;
     }
 
     //Create preview breps, assign to m_previewBreps
-    var results = Brep.CreateFilletEdges(breps, edgeList, radiusList, radiusList, BlendType.Chamfer, RailType.RollingBall, false, 0.01, RhinoMath.ToRadians(1.0));
+    var results = Brep.CreateFilletEdges(breps, edgeList, radiusList, radiusList, BlendType.Fillet, RailType.RollingBall, false, 0.01, RhinoMath.ToRadians(1.0));
     // On failure the previous preview is kept instead of clearing it.
     if(results is null || results.Length == 0) {
       return;
