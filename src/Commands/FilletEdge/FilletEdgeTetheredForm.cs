@@ -52,6 +52,7 @@ namespace Commands.Commands.FilletEdge
       panelBorder.BindDataContext(c => c.BorderColor, (Tether m) => m.ForegroundColor);
       radiusControl.BindDataContext(c => c.TextColor, (Tether m) => m.ForegroundColor);
       textLabel.BindDataContext(c => c.TextColor, (Tether m) => m.ForegroundColor);
+      textLabel.BindDataContext(c => c.Text, Binding.Property((EdgeRadiusTether m) => m.Radius).Convert(r => r.ToString("#0.000")), DualBindingMode.OneWay);
 
       BindDataContext(c => c.Visible, (Tether m) => m.Visible);
 
