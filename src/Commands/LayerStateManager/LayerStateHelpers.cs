@@ -35,7 +35,7 @@ namespace Commands.Commands.LayerStateManager {
     public static bool SetLayerProperties(RhinoDoc doc, string property, RestoreLayerProperties value) {
       bool changed = false;
       var ec_val = (uint)value;
-      uint old_val = GetSetting(doc, property, ec_val);
+      uint old_val = GetSetting(doc, property, uint.MaxValue);
       SaveSetting(doc, property, ec_val);
       if (old_val != ec_val) {
         var sub_sec = PlugIn.Settings.AddChild("LayerStates");
