@@ -405,15 +405,15 @@ namespace Commands.Commands.Layouts
                 if (((e.Modifiers & Keys.Control) != 0))
                 {
                   m_grid.SelectedItems.ToList().Add(layout);
-                  m_grid.SelectedRows = vm.SelectedRows;
+                  m_grid.SelectedRows = vm.SelectedRows.Concat(new[] { cell.RowIndex });
                 }
                 else if (((e.Modifiers & Keys.Shift) != 0))
                 {
                   m_grid.SelectedItems.ToList().Add(layout);
-                  var rows = vm.SelectedRows;
+                  var rows = vm.SelectedRows.Concat(new[] { cell.RowIndex }).ToList();
                   var range = new List<int>();
                   // Shift extends the selection to every row between the lowest and highest
-                  // selected rows.
+                  // of the selected rows and the clicked row.
                   for (int i = rows.Min(); i <= rows.Max(); i++)
                     range.Add(i);
                   m_grid.SelectedRows = range;
@@ -859,6 +859,7 @@ namespace Commands.Commands.Layouts
 
     protected override void Dispose(bool disposing)
     {
+      Rhino.Display.RhinoView.SetActive -= OnSetActiveView;
       if (m_grid != null)
       {
         // The data store is detached before disposal so the grid no longer refers to the view
