@@ -169,7 +169,7 @@ namespace Commands.Tests
       Find<ImageToolTipButton>(panel, b => b.ToolTip == "Duplicate Layout").PerformClick();
       Assert.Equal(new[] { "Page 1", "Page 1 (copy)", "Page 2" }, doc.Views.GetPageViews().Select(p => p.PageName));
       Find<ImageToolTipButton>(panel, b => b.ToolTip == "Delete").PerformClick();
-      Assert.Equal(new[] { "Page 1 (copy)", "Page 2" }, doc.Views.GetPageViews().Select(p => p.PageName));
+      Assert.Equal(new[] { "Page 1", "Page 2" }, doc.Views.GetPageViews().Select(p => p.PageName));
       var row = grid.DataStore.OfType<Commands.Layouts.Layout>().First();
       row.Text = "Cover";
       typeof(Grid).GetMethod("OnCellEdited", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)

@@ -394,8 +394,7 @@ namespace Commands.Commands.Layouts
         {
             if (layout != null)
             {
-                SelectedLayouts.Clear();
-                SelectedLayouts.Add(layout);
+                m_selected_rows = new List<int> { Layouts.IndexOf(layout) };
                 RaisePropertyChanged("SelectedRows");
                 RaiseControlPropertyChanged();
             }
