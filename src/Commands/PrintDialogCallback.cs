@@ -185,6 +185,7 @@ namespace Commands.Commands
                                         if (PrintDialogUi.IsPdfInUse(combine))
                                         {
                                             success = false;
+                                            res = Result.Failure;
                                             break;
                                         }
 
