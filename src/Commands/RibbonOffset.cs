@@ -77,7 +77,7 @@ public class RibbonOffset : Command
             // A non-planar curve gets a plane through its start point, parallel to the
             // construction plane of the active view.
             var start_pt = m_offset_ncurve.PointAtStart;
-            var view_plane = gp.View().ActiveViewport.ConstructionPlane();
+            var view_plane = doc.Views.ActiveView.ActiveViewport.ConstructionPlane();
             var plane2 = new Plane(start_pt, view_plane.Normal);
             _ = gp.Constrain(plane2, false);
         }
@@ -219,6 +219,7 @@ public class RibbonOffset : Command
                 viewmodel.ShowPreview = setct_tgl.CurrentValue;
                 viewmodel.SimpleCrossSections = simpl_tgl.CurrentValue;
                 viewmodel.OffsetDistance = odbl.CurrentValue;
+                viewmodel.BlendRadius = bdbl.CurrentValue;
                 viewmodel.RebuildCurve = rebuild_tgl.CurrentValue;
                 viewmodel.ControlPointCount = cpcnt.CurrentValue;
                 viewmodel.RefitCurve = refit_tgl.CurrentValue;
