@@ -131,7 +131,8 @@ namespace Commands.Commands
 								// With no snap, the object whose cplane-aligned box lies closest
 								// to the picked point is used; squared distances are enough for
 								// the comparison.
-								var dist = (point - refs[i].Geometry().GetBoundingBox(GetCPlane(doc), out var bbox).ClosestPoint(point, true)).SquareLength;
+								refs[i].Geometry().GetBoundingBox(GetCPlane(doc), out var bbox);
+								var dist = (point - bbox.ClosestPoint(point)).SquareLength;
 								if (dist < closestDist)
 								{
 									closestDist = dist;
@@ -192,10 +193,11 @@ namespace Commands.Commands
 
 			// The base point sets the unit distance from the first object's anchor; typing a
 			// number sets the factor directly instead.
-			if (GetBasePoint(ref factors, peculiarPoints, getMouseBase, out Point3d point0) == Result.Cancel)
+			var baseResult = GetBasePoint(ref factors, peculiarPoints, getMouseBase, out Point3d point0);
+			if (baseResult == Result.Cancel)
 				return Result.Cancel;
 
-			if (RequestPoints(factors, refs, peculiarPoints, point0, "Select scale factor, or type a number", va => factors.Base = va) == Result.Cancel)
+			if (baseResult != Result.Nothing && RequestPoints(factors, refs, peculiarPoints, point0, "Select scale factor, or type a number", va => factors.Base = va) == Result.Cancel)
 				return Result.Cancel;
 			// Gradient and Random modes also need an upper factor, so a second pick is requested.
 			if (factors is WithMaxGenerator)
@@ -261,7 +263,9 @@ namespace Commands.Commands
 						return Result.Cancel;
 					case GetResult.Number:
 						factors.Base = getMouseBase.Number();
-						return Result.Success;
+						// A typed factor leaves a unit reference distance from the first anchor.
+						point = peculiarPoints[0].Origin + peculiarPoints[0].XAxis;
+						return Result.Nothing;
 					case GetResult.Point:
 						point = getMouseBase.Point();
 						// A point on the first anchor would give a zero reference distance and
@@ -312,8 +316,8 @@ namespace Commands.Commands
 				get => m_base;
 				set
 				{
-					// Non-finite values are ignored; once the base is 0 it can never change again.
-					if (m_base != 0.0 && RhinoMath.IsValidDouble(value)) m_base = value;
+					// Zero and non-finite values are ignored.
+					if (value != 0.0 && RhinoMath.IsValidDouble(value)) m_base = value;
 				}
 			}
 		}
@@ -446,7 +450,7 @@ namespace Commands.Commands
 								// shading setting is restored afterwards.
 								bool shading = e.Display.DisplayPipelineAttributes.ShadingEnabled;
 								e.Display.DisplayPipelineAttributes.ShadingEnabled = false;
-								e.Display.DrawObject(objectRef.Object(), xform);
+								e.Display.DrawObject(objectRef.Object());
 								e.Display.DisplayPipelineAttributes.ShadingEnabled = shading;
 								break;
 							}

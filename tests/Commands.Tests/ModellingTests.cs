@@ -97,7 +97,7 @@ namespace Commands.Tests
     public void ScaleEachScalesAboutEachCentroid()
     {
       Session.NewDocument();
-      Session.Run(SrfPt(), "ScaleEach", "All", "2", "3");
+      Session.Run(SrfPt(), "ScaleEach", "All", "3");
       var box = Doc.Objects.Single().Geometry.GetBoundingBox(true);
       Assert.Equal(-10, box.Min.X, 6);
       Assert.Equal(20, box.Max.X, 6);

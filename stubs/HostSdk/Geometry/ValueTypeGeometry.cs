@@ -45,6 +45,14 @@ namespace Rhino.Geometry
   {
     /// <summary>A six-face brep of the box.</summary>
     public Brep ToBrep() => Brep.CreateFromBox(this);
+
+    /// <summary>The point of the solid box nearest to a point: its plane coordinates held within the extents.</summary>
+    public Point3d ClosestPoint(Point3d point)
+    {
+      m_plane.ClosestParameter(point, out double s, out double t);
+      double h = m_plane.DistanceTo(point);
+      return m_plane.PointAt(Math.Max(m_dx.Min, Math.Min(m_dx.Max, s)), Math.Max(m_dy.Min, Math.Min(m_dy.Max, t)), Math.Max(m_dz.Min, Math.Min(m_dz.Max, h)));
+    }
   }
 
   public partial struct Torus
