@@ -61,12 +61,12 @@ namespace Commands.Commands
                     default:
                         // Escaped wildcards are parked in private-use chars so the * and ?
                         // replacements do not touch them. For example a~*b becomes ^a\*b$.
-                        regex_pattern = Key
+                        regex_pattern = System.Text.RegularExpressions.Regex.Escape(Key
                             .Replace("~?", "\uE001") // use specific unused chars as placeholders
                             .Replace("~*", "\uE002") // use specific unused chars as placeholders
-                            .Replace("~", "")
-                            .Replace("*", ".*")
-                            .Replace("?", ".")
+                            .Replace("~", ""))
+                            .Replace("\\*", ".*")
+                            .Replace("\\?", ".")
                             .Replace("\uE001", "\\?") // replace with regex
                             .Replace("\uE002", "\\*"); // replace with regex
 
