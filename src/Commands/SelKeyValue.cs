@@ -74,12 +74,12 @@ namespace Commands.Commands
                     case "~*":
                         return ".*\\*.*";
                     default:
-                        return "^" + pattern
+                        return "^" + System.Text.RegularExpressions.Regex.Escape(pattern
                             .Replace("~?", "\uE001") // use specific unused chars as placeholders
                             .Replace("~*", "\uE002") // use specific unused chars as placeholders
-                            .Replace("~", "")
-                            .Replace("*", ".*")
-                            .Replace("?", ".")
+                            .Replace("~", ""))
+                            .Replace("\\*", ".*")
+                            .Replace("\\?", ".")
                             .Replace("\uE001", "\\?") // replace with regex
                             .Replace("\uE002", "\\*") // replace with regex
                             + "$";
