@@ -311,6 +311,7 @@ namespace Commands.Commands.SurfaceFillets
         {
           historyData.AppendHistoryResult();
         }
+        results = historyData.Results;
       }
       else if (filletCount < results.Length)
       {
@@ -376,7 +377,7 @@ namespace Commands.Commands.SurfaceFillets
 
       // get surface parameter
       var srf = fobref.SurfaceParameter(out u, out v);
-      if (null != srf)
+      if (null == srf)
       {
         // closest point on face
         var sp = fobref.SelectionPoint();
@@ -426,7 +427,7 @@ namespace Commands.Commands.SurfaceFillets
 
       // get surface parameter
       var c = cobref.CurveParameter(out t);
-      if (null != c)
+      if (null == c)
       {
         // closest point on curve
         var sp = cobref.SelectionPoint();
