@@ -161,8 +161,8 @@ namespace Commands.Commands.SurfaceFillets
       get { return _nRailDegree; }
       set
       {
-        // The values 3 and 5, and the current value, are ignored without raising an update.
-        if (value == _nRailDegree || value == 3 || value == 5) return;
+        // Values other than 3 and 5, and the current value, are ignored without raising an update.
+        if (value == _nRailDegree || (value != 3 && value != 5)) return;
         if (!SetProperty(value, ref _nRailDegree)) return;
         RaiseUpdateNeeded();
       }
