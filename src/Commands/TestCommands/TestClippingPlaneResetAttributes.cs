@@ -45,7 +45,10 @@ namespace Commands.Commands.TestCommands
       // All replacements go into one undo record, so a single undo restores every selected plane.
       using (new RhinoDocUndoRecord(doc, Localization.LocalizeString("Clipping Plane Reset", 2616)))
       {
-        while (clear_attrs.Get() == GetResult.Option) ;
+        GetResult get_result;
+        while ((get_result = clear_attrs.Get()) == GetResult.Option) ;
+        if (get_result == GetResult.Cancel)
+          return Result.Cancel;
 
         foreach (var obj_ref in objref)
         {
