@@ -138,6 +138,7 @@ namespace Commands.Commands.TestCommands
 
             lt_gv.SelectedItemsChanged += (sender, args) =>
             {
+                is_clicking = false;
                 var selRows = lt_gv.SelectedRows.ToList();
                 chk_units.Enabled = selRows.Any();
 
@@ -183,7 +184,7 @@ namespace Commands.Commands.TestCommands
                     }
                 }
 
-                // Reset only after all programmatic Checked updates, so they are not taken as
+                // Reset again after all programmatic Checked updates, so they are not taken as
                 // clicks.
                 is_clicking = false;
             };
