@@ -80,18 +80,18 @@ namespace Commands.Commands.ViewCaptureCommand
           case SizeUnit.Millimeters:
             if (m_options.Dpi > 0)
             {
-              // Millimeters use 25 per inch here, so 1000 px at 100 dpi gives 250. A dpi of zero
+              // Millimeters use 25.4 per inch, so 1000 px at 100 dpi gives 254. A dpi of zero
               // or less leaves the stored size untouched.
-              m_options.Height = 25 * (active_view.MainViewport.Size.Height / m_options.Dpi);
-              m_options.Width = 25 * (active_view.MainViewport.Size.Width / m_options.Dpi);
+              m_options.Height = 25.4 * (active_view.MainViewport.Size.Height / m_options.Dpi);
+              m_options.Width = 25.4 * (active_view.MainViewport.Size.Width / m_options.Dpi);
             }
             break;
           case SizeUnit.Centimeters:
             if (m_options.Dpi > 0)
             {
-              // Centimeters use 2.5 per inch, so 1000 px at 100 dpi gives 25.
-              m_options.Height = 2.5 * (active_view.MainViewport.Size.Height / m_options.Dpi);
-              m_options.Width = 2.5 * (active_view.MainViewport.Size.Width / m_options.Dpi);
+              // Centimeters use 2.54 per inch, so 1000 px at 100 dpi gives 25.4.
+              m_options.Height = 2.54 * (active_view.MainViewport.Size.Height / m_options.Dpi);
+              m_options.Width = 2.54 * (active_view.MainViewport.Size.Width / m_options.Dpi);
             }
             break;
           case SizeUnit.Pixels:
@@ -136,7 +136,7 @@ namespace Commands.Commands.ViewCaptureCommand
 
       if (!Directory.Exists(Path.GetDirectoryName(fileName)))
       {
-        var parent = Path.GetDirectoryName(Path.GetDirectoryName(fileName));
+        var parent = Path.GetDirectoryName(fileName);
         if (parent != null)
         {
           try
@@ -594,7 +594,7 @@ namespace Commands.Commands.ViewCaptureCommand
             parent = System.IO.Path.GetDirectoryName(parent);
           }
 
-          fileName = m_options.Filename + DateTime.Now.ToString("yyyyMMdd_HHmmss") + Path.GetFileName(fileName) + "." + extension;
+          fileName = m_options.Filename + DateTime.Now.ToString("yyyyMMdd_HHmmss") + Path.GetFileName(fileName);
           fileName = Path.Combine(parent, fileName);
 
           break;
