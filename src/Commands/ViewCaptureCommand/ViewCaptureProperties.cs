@@ -48,7 +48,7 @@ namespace Commands.Commands.ViewCaptureCommand
         string m_extension;
         string mfilename;
         bool m_lock_aspect_ratio = false;
-        Resolutions m_resolution_source = Resolutions.Viewport;
+        Resolutions m_resolution_source = Resolutions.Custom;
 
         Size m_dialog_bitmap_size;
         Image m_view_bitmap;
@@ -217,8 +217,11 @@ namespace Commands.Commands.ViewCaptureCommand
                     // Order matters. CalculateSize produces pixels, ConvertSize turns them into
                     // the current unit, and only then is the ratio taken from the converted
                     // values.
-                    CalculateSize();
-                    ConvertSize(SizeUnit.Pixels, m_unit);
+                    if (!IsCustomResolution)
+                    {
+                        CalculateSize();
+                        ConvertSize(SizeUnit.Pixels, m_unit);
+                    }
                     UpdateRatio();
                     RaisePropertyChanged(nameof(Width));
                     RaisePropertyChanged(nameof(Height));
@@ -750,7 +753,7 @@ namespace Commands.Commands.ViewCaptureCommand
         /// Rescales the stored width and height in place. Results in pixels are truncated to whole
         /// numbers, and converting a unit to itself changes nothing. Every branch, even millimetres
         /// to centimetres, does nothing when Dpi &lt;= 0. Example: 144 px at 72 DPI gives 2 in,
-        /// which is 50 mm here at 25 per inch.
+        /// which is 50.8 mm here at 25.4 per inch.
         /// </summary>
         void ConvertSize(SizeUnit orgUnit, SizeUnit newUnit)
         {
@@ -768,14 +771,14 @@ namespace Commands.Commands.ViewCaptureCommand
 
                         case SizeUnit.Millimeters:
                             if (Dpi <= 0) return;
-                            m_height = 25 * (m_height / Dpi);
-                            m_width = 25 * (m_width / Dpi);
+                            m_height = 25.4 * (m_height / Dpi);
+                            m_width = 25.4 * (m_width / Dpi);
                             break;
 
                         case SizeUnit.Centimeters:
                             if (Dpi <= 0) return;
-                            m_height = 2.5 * (m_height / Dpi);
-                            m_width = 2.5 * (m_width / Dpi);
+                            m_height = 2.54 * (m_height / Dpi);
+                            m_width = 2.54 * (m_width / Dpi);
                             break;
                     }
                     break;
@@ -794,14 +797,14 @@ namespace Commands.Commands.ViewCaptureCommand
 
                         case SizeUnit.Millimeters:
                             if (Dpi <= 0) return;
-                            m_height = 25 * m_height;
-                            m_width = 25 * m_width;
+                            m_height = 25.4 * m_height;
+                            m_width = 25.4 * m_width;
                             break;
 
                         case SizeUnit.Centimeters:
                             if (Dpi <= 0) return;
-                            m_height = 2.5 * m_height;
-                            m_width = 2.5 * m_width;
+                            m_height = 2.54 * m_height;
+                            m_width = 2.54 * m_width;
                             break;
                     }
                     break;
@@ -814,14 +817,14 @@ namespace Commands.Commands.ViewCaptureCommand
 
                         case SizeUnit.Pixels:
                             if (Dpi <= 0) return;
-                            m_height = (int)((m_height * Dpi) / 25);
-                            m_width = (int)((m_width * Dpi) / 25);
+                            m_height = (int)((m_height * Dpi) / 25.4);
+                            m_width = (int)((m_width * Dpi) / 25.4);
                             break;
 
                         case SizeUnit.Inches:
                             if (Dpi <= 0) return;
-                            m_height = m_height / 25;
-                            m_width = m_width / 25;
+                            m_height = m_height / 25.4;
+                            m_width = m_width / 25.4;
                             break;
 
                         case SizeUnit.Centimeters:
@@ -837,14 +840,14 @@ namespace Commands.Commands.ViewCaptureCommand
                     {
                         case SizeUnit.Pixels:
                             if (Dpi <= 0) return;
-                            m_height = (int)(m_height * Dpi / 2.5);
-                            m_width = (int)(m_width * Dpi / 2.5);
+                            m_height = (int)(m_height * Dpi / 2.54);
+                            m_width = (int)(m_width * Dpi / 2.54);
                             break;
 
                         case SizeUnit.Inches:
                             if (Dpi <= 0) return;
-                            m_height = m_height / 2.5;
-                            m_width = m_width / 2.5;
+                            m_height = m_height / 2.54;
+                            m_width = m_width / 2.54;
                             break;
 
                         case SizeUnit.Millimeters:
@@ -929,7 +932,7 @@ namespace Commands.Commands.ViewCaptureCommand
         /// <summary>
         /// Derives the output size in whole pixels. In pixel units the size is multiplied by the
         /// resolution scale, so 800 x 600 at scale 2 gives 1600 x 1200. Physical units use DPI, so
-        /// 10 cm at 300 DPI gives 10 * 300 / 2.5 = 1200 px. With DPI &lt;= 0 the result is 0 x 0,
+        /// 10 cm at 300 DPI gives 10 * 300 / 2.54 = 1181 px. With DPI &lt;= 0 the result is 0 x 0,
         /// which the capture methods skip as too small.
         /// </summary>
         public Size ConvertToPixels()
@@ -952,16 +955,16 @@ namespace Commands.Commands.ViewCaptureCommand
                 case SizeUnit.Millimeters:
                     if (Dpi > 0)
                     {
-                        res.Height = (int)((m_height * Dpi) / 25);
-                        res.Width = (int)((m_width * Dpi) / 25);
+                        res.Height = (int)((m_height * Dpi) / 25.4);
+                        res.Width = (int)((m_width * Dpi) / 25.4);
                     }
                     break;
 
                 case SizeUnit.Centimeters:
                     if (Dpi > 0)
                     {
-                        res.Height = (int)((m_height * Dpi) / 2.5);
-                        res.Width = (int)((m_width * Dpi) / 2.5);
+                        res.Height = (int)((m_height * Dpi) / 2.54);
+                        res.Width = (int)((m_width * Dpi) / 2.54);
                     }
                     break;
             }
