@@ -195,10 +195,17 @@ internal class OnlinePackagesViewModel : ViewModel
     public OnlinePackagesViewModel()
     {
         // The async lambda is fire-and-forget from the command's point of view; an exception from
-        // the install is not returned to the caller that executed the command.
+        // the install is shown as the progress text instead of being returned to the caller.
         InstallCommand = new RelayCommand<object>(async (obj) => 
         {
-            await InstallButtonEvent();
+            try
+            {
+                await InstallButtonEvent();
+            }
+            catch (Exception ex)
+            {
+                ProgressText = ex.Message;
+            }
         });
 
         // Progress<string> posts to the context captured at construction; Invoke still marshals
@@ -348,25 +355,32 @@ internal class InstalledPackagesInfoSidePanel : Panel
             {
                 return;
             }
-            var yak = new YakClient();
-            // Installs SelectedVersion, which is whatever the package has selected; the panel
-            // holds no version dropdown to change it.
-            await yak.Install(pi.Name, pi.SelectedVersion, progress_handler);
-            pi.RestartRequired = true;
-            // Set directly as well as through pi.RestartRequired, so the label shows even if the
-            // package does not raise a change for that flag.
-            restart_required.Visible = true;
-
-            var ps = yak.List();
-            foreach (var p in ps)
+            try
             {
-                // After install, the refreshed list is matched by Url rather than name, and both
-                // Version and InstalledVersion take the new number.
-                if (p.Url != pi.Url)
-                    continue;
+                var yak = new YakClient();
+                // Installs SelectedVersion, which is whatever the package has selected; the panel
+                // holds no version dropdown to change it.
+                await yak.Install(pi.Name, pi.SelectedVersion, progress_handler);
+                pi.RestartRequired = true;
+                // Set directly as well as through pi.RestartRequired, so the label shows even if the
+                // package does not raise a change for that flag.
+                restart_required.Visible = true;
 
-                pi.Version = p.Version;
-                pi.InstalledVersion = p.Version;
+                var ps = yak.List();
+                foreach (var p in ps)
+                {
+                    // After install, the refreshed list is matched by Url rather than name, and both
+                    // Version and InstalledVersion take the new number.
+                    if (p.Url != pi.Url)
+                        continue;
+
+                    pi.Version = p.Version;
+                    pi.InstalledVersion = p.Version;
+                }
+            }
+            catch (Exception ex)
+            {
+                Progresslabel.Text = ex.Message;
             }
         };
 
@@ -450,9 +464,11 @@ internal class InstalledPackagesViewModel : ViewModel
         foreach (var p in installed)
         {
             var yak_package = yak_client.Version.GetAll(p.Name);
-            // Blocks on the network per installed package; a null result here makes the loop below
-            // throw, unlike the online view model, which skips nulls.
+            // Blocks on the network per installed package; a null result is skipped, as in the
+            // online view model.
             var yak_package_result = yak_package.Result;
+            if (yak_package_result == null)
+                continue;
 
             var description = string.Empty;
 
