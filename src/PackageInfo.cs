@@ -38,7 +38,14 @@ class PackageInfo : ViewModel
     SetCommand = new RelayCommand<object>(
       async (obj) =>
       {
-        await SetButtonEvent();
+        try
+        {
+          await SetButtonEvent();
+        }
+        catch (Exception ex)
+        {
+          ProgressText = ex.Message;
+        }
       });
 
     // Progress callbacks arrive on the thread that created this object, so each update is
