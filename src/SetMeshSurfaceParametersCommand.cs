@@ -36,7 +36,7 @@ public class SetMeshSurfaceParametersCommand : Command
         gi.SetDefaultInteger(1);
         // Channels start at 1; the false makes 1 itself allowed.
         gi.SetLowerLimit(1, false);
-        gi.Get();
+        if (gi.Get() != GetResult.Number) return gi.CommandResult();
         int channel = gi.Number();
         foreach (var objRef in go.Objects())
         {
