@@ -103,7 +103,7 @@ namespace Commands.UI
     #region handle enable analysis mode
     protected static bool EnableVisualAnalysisMode(RhinoObject obj, VisualAnalysisMode mode, bool enable)
     {
-      if (obj == null)
+      if (obj == null || mode == null)
         return false;
 
       if (mode.ObjectSupportsAnalysisMode(obj) == false)
