@@ -285,12 +285,14 @@ namespace Commands.UI
         }
         private void RhinoDoc_DeselectAllObjects(object sender, RhinoDeselectAllObjectsEventArgs e)
         {
-            // Only the refresh is queued here; SelectedClippingPlanes is left as it was, so the
-            // idle processor sees the list from the last SelectObjects event.
+            // Recomputes the selected clipping planes from the document before queuing the
+            // refresh, so the idle processor sees the current selection.
+            ViewModel.SelectedClippingPlanes = e.Document.Objects.Where(c => c.ObjectType is ObjectType.ClippingPlane && c.IsSelected(false) > 0).Select(c => c.Id).ToList();
             RhinoApp.Idle += RhinoApp_Idle;
         }
         private void RhinoDoc_DeselectObjects(object sender, RhinoObjectSelectionEventArgs e)
         {
+            ViewModel.SelectedClippingPlanes = e.Document.Objects.Where(c => c.ObjectType is ObjectType.ClippingPlane && c.IsSelected(false) > 0).Select(c => c.Id).ToList();
             RhinoApp.Idle += RhinoApp_Idle;
         }
         #endregion
