@@ -127,7 +127,8 @@ namespace Commands.UI
               clippingItem.Expanded = false;
             }
 
-            IEnumerable<ClippingPlaneManagerItem> clippingPlanes = clippingItem.Children.OfType<ClippingPlaneManagerItem>();
+            IEnumerable<ClippingPlaneManagerItem> clippingPlanes = clippingItem.Children.OfType<ClippingPlaneManagerItem>()
+              .SelectMany(detail => detail.Children.OfType<ClippingPlaneManagerItem>());
             foreach (ClippingPlaneManagerItem plane in clippingPlanes)
             {
               if (plane.ViewName.ToLower().Contains(SearchFilter.ToLower(CultureInfo.InvariantCulture)))
