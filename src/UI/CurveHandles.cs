@@ -212,7 +212,7 @@ namespace Commands.UI
             for (int j = 0; j < HandleCurves.Count; j++)
             {
                 var handle_curve = HandleCurves[j];
-                for (int i = 0; i < handle_curve.HandleCount; i++)
+                for (int i = 0; i < handle_curve.HandleCount && i < handle_curve.Curve.Points.Count; i++)
                 {
                     var cp = handle_curve.Curve.Points[i].Location;
                     cp.Transform(xform);
