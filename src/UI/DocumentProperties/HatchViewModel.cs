@@ -476,10 +476,10 @@ namespace Commands.UI.DocumentProperties
             return;
         }
 
-        // An index of 0 is never removed from the list, even though the document pattern below is
-        // still deleted.
+        // The row is removed from the list whenever it is found, and the document pattern below is
+        // deleted as well.
         var index = HatchCollection.IndexOf(selected_hatch);
-        if (index > 0)
+        if (index >= 0)
           HatchCollection.RemoveAt(index);
 
         if (hatch_to_purge != null)
