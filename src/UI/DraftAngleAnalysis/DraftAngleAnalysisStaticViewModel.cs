@@ -232,8 +232,9 @@ namespace Commands.UI.DraftAngleAnalysis
             default:
                // Indices from 5 on name a construction plane; the list is rebuilt here, so a plane
                // removed since selection yields Unset.
-               var viewName = ViewProjectionsOptionList[SelectedProjectionOptionIndex];
-               var v = GetDirectionFromNamedView(viewName);
+               var options = ViewProjectionsOptionList;
+               var viewName = SelectedProjectionOptionIndex < options.Count ? options[SelectedProjectionOptionIndex] : null;
+               var v = viewName == null ? Vector3d.Unset : GetDirectionFromNamedView(viewName);
                if (v != Vector3d.Unset)
                      DirectionVector = v;
                break;
@@ -288,9 +289,12 @@ namespace Commands.UI.DraftAngleAnalysis
          gp.SetCommandPrompt(LocalizeString("Select first point for direction line", 2217));
          gp.Get();
 
-         // Returning here leaves analysis switched off on the collected objects.
+         // Analysis is switched back on for the collected objects before returning here.
          if (gp.Result() != Rhino.Input.GetResult.Point)
+         {
+            SetAnalysisState(draft_objects, true);
             return Vector3d.Unset;
+         }
 
          var gp2 = new Rhino.Input.Custom.GetPoint();
          gp2.SetCommandPrompt(LocalizeString("Select second point for direction line", 2218));
