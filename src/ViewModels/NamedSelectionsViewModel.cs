@@ -33,7 +33,7 @@ namespace Commands.ViewModels
         var iterator = 0;
         foreach (var c in nsParent.NamedSelection.StandardObjectTypes.Where(c => c.Objects.Any(j => !j.IsDeleted)))
         {
-          var local_list = new List<NsStandardObject> { nsParent.NamedSelection.StandardObjectTypes[iterator] };
+          var local_list = new List<NsStandardObject> { c };
 
           nsParent.Children.Add(new NsGridItem
           {
@@ -72,7 +72,7 @@ namespace Commands.ViewModels
         var iterator = 0;
         foreach (var c in nsParent.NamedSelection.SubObjects.Where(c => c.SubObjectChildren.Any(j => !j.IsDeleted)))
         {
-          var local_list = new List<NsSubObject> { nsParent.NamedSelection.SubObjects[iterator] };
+          var local_list = new List<NsSubObject> { c };
 
           nsParent.Children.Add(new NsGridItem
           {
@@ -177,6 +177,7 @@ namespace Commands.ViewModels
         Rhino.RhinoDoc.ReplaceRhinoObject -= RhinoDoc_ReplaceRhinoObject;
         Rhino.RhinoDoc.EndOpenDocument -= RhinoDoc_EndOpenDocument;
         Rhino.RhinoApp.Idle -= RhinoApp_Idle;
+        m_idle = false;
       }
 
       IsDocumentEventWatchingEnabled = enabled;
@@ -831,11 +832,11 @@ namespace Commands.ViewModels
     private string AutoGenerateSelectionName(string originalName)
     {
       var items = TreeGridCollection.OfType<NsGridItem>()
-        .Where(c => c.NamedSelection.Name == originalName);
+        .Where(c => c.NamedSelection.Name.StartsWith(originalName));
 
       var grid_items = items as NsGridItem[] ?? items.ToArray();
 
-      if (!grid_items.Any())
+      if (!grid_items.Any(c => c.NamedSelection.Name == originalName))
       {
         return originalName;
 
@@ -1030,7 +1031,7 @@ namespace Commands.ViewModels
 
         if (!TreeGridCollection.Contains(gridItem))
         {
-          TreeGridCollection.Insert(gridItem.NamedSelection.TreeIndex, gridItem);
+          TreeGridCollection.Insert(Math.Min(gridItem.NamedSelection.TreeIndex, TreeGridCollection.Count), gridItem);
         }
       }
     }
@@ -1096,7 +1097,7 @@ namespace Commands.ViewModels
               if (!deleted)
               {
                 // if it's deleted, it doesn't have any children
-                grip_count = ro.GetGrips().ToList().Count;
+                grip_count = ro.GetGrips()?.Length ?? 0;
               }
 
 
@@ -1609,7 +1610,7 @@ namespace Commands.ViewModels
           }
           else
           {
-            var parent_item = (tgi.Parent as NsGridItem)?.Children.FirstOrDefault(i => i.Equals(tgi));
+            var parent_item = (tgi.Parent as NsGridItem)?.Children.FirstOrDefault(i => i.Equals(tgi)) ?? tgi;
 
             if (parent_item != null)
             {
@@ -1685,8 +1686,7 @@ namespace Commands.ViewModels
     /// <param name="selectionName"></param>
     public void DeleteNamedSelection(string selectionName)
     {
-      if (SelectionLookup == null)
-        BuildSelectionLookup();
+      BuildSelectionLookup();
 
       if (SelectionLookup == null)
         return;
