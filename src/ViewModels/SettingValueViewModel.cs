@@ -40,6 +40,8 @@ class SettingValueViewModel : ViewModel
       if (!SetProperty(value, ref m_value))
         return;
 
+      this.m_string_list = null;
+
       RaisePropertyChanged(nameof(StringList));
       RaisePropertyChanged(nameof(StringListObject));
       RaisePropertyChanged(nameof(ColorValue));
@@ -89,9 +91,9 @@ class SettingValueViewModel : ViewModel
     }
     set
     {
-      // Splitting on each newline character leaves empty entries. On Windows, "a\r\nb\r\n" gives
-      // "a", "", "b", "", "".
-      string[] list = value == null ? new string[0] : value.Split(Environment.NewLine.ToCharArray());
+      // Splits on each newline character and drops the empty entries this leaves. On Windows,
+      // "a\r\nb\r\n" gives "a", "b".
+      string[] list = value == null ? new string[0] : value.Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
       this.Value = PersistentSettingsConverter.ToString(list);
     }
   }
@@ -132,8 +134,7 @@ class SettingValueViewModel : ViewModel
   {
     get
     {
-      // The cached list is returned as it is. Later changes to Value do not refresh it; only the
-      // setter replaces it.
+      // The cached list is returned as it is. A change to Value clears it so it is parsed again.
       if (this.m_string_list != null)
         return this.m_string_list;
 
