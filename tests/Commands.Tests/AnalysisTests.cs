@@ -138,6 +138,8 @@ namespace Commands.Tests
     {
       var doc = Session.NewDocument();
       var id = ClippingPlane(doc);
+      Session.Run("TestClippingPlaneResetAttributes", id.ToString(), "Escape");
+      Assert.NotEmpty(((ClippingPlaneObject)doc.Objects.FindId(id)).ClippingPlaneGeometry.ViewportIds());
       Session.Run("TestClippingPlaneResetAttributes", id.ToString(), "");
       Assert.Empty(((ClippingPlaneObject)doc.Objects.FindId(id)).ClippingPlaneGeometry.ViewportIds());
     }

@@ -102,6 +102,13 @@ namespace Commands.Tests
       Assert.Contains(Ids(ids, expected), output);
     }
 
+    [Fact]
+    public void RalroNoRunsOnAnEmptyDocument()
+    {
+      Session.NewDocument();
+      Assert.DoesNotContain("Command failed", Session.Run("TestRalroNo"));
+    }
+
     [Theory]
     [InlineData("Mesh 0,0,0 4,4,0", "TestQuasarenMeshPolyline", "0,0,0", "4,0,0", "4,4,0", "0,0,0")]
     [InlineData("Mesh 0,0,0 4,4,0", "TestQuasarenMeshPolylineAndHoles", "{square}")]

@@ -42,6 +42,7 @@ namespace Commands.Tests
       var output = Session.Run("SelKey", "mat*");
       Assert.Contains("1 object added to selection.", output);
       Assert.Single(doc.Objects.GetSelectedObjects(false, false));
+      Assert.Contains("No objects added to selection.", Session.Run("SelNone", "SelKey", "mat(*"));
     }
 
     [Fact]
@@ -50,6 +51,7 @@ namespace Commands.Tests
       var doc = DocWithPoints(2, "Material", "Steel");
       Assert.Contains("No objects added to selection.", Session.Run("SelKeyValue", "Material", "Wood"));
       Assert.Contains("1 object added to selection.", Session.Run("SelKeyValue", "Material", "St??l"));
+      Assert.Contains("No objects added to selection.", Session.Run("SelNone", "SelKeyValue", "Material", "St(*"));
     }
 
     [Fact]

@@ -26,6 +26,10 @@ namespace Commands.Tests
       Assert.Contains("Image successfully saved as " + file, output);
       using (var image = System.Drawing.Image.FromFile(file))
         Assert.Equal(new System.Drawing.Size(200, 100), image.Size);
+      file = Path.Combine(TempFolder(), "mm.png");
+      Session.Run("-ViewCaptureToFile", "Unit=Millimeters", "Dpi=254", "Width=20", "Height=10", file);
+      using (var image = System.Drawing.Image.FromFile(file))
+        Assert.Equal(new System.Drawing.Size(200, 100), image.Size);
     }
 
     [Fact]

@@ -42,6 +42,9 @@ namespace Commands.Tests
       Session.Run("Circle", "0,0,0", "2", "Circle", "10,0,0", "1", "ExtrudeCrv", "All", "5", "SelAll", "TestCreateMeshForSurfaceCommand", "", "");
       var boxes = Doc.Objects.Where(o => o.Geometry is Extrusion).Select(o => o.GetBoundingBox().Max);
       Assert.Equal(boxes, Doc.Objects.Where(o => o.Geometry is Mesh).Select(o => o.GetBoundingBox().Max));
+      Session.NewDocument();
+      Session.Run("Circle", "0,0,0", "2", "ExtrudeCrv", "All", "5", "SelNone", "TestCreateMeshForSurfaceCommand", "All", "");
+      Assert.Single(Doc.Objects.Where(o => o.Geometry is Mesh));
     }
 
     [Fact]
@@ -55,6 +58,7 @@ namespace Commands.Tests
       Assert.Contains($"CRC:          {crc}", all);
       Assert.Contains("Mapping:      Spherical", all);
       Assert.Contains("Origin:       1,2,3", all);
+      Assert.DoesNotContain("Command failed", Session.Run("TestDecalOwnership", Added(Session.Run("Box", "5,5,5", "6,6,6"))));
       var first = Session.Run("TestDecalOwnership", id);
       Assert.Contains($"CRC:        {crc}", first);
       Assert.Contains("Mapping:    Spherical", first);
