@@ -853,9 +853,9 @@ namespace Commands.Commands.Make2DCommand
     {
       for (int i = 1; i < register_pline.Count && i < rect_pline.Count; i++)
       {
-        var glob = register_pline[i] - register_pline[i - 1];
-        var maccabi = rect_pline[i] - rect_pline[i - 1];
-        if (glob.IsParallelTo(maccabi) == 0)
+        var register_edge = register_pline[i] - register_pline[i - 1];
+        var rect_edge = rect_pline[i] - rect_pline[i - 1];
+        if (register_edge.IsParallelTo(rect_edge) == 0)
           return false;
       }
 
