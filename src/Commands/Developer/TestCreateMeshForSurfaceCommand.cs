@@ -34,7 +34,6 @@ namespace Commands.Commands.Developer
       go.EnableUnselectObjectsOnExit(false);
       go.DeselectAllBeforePostSelect = false;
 
-      bool bHavePreselectedObjects = false;
       // Repeats until objects are picked in the getter itself; when the objects were preselected,
       // preselection is turned off and the loop runs again.
       for (;;)
@@ -51,7 +50,6 @@ namespace Commands.Commands.Developer
           return Result.Cancel;
         if (go.ObjectsWerePreselected)
         {
-          bHavePreselectedObjects = true;
           go.EnablePreSelect(false, true);
           continue;
         }
