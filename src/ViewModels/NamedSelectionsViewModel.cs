@@ -30,7 +30,6 @@ namespace Commands.ViewModels
       nsParent.NamedSelection.ItemCount = 0;
       if (nsParent.NamedSelection.StandardObjectTypes.Any())
       {
-        var iterator = 0;
         foreach (var c in nsParent.NamedSelection.StandardObjectTypes.Where(c => c.Objects.Any(j => !j.IsDeleted)))
         {
           var local_list = new List<NsStandardObject> { c };
@@ -46,7 +45,6 @@ namespace Commands.ViewModels
           });
 
           nsParent.NamedSelection.ItemCount += c.Objects.Count(k => !k.IsDeleted);
-          iterator++;
         }
       }
 
@@ -69,7 +67,6 @@ namespace Commands.ViewModels
       // do the same for sub object types
       if (nsParent.NamedSelection.SubObjects.Any())
       {
-        var iterator = 0;
         foreach (var c in nsParent.NamedSelection.SubObjects.Where(c => c.SubObjectChildren.Any(j => !j.IsDeleted)))
         {
           var local_list = new List<NsSubObject> { c };
@@ -85,7 +82,6 @@ namespace Commands.ViewModels
           });
 
           nsParent.NamedSelection.ItemCount += c.SubObjectChildren.Count(k => !k.IsDeleted);
-          iterator++;
         }
       }
 
