@@ -181,7 +181,7 @@ namespace Commands.ViewModels
 
     private void RhinoDoc_NewDocument(object sender, Rhino.DocumentEventArgs e)
     {
-      if (Rhino.Runtime.HostUtils.RunningOnOSX) // bug 140847 on Mac
+      if (Rhino.Runtime.HostUtils.RunningOnOSX) // not on Mac
         return;
 
       TreeGridCollection = new Eto.Forms.TreeGridItemCollection();

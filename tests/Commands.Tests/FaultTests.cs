@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Commands.Tests
 {
-  /// <summary>The faults of issue 17: each job through typed input.</summary>
+  /// <summary>Jobs that once went wrong on typed input: the text edit page, SetFont, the drag strength panel, mesh repair.</summary>
   public class FaultTests
   {
     [Fact]
