@@ -17,7 +17,7 @@ namespace GrasshopperPlugin
     /// </summary>
     [CommandStyle(Style.Hidden)]
     [System.Runtime.InteropServices.Guid("FD9815AC-3319-47E8-8650-4EFAF38BD17A")]
-    public sealed class BrepMeshRH79385Test : Rhino.Commands.Command
+    public sealed class TestParallelMeshingCommand : Rhino.Commands.Command
     {
         public override string EnglishName => "TestParallelMeshing";
 
