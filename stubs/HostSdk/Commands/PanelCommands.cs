@@ -1,6 +1,6 @@
-// Stand-in for the host application's SDK: the host's own commands that reach this area's panels
+// Stand-in for the host application's SDK: the host's own commands that reach the plug-in's panels
 // (edge continuity, mesh repair), and the registration of the commands that press buttons and type
-// values on open panels, since nothing is drawn for a user to click (Area12/PanelInput.cs).
+// values on open panels, since nothing is drawn for a user to click (Commands/PanelInput.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
