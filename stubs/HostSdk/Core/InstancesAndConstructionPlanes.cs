@@ -1,5 +1,5 @@
 // Stand-in for the host application's SDK: panel layouts and option lists, instance objects,
-// object reference parts and named construction planes (parts other areas may also need).
+// object reference parts and named construction planes (parts other files may also need).
 using System;
 using System.Collections;
 using System.Collections.Generic;
