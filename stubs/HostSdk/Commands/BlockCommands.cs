@@ -11,7 +11,7 @@ using Rhino.Runtime.InteropWrappers;
 
 namespace HostSdk
 {
-  static class Core2HostCommands
+  static class BlockCommands
   {
     static Delegate Hook(int i) => CommandsUnsafeNativeMethods.Hooks.ElementAtOrDefault(i);
 

@@ -6,7 +6,7 @@ using Rhino.Input;
 
 namespace HostSdk
 {
-  static class Area3HostCommands
+  static class CircleCommand
   {
     internal static void Register() => StandInHost.AddHostCommand("Circle", mode => Circle());
 

@@ -12,7 +12,7 @@ using Rhino.Input.Custom;
 
 namespace HostSdk
 {
-  static partial class Area4HostCommands
+  static partial class GeometryCommands
   {
     internal static void Register()
     {

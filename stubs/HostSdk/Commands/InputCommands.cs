@@ -16,7 +16,7 @@ using Rhino.Render;
 
 namespace HostSdk
 {
-  static partial class Area4HostCommands
+  static partial class GeometryCommands
   {
     internal static void RegisterInput()
     {

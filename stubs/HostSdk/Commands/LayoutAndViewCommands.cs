@@ -121,7 +121,7 @@ namespace HostSdk
   using UI = Rhino.UI;
 
   /// <summary>The host's own commands for layouts, viewports, panels, selection and undo.</summary>
-  static class Area6HostCommands
+  static class LayoutAndViewCommands
   {
     internal static void Register()
     {

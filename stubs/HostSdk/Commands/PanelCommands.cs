@@ -11,7 +11,7 @@ using Rhino.UI;
 
 namespace HostSdk
 {
-  static class Area5HostCommands
+  static class PanelCommands
   {
     internal static void Register()
     {

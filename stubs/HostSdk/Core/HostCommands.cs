@@ -64,12 +64,12 @@ namespace HostSdk
       StandInHost.AddHostCommand("Open", mode => Open());
       StandInHost.AddHostCommand("Callback", mode => Callback());
       StandInHost.AddHostCommand("TextField", mode => TextField());
-      Area6HostCommands.Register();
-      Area5HostCommands.Register();
-      Core2HostCommands.Register();
-      Area3HostCommands.Register();
-      Area4HostCommands.Register();
-      Area4HostCommands.RegisterInput();
+      LayoutAndViewCommands.Register();
+      PanelCommands.Register();
+      BlockCommands.Register();
+      CircleCommand.Register();
+      GeometryCommands.Register();
+      GeometryCommands.RegisterInput();
       DialogAnswers.Register();
       Rhino.UI.Internal.TabPanels.ToolBarFileController.RegisterHostParts();
     }
