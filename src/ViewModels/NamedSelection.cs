@@ -88,6 +88,32 @@ namespace Commands.ViewModels
     public Guid GripId { get; set; }
   }
 
+  /// <summary>
+  /// Lets the binary formatter build only the types that a saved list of named selections holds, so
+  /// that the bytes read from a document file make no other object.
+  /// </summary>
+  sealed class NamedSelectionsBinder : System.Runtime.Serialization.SerializationBinder
+  {
+    static readonly Type[] g_types =
+    {
+      typeof(List<NamedSelection>), typeof(NamedSelection), typeof(List<NsStandardObject>), typeof(NsStandardObject), typeof(NsGrips),
+      typeof(List<NsSubObject>), typeof(NsSubObject), typeof(List<NsGridChildObject>), typeof(NsGridChildObject),
+      typeof(Guid), typeof(ObjectType), typeof(ComponentIndex), typeof(ComponentIndexType), typeof(GripType)
+    };
+
+    public override Type BindToType(string assemblyName, string typeName)
+    {
+      foreach (var type in g_types)
+      {
+        if (type.FullName == typeName)
+          return type;
+        if (type.MakeArrayType().FullName == typeName)
+          return type.MakeArrayType();
+      }
+      throw new System.Runtime.Serialization.SerializationException(typeName);
+    }
+  }
+
   /// <summary>A row of the named selections tree: a named selection or one of its parts.</summary>
   public class NsGridItem : Eto.Forms.TreeGridItem
   {

@@ -469,7 +469,7 @@ namespace Commands.ViewModels
       // if a byte array exists from ArchiveBytes
       if (ArchiveBytes != null && ArchiveBytes.Any())
       {
-        var bf = new BinaryFormatter();
+        var bf = new BinaryFormatter { Binder = new NamedSelectionsBinder() };
         var ms = new MemoryStream(ArchiveBytes);
         var selection_list = bf.Deserialize(ms) as List<NamedSelection>;
         if (selection_list == null)
