@@ -45,7 +45,7 @@ namespace Commands.Internal
     /// <param name="type">Set value.</param>
     public PlotWidth(double width, RhinoPlotWidthType type)
     {
-      Construct(UnsafeNativeMethods.PlotWidtConstruction.Empty, width, type);
+      Construct(UnsafeNativeMethods.PlotWidtConstruction.WidthAndType, width, type);
     }
 
     private void Construct(UnsafeNativeMethods.PlotWidtConstruction arg, double width = 0, RhinoPlotWidthType type = RhinoPlotWidthType.ByLayer)

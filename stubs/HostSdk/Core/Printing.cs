@@ -18,7 +18,7 @@ using Rhino.UI.Forms.ViewModels;
 
 public static partial class UnsafeNativeMethods
 {
-  public enum PlotWidtConstruction { Empty = 0, Width = 1 }
+  public enum PlotWidtConstruction { Empty = 0, Width = 1, WidthAndType = 2 }
 
   /// <summary>The host's print widths: type, width in millimetres, text.</summary>
   internal static readonly List<Tuple<RhinoPlotWidthType, double, string>> PlotWidths = new[] { 0.13, 0.18, 0.25, 0.35, 0.5, 0.7, 1.0, 1.4, 2.0 }
@@ -44,6 +44,7 @@ public static partial class UnsafeNativeMethods
 
   public static void CRhinoPlotWidth_Construct(PlotWidtConstruction arg, ref RhinoPlotWidthType type, ref double width, IntPtr text)
   {
+    if (arg == PlotWidtConstruction.Empty) { type = RhinoPlotWidthType.ByLayer; width = 0; }
     if (arg == PlotWidtConstruction.Width) type = CRhinoPlotWidth_TypeFromWidth(width);
     StringHolder.Set(text, WidthText(type, width));
   }
