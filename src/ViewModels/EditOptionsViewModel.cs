@@ -476,9 +476,9 @@ namespace Commands.ViewModels
     public void OnLoad()
     {
       if (LoadSynchronously)
-        OnLoadAsync();
-      else
         OnLoadSync();
+      else
+        OnLoadAsync();
     }
 
     /// <summary>

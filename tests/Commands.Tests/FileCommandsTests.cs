@@ -152,6 +152,7 @@ namespace Commands.Tests
       Session.EnsureLoaded();
       var type = typeof(CommandsPlugIn).Assembly.GetType("Commands.ViewModels.EditOptionsViewModel");
       var vm = Activator.CreateInstance(type, true);
+      type.GetProperty("LoadSynchronously").SetValue(vm, true);
       type.GetMethod("OnLoad").Invoke(vm, null);
       var debug = CommandsPlugIn.Instance.Settings.AddChild("Debug");
       var before = debug.GetBool("DisableLayoutPanel", false);

@@ -31,10 +31,11 @@ namespace Commands.Tests
     static object CallPackageManager(string method, params object[] args) =>
       typeof(Commands.PackageManager).GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(null, args);
 
-    static string WaitFor(StringWriter output, string text)
+    /// <summary>What background work posts back runs while the command line waits for a line.</summary>
+    static string WaitFor(string output, string text)
     {
-      for (var i = 0; i < 100 && !output.ToString().Contains(text); i++) Thread.Sleep(100);
-      return output.ToString();
+      for (var i = 0; i < 100 && !output.Contains(text); i++, Thread.Sleep(100)) output += Session.Run();
+      return output;
     }
 
     [Fact]
@@ -99,8 +100,7 @@ namespace Commands.Tests
         w.Write(id.ToByteArray());
         w.Write(0);
       }
-      Session.Run("Open", file);
-      Assert.Contains("(search \"guid:" + id, WaitFor((StringWriter)RhinoApp.Out, "guid:"));
+      Assert.Contains("(search \"guid:" + id, WaitFor(Session.Run("Open", file), "guid:"));
     }
 
     [Theory]

@@ -14,7 +14,11 @@ namespace Commands.Tests
     [Fact]
     public void AdvancedOptionsEditAFilteredSettingAndShowModifiedOnly()
     {
-      Session.Run("Options", "PanelValue", "EditOptionsPanel", "Search=Filter", "Commands.Commands.ViewModels.EditOptionsViewModel.FilterString", "",
+      Session.Run("Options");
+      // the page loads the extensions' settings in the background; its search box shows when they are in
+      for (var i = 0; i < 50 && !Session.Run("PanelValue", "EditOptionsPanel", "").Contains("Search="); i++)
+        System.Threading.Thread.Sleep(100);
+      Session.Run("PanelValue", "EditOptionsPanel", "Search=Filter", "Commands.Commands.ViewModels.EditOptionsViewModel.FilterString", "",
         "DialogAnswers", "FilterString=Updates", "", "PanelButton", "EditOptionsPanel", "Edit...", "PanelButton", "EditOptionsPanel", "Show modified items only");
       var settings = CommandsPlugIn.Instance.Settings.GetChild("Commands.ViewModels.EditOptionsViewModel");
       Assert.Equal("Updates", settings.GetString("FilterString"));

@@ -313,15 +313,53 @@ namespace HostSdk
       finally { CommandDepth--; }
     }
 
+    /// <summary>
+    /// The host's UI thread: what background work posts back to it waits here and runs on the
+    /// command line's thread while that waits for the next line.
+    /// </summary>
+    sealed class CommandLineSynchronizationContext : System.Threading.SynchronizationContext
+    {
+      readonly System.Collections.Concurrent.ConcurrentQueue<Action> m_posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+      public readonly System.Threading.AutoResetEvent Posted = new System.Threading.AutoResetEvent(false);
+      public override void Post(System.Threading.SendOrPostCallback d, object state)
+      {
+        m_posted.Enqueue(() => d(state));
+        Posted.Set();
+      }
+      public override System.Threading.SynchronizationContext CreateCopy() => this;
+      public void RunPosted()
+      {
+        while (m_posted.TryDequeue(out var action))
+        {
+          try { action(); }
+          catch (Exception ex) { RhinoApp.WriteLine("Command failed: " + ex); }
+        }
+      }
+
+      /// <summary>Runs what is posted until the line is read.</summary>
+      public string ReadLine(TextReader input)
+      {
+        RunPosted();
+        var read = System.Threading.Tasks.Task.Run(() => input.ReadLine());
+        while (System.Threading.WaitHandle.WaitAny(new[] { ((IAsyncResult)read).AsyncWaitHandle, Posted }) == 1)
+          RunPosted();
+        return read.Result;
+      }
+    }
+    static readonly CommandLineSynchronizationContext g_ui_thread = new CommandLineSynchronizationContext();
+
     /// <summary>Reads command lines from the input until its end or Exit.</summary>
     public static void RunCommandLine()
     {
       ExitRequested = false;
+      var saved_context = System.Threading.SynchronizationContext.Current;
       while (!ExitRequested)
       {
+        // set each time: a WinForms control that a command made puts its own context in place
+        System.Threading.SynchronizationContext.SetSynchronizationContext(g_ui_thread);
         Rhino.Runtime.Notifications.NotificationCenter.ShowPending();
         RhinoApp.Write("Command: ");
-        var line = Input.ReadLine();
+        var line = g_ui_thread.ReadLine(Input);
         if (line == null)
           break;
         RhinoApp.WriteLine(line);
@@ -336,6 +374,7 @@ namespace HostSdk
           RhinoApp.WriteLine("Command failed: " + ex);
         }
       }
+      System.Threading.SynchronizationContext.SetSynchronizationContext(saved_context);
     }
   }
 }

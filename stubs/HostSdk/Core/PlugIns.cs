@@ -14,18 +14,19 @@ namespace Rhino
 {
   public partial class PersistentSettings
   {
-    readonly Dictionary<string, object> m_values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-    readonly Dictionary<string, PersistentSettings> m_children = new Dictionary<string, PersistentSettings>(StringComparer.OrdinalIgnoreCase);
+    // kept as the host keeps them, safe to read and write from background work
+    readonly System.Collections.Concurrent.ConcurrentDictionary<string, object> m_values = new System.Collections.Concurrent.ConcurrentDictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+    readonly System.Collections.Concurrent.ConcurrentDictionary<string, PersistentSettings> m_children = new System.Collections.Concurrent.ConcurrentDictionary<string, PersistentSettings>(StringComparer.OrdinalIgnoreCase);
     internal static readonly PersistentSettings Root = new PersistentSettings();
     public static PersistentSettings RhinoAppSettings { get; } = new PersistentSettings();
     public PersistentSettings AddChild(string key) => m_children.TryGetValue(key, out var c) ? c : m_children[key] = new PersistentSettings();
     public PersistentSettings GetChild(string key) => m_children.TryGetValue(key, out var c) ? c : throw new KeyNotFoundException(key);
     public bool TryGetChild(string key, out PersistentSettings value) => m_children.TryGetValue(key, out value);
-    public bool DeleteChild(string key) => m_children.Remove(key);
+    public bool DeleteChild(string key) => m_children.TryRemove(key, out _);
     public ICollection<string> ChildKeys => m_children.Keys;
     public ICollection<string> Keys => m_values.Keys;
     public bool ContainsKey(string key) => m_values.ContainsKey(key);
-    public void DeleteItem(string key) => m_values.Remove(key);
+    public void DeleteItem(string key) => m_values.TryRemove(key, out _);
     public void ClearChangedFlag() { }
 
     T Get<T>(string key, T defaultValue)

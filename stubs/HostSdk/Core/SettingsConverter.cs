@@ -12,7 +12,7 @@ namespace Rhino
 {
   public partial class PersistentSettings
   {
-    readonly Dictionary<string, object> m_defaults = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+    readonly System.Collections.Concurrent.ConcurrentDictionary<string, object> m_defaults = new System.Collections.Concurrent.ConcurrentDictionary<string, object>(StringComparer.OrdinalIgnoreCase);
     public bool ResettingDontWrite { get; set; }
     public bool GetSettingIsHiddenFromUserInterface(string key) => false;
     public bool GetSettingIsReadOnly(string key) => false;
