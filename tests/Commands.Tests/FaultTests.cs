@@ -21,7 +21,9 @@ namespace Commands.Tests
     public void SetFontTakesThePickedFace()
     {
       Session.NewDocument();
-      Session.Run("Text", "0,0,0", "hello", "", "TestSetFont", "All", "Courier New", "Facename", "Courier New Bold Italic");
+      Session.Run("Text", "0,0,0", "hello", "");
+      Assert.DoesNotContain("Command failed", Session.Run("TestSetFont", "All", "NoSuchFamily"));
+      Session.Run("TestSetFont", "All", "Courier New", "Facename", "Courier New Bold Italic");
       var output = Session.Run("TestFirstChar", "All");
       Assert.Contains("Bold: yes", output);
       Assert.Contains("Italic: yes", output);

@@ -39,13 +39,15 @@ namespace Commands.Commands.Developer.Galrivel
       if (rs == GetResult.String)
         faceName = familygs.StringResult();
 
-      // InstalledFonts returns every face of the family; First below throws if none match the name
+      // InstalledFonts returns every face of the family; the command fails if none match the name
       // entered.
       var installedFonts = Rhino.DocObjects.Font.InstalledFonts(faceName);
 
       List<LocalizeStringPair> fontpair = new List<LocalizeStringPair>();
       var i = 0;
-      Font currentfont = installedFonts.First();
+      Font currentfont = installedFonts.FirstOrDefault();
+      if (currentfont == null)
+        return Result.Failure;
       var indexof = -1;
       // currentfont is the first entry, so indexof always ends at 0 when the list is not empty.
       foreach(Font fontface in installedFonts)
