@@ -168,14 +168,13 @@ namespace Commands.Commands.Developer
           return false;
         if (RhinoApp.RunScript(doc.RuntimeSerialNumber, render ? "_Render" : "_RenderPreview", false))
         {
-          // A transparent background is saved as .png, but Images still records the name built
-          // with the original extension.
+          // A transparent background is saved as .png, and Images records the saved name.
           if (doc.RenderSettings.TransparentBackground)
             filepath = Path.ChangeExtension(filepath, ".png");
           var script = "_-SaveRenderWindowAs \"" + filepath + "\"";
           RhinoApp.RunScript(doc.RuntimeSerialNumber, script, false);
           RhinoApp.RunScript(doc.RuntimeSerialNumber, "_CloseRenderWindow", false);
-          animationProperties.Images = animationProperties.Images.Append(fileName).ToArray();
+          animationProperties.Images = animationProperties.Images.Append(Path.GetFileName(filepath)).ToArray();
           return true;
         }
         return false;
