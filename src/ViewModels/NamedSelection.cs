@@ -107,8 +107,6 @@ namespace Commands.ViewModels
       {
         if (type.FullName == typeName)
           return type;
-        if (type.MakeArrayType().FullName == typeName)
-          return type.MakeArrayType();
       }
       throw new System.Runtime.Serialization.SerializationException(typeName);
     }
